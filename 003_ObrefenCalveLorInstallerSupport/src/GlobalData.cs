@@ -38,6 +38,8 @@ namespace Obrefen.CalveLor.Installer.Support
 			Windows10 = 700,
 			Server2012 = 621,
 			Server2016 = 701,
+			Vista64bit = 600,
+			Server2008 = 601,
 		}
 
 
@@ -170,7 +172,7 @@ namespace Obrefen.CalveLor.Installer.Support
 		private string productInstallerName = string.Empty;
 		private string productName = string.Empty;
 		private bool rebootRequired;
-		private string reinstallBackupDirectory = Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)), @"CalveLorReinstallBackup");
+		private string reinstallBackupDirectory = Path.Combine(Path.GetPathRoot(FixedDirectoryPath), @"CalveLorReinstallBackup");
 		private string resourceCulture = string.Empty;
 		private string secondDefaultPath = @"D:\Obrefen\CalveLor";
 		private int sharePointRequested;
@@ -1458,13 +1460,15 @@ namespace Obrefen.CalveLor.Installer.Support
 		/// </summary>
 		private void InitOperatingSystemValues()
 		{
-			System.OperatingSystem os = Environment.OSVersion;
 			var osVersioninfo = new NativeMethods.OSVERSIONINFOEX
 			{
 				OsVersionInfoSize = Marshal.SizeOf(typeof(NativeMethods.OSVERSIONINFOEX))
 			};
 
 			NativeMethods.GetVersionEx(ref osVersioninfo);
+			// The version is the one GetVersionEx reports, laid out as Environment.OSVersion lays it
+			// out on Windows (the revision holds the service pack).
+			var os = new System.OperatingSystem(PlatformID.Win32NT, new Version(osVersioninfo.MajorVersion, osVersioninfo.MinorVersion, osVersioninfo.BuildNumber, (osVersioninfo.ServicePackMajor << 16) | osVersioninfo.ServicePackMinor));
 
 			if ((os.Version.Major == 6) && (os.Version.Minor == 2))
 			{

@@ -1,0 +1,72 @@
+using System.IO;
+using System.Linq;
+using Obrefen.CalveLor.Installer.Support;
+using Xunit;
+
+// The installer's state lives in singletons (GlobalData, StatusCode) and WinForms wants one thread at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Obrefen.CalveLor.Tests
+{
+    public class SupportTests
+    {
+        [Fact]
+        public void StatusRecordsSortErrorsFirstAndKeepTheOrderOfEqualIcons()
+        {
+            var status = StatusCode.Instance;
+            status.StatusRecords.Clear();
+            status.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Info, "A", string.Empty, false));
+            status.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Error, "B", string.Empty, true));
+            status.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Info, "C", string.Empty, false));
+            status.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Error, "D", string.Empty, true));
+
+            status.SortRecords();
+
+            Assert.Equal("BDAC", string.Concat(status.StatusRecords.Select(r => r.Message)));
+            // Each icon is the image at its own index in the lists the status pages show.
+            Assert.Equal(4, status.ImageList16.Images.Count);
+            Assert.Equal(4, status.ImageList32.Images.Count);
+            status.StatusRecords.Clear();
+        }
+
+        [Fact]
+        public void LogIsNamedByPrefixAndFeatureAndMasksSecrets()
+        {
+            string feature = "SupportTest" + System.Guid.NewGuid().ToString("N");
+            var log = new InstallerLog(feature, "2026.01.02.03.04");
+            log.WriteLineSecure("s3cret", "password is {0}", "s3cret");
+            // A second log of the same name takes a newer prefix rather than overwriting the first.
+            var again = new InstallerLog(feature, "2026.01.02.03.04");
+
+            Assert.Equal("2026.01.02.03.04.Install." + feature + ".log", Path.GetFileName(log.LogFilePath));
+            Assert.NotEqual(log.LogFilePath, again.LogFilePath);
+            Assert.NotEqual("2026.01.02.03.04", again.NamePrefix);
+            string text = File.ReadAllText(log.LogFilePath);
+            Assert.Contains("password is *****", text);
+            Assert.DoesNotContain("s3cret", text);
+            File.Delete(log.LogFilePath);
+            File.Delete(again.LogFilePath);
+        }
+
+        [Fact]
+        public void GlobalDataRoundTripsThroughControllerXml()
+        {
+            var data = GlobalData.Instance;
+            var log = new InstallerLog("SupportTest");
+            string saved = data.InstallDirectory;
+            data.InstallDirectory = @"D:\Obrefen\Round Trip";
+            data.SaveToXml(log, new InstallerUtils(log));
+
+            data.InstallDirectory = @"C:\elsewhere";
+            // Mono's XmlDocument reads a path through a URI, which turns the backslashes of the fixed
+            // Controller.xml path into folders, so the restore reads a copy at a plain path.
+            string xml = Path.Combine(Path.GetTempPath(), "SupportTests.Controller.xml");
+            File.Copy(data.ControllerXmlFile, xml, true);
+            data.RestoreFromXml(log, xml);
+
+            Assert.Equal(@"D:\Obrefen\Round Trip", data.InstallDirectory);
+            data.InstallDirectory = saved;
+            File.Delete(log.LogFilePath);
+        }
+    }
+}
