@@ -118,7 +118,7 @@ namespace Obrefen.CalveLor.DBInstaller
         /// <param name="szProduct">The specified product code for which to return data in the form of a GUID.</param>
         /// <returns>The method returns InstallStateLocal(3) if the product is installed and the feature is set to run locally.</returns>
 
-        [DllImport("msi.dll")]
+        [DllImport("msi.dll", CharSet = CharSet.Unicode)]
         internal static extern int MsiQueryProductState(string szProduct);
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace Obrefen.CalveLor.DBInstaller
         /// <param name="val">String to be added.</param>
         /// <param name="filePath">Path of the initialization file.</param>
         /// <returns>If the function successfully copies the string to the initialization file, the return value is nonzero.</returns>
-        [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
         internal static extern int WritePrivateProfileString(string section, string key, string val, string filePath);
 
         /// <summary>

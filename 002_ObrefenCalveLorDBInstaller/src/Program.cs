@@ -155,10 +155,11 @@ namespace Obrefen.CalveLor.DBInstaller
             {
                 // Any exception from parsing or from an action becomes Failed (1620), so the
                 // installer always gets a defined exit code.
-                LOG.WriteLine("ERROR: Exiting with exception!");
-                LOG.WriteLine(ex.ToString());
-                LOG.WriteLine("INFO: Return status {0}", StatusCode.Failed.ToString());
-                LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
+                // LOG is still null when parsing throws (a bad -im= or -configure= value).
+                LOG?.WriteLine("ERROR: Exiting with exception!");
+                LOG?.WriteLine(ex.ToString());
+                LOG?.WriteLine("INFO: Return status {0}", StatusCode.Failed.ToString());
+                LOG?.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
 
                 return StatusCode.Failed;
             }
@@ -538,6 +539,10 @@ namespace Obrefen.CalveLor.DBInstaller
                     }
                     break;
                 case DBInstallerData.InstallMode.Upgrade:
+                    // -export and -import also set mode Upgrade; they keep their own action.
+                    if (DBInstallerData.Instance.DBInstallAction == DBInstallerData.DatabaseActionType.Export ||
+                        DBInstallerData.Instance.DBInstallAction == DBInstallerData.DatabaseActionType.Import)
+                        break;
                     DBInstallerData.Instance.DBInstallAction = DBInstallerData.DatabaseActionType.Upgrade;
                     DBInstallerData.Instance.DatabaseConfigurationMode = DBInstallerData.DatabaseConfigMode.None;
                     break;
