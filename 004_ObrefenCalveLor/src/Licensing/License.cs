@@ -363,7 +363,7 @@ namespace Obrefen.CalveLor.Licensing
                 licenseDialog.ShowDialog();
             }
 
-            isLicensed = License.DaysRemaining(ProductId.Express) > 0 ||
+            isLicensed = License.DaysRemaining(productId) > 0 ||
                 LicenseUtils.IsFeatureLicenseValid(productId);
 
             return isLicensed;

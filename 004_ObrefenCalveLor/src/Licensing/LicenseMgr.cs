@@ -287,7 +287,7 @@ namespace Obrefen.CalveLor.Licensing
             
             // Next is cleared first and enabled again only after the list has been populated and
             // checked, so the user cannot move on with an invalid license set.
-            SetWizardButtons(WizardButtons.Back + WizardButtons.Next + WizardButtons.Cancel);
+            SetWizardButtons(WizardButtons.Back | WizardButtons.Next | WizardButtons.Cancel);
 
             // Need this to NOT allow user to move forward until a valid license file has been added.
             EnableWizardButton(WizardButtons.Next, false);
@@ -298,7 +298,7 @@ namespace Obrefen.CalveLor.Licensing
             
             EnableWizardButton(WizardButtons.Next, licenseConfigurationIsValid);
 
-            utilities.RegistryDeleteValue(InstallerUtils.HKey.HKEY_LOCAL_MACHINE, "Software\\Obrefen\\Documents On Demand\\CurrentVersion\\Installation", "LicensingToolLastStatus");
+            utilities.RegistryDeleteValue(InstallerUtils.HKey.LocalMachine, "Software\\Obrefen\\Documents On Demand\\CurrentVersion\\Installation", "LicensingToolLastStatus");
 
             log.TraceExit(MethodInfo.GetCurrentMethod());
         }
