@@ -83,11 +83,11 @@ namespace Obrefen.CalveLor.Installer {
             } else {
                 // The full list is built only when not removing and a configuration is set.
                 // Otherwise the removal list, or just Finish, is used.
-                if ((data.InstallationMode != GlobalData.Mode.Remove) &&
+                if ((data.InstallationMode != GlobalData.InstallMode.Remove) &&
                     (data.Configuration != GlobalData.Config.None)) {
                     // ControllerMode Remove skips the interactive pages and goes straight to
                     // Preparation through Finish.
-                    if (data.ControllerMode != GlobalData.Control.Remove) {
+                    if (data.ControllerMode != GlobalData.ControlMode.Restarting) {
                         if (GlobalData.Instance.BootstrapRetrofitMode)
                             Pages.Add(new WelcomeBootstrapMode());
 
@@ -95,23 +95,23 @@ namespace Obrefen.CalveLor.Installer {
                         Pages.Add(new StatusDisplay());
                         Pages.Add(new Welcome());
 
-                        if (data.Configuration == GlobalData.Config.ConfigPc ||
+                        if (data.Configuration == GlobalData.Config.Express ||
                             data.Configuration == GlobalData.Config.PrintManagerApp ||
-                            data.Configuration == GlobalData.Config.Xite ||
-                            data.Configuration == GlobalData.Config.FullInstall)
+                            data.Configuration == GlobalData.Config.PrintManagerApp ||
+                            data.Configuration == GlobalData.Config.MakeReady)
                             Pages.Add(new Eula());
 
-                        if (data.Configuration == GlobalData.Config.FullInstall ||
-                            data.Configuration == GlobalData.Config.Xite)
+                        if (data.Configuration == GlobalData.Config.MakeReady ||
+                            data.Configuration == GlobalData.Config.PrintManagerApp)
                             Pages.Add(new LicenseMgr(log, utils));
 
-                        if (data.Configuration == GlobalData.Config.FullInstall)
+                        if (data.Configuration == GlobalData.Config.MakeReady)
                             Pages.Add(new OptionsInstall());
 
-                        if (data.Configuration == GlobalData.Config.FullInstall)
+                        if (data.Configuration == GlobalData.Config.MakeReady)
                             Pages.Add(new CopyrightManagement());
 
-                        if (data.Configuration == GlobalData.Config.ConfigPc)
+                        if (data.Configuration == GlobalData.Config.Express)
                             Pages.Add(new TemplateSelection());
 
                         Pages.Add(new DestinationFolder());
@@ -144,7 +144,7 @@ namespace Obrefen.CalveLor.Installer {
                     return;
                 }
 
-                if (data.InstallationMode == GlobalData.Mode.Remove) AddWizardPagesForRemove();
+                if (data.InstallationMode == GlobalData.InstallMode.Remove) AddWizardPagesForRemove();
                 else Pages.Add(new Finish());
             }
         }

@@ -108,7 +108,7 @@ namespace Obrefen.CalveLor.Installer
                 Wizard.WizardButtons.Next | 
                 Wizard.WizardButtons.Cancel );
             EnableAllWizardButtons( true );
-            if ( data.CmsConfiguration != ConfigurationFlags.InstallCMS )
+            if ( data.CmsConfiguration != GlobalData.CmsConfig.Server )
             {
                 log.WriteLine( "***** Skipping Copyright Management Server Configuration." );
                 skipAccountValidation = true;
@@ -159,7 +159,7 @@ namespace Obrefen.CalveLor.Installer
                 // A password-expired result is accepted once the user agrees to change it;
                 // changePassword stays true for the life of the page, so later Next presses treat
                 // an expired password as a plain failure from the policy step onward.
-                if ( status == UserGroup.Status.PasswordExpired && !changePassword )
+                if ( status == UserGroup.Status.ExistingPasswordNotMatched && !changePassword )
                 {
                     Banner.SubtitleColor = Color.Yellow;
                     Banner.Subtitle = errMsg;

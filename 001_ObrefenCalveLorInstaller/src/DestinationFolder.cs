@@ -243,7 +243,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 // Only InstallConfigure adds configuration space, and the first matching config
                 // type wins. Every other mode leaves it at 0.
-                case GlobalData.InstallMode.InstallConfigure:
+                case GlobalData.InstallMode.Install:
                     if (this.data.IsAMakereadyConfig)
                     {
                         this.diskSpaceConfiguration += 600;
@@ -264,7 +264,7 @@ namespace Obrefen.CalveLor.Installer
                     break;
             }
 
-            if (this.data.CmsConfiguration == CmsConfiguration.Client)
+            if (this.data.CmsConfiguration == GlobalData.CmsConfig.Client)
             {
                 // A Client CMS adds 925 MB in total, taking the fixed requirement from 110 to 1035
                 // MB.
@@ -333,8 +333,8 @@ namespace Obrefen.CalveLor.Installer
             this.cpaInstallDirectory.Text = this.data.CpaInstallDirectory;
 
             // In InstallOnly and Update modes, the folders are shown but cannot be changed.
-            if (this.data.InstallationMode == GlobalData.InstallMode.InstallOnly || 
-                this.data.InstallationMode == GlobalData.InstallMode.Update)
+            if (this.data.InstallationMode == GlobalData.InstallMode.Reinstall || 
+                this.data.InstallationMode == GlobalData.InstallMode.Upgrade)
             {
                 this.groupBox1.Enabled = false;
                 this.groupBox2.Enabled = false;

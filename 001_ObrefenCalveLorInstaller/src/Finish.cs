@@ -108,16 +108,16 @@ namespace Obrefen.CalveLor.Installer
             //// We do this because the uninstall program is not
             //// deleted and can be executed by the user.
             //// SR 1097516.
-            if (this.data.InstallationMode == InstallerMode.Remove || this.data.InstallationMode == InstallerMode.ForceRemove)
+            if (this.data.InstallationMode == GlobalData.InstallMode.Remove || this.data.InstallationMode == GlobalData.InstallMode.Abort)
             {
                 // A cancelled removal leaves the product installed, so the installation key must
                 // stay.
-                if (StatusCode.Instance.Code != (uint)StatusCode.INSTALLER_ERROR.EXIT_USER_CANCEL)
+                if (StatusCode.Instance.Code != (uint)StatusCode.Canceled)
                 {
                     // This handler also runs on QueryCancel, so this point is reached when the
                     // user cancels as well as when the wizard finishes. The whole subtree under
                     // the key is removed.
-                    this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKEY_LOCAL_MACHINE, "Software\\Obrefen\\Documents On Demand\\CurrentVersion\\Installation");
+                    this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, "Software\\Obrefen\\Documents On Demand\\CurrentVersion\\Installation");
                 }
             }
 
@@ -126,7 +126,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 // Vista and Windows7 specific message for admin reboot
                 if (Environment.OSVersion.Version.Major == 6 &&
-                        ((int)Obrefen.CalveLor.Installer.Support.GlobalData.Instance.ControllerMode != (int)InstallerMode.NoRebootForInstall) &&
+                        ((int)Obrefen.CalveLor.Installer.Support.GlobalData.Instance.ControllerMode != (int)GlobalData.ControlMode.Normal) &&
                         !data.UnattendedMode)
                 {
                     // The prompt appears only for OS major version 6. It is skipped for
@@ -195,7 +195,7 @@ namespace Obrefen.CalveLor.Installer
             //// simply press the Next button to execute the
             //// finish event which causes the machine to reboot.
             //// Otherwise display some helpful information.
-            if (Obrefen.CalveLor.Installer.Support.GlobalData.Instance.ControllerMode == InstallerMode.RebootOnly)
+            if (Obrefen.CalveLor.Installer.Support.GlobalData.Instance.ControllerMode == GlobalData.ControlMode.Rebooting)
             {
                 this.label1.Text = Resources.IDS_FINISH_REBOOT_INPROCESS;
                 this.richTextBox1.Clear();
@@ -208,7 +208,7 @@ namespace Obrefen.CalveLor.Installer
                 //// Save our information, before the reboot.
                 //// Record system information prior to reboot;
                 //// especially the Enviroment variables.
-                if ((int)this.data.InstallationMode != (int)InstallerMode.Remove && StatusCode.Instance.Code != (uint)StatusCode.INSTALLER_ERROR.EXIT_USER_CANCEL)
+                if ((int)this.data.InstallationMode != (int)GlobalData.InstallMode.Remove && StatusCode.Instance.Code != (uint)StatusCode.Canceled)
                 {
                     //// Save Global Data information to the registry.
                     this.data.SaveToXml(this.log, this.utils);
@@ -216,7 +216,7 @@ namespace Obrefen.CalveLor.Installer
 
                 // On a cancel the diagnostics are skipped as well as the saved state. Only plain
                 // Remove skips the state save above; ForceRemove still saves.
-                if (StatusCode.Instance.Code != (uint)StatusCode.INSTALLER_ERROR.EXIT_USER_CANCEL)
+                if (StatusCode.Instance.Code != (uint)StatusCode.Canceled)
                 {
                     this.log.RecordDriveInfo();
                     this.log.RecordEnvironmentVariables();
@@ -239,7 +239,7 @@ namespace Obrefen.CalveLor.Installer
 
                     // Only plain Remove gets the removal text. ForceRemove takes the install path
                     // and shows warnings.
-                    if (this.data.InstallationMode == InstallerMode.Remove)
+                    if (this.data.InstallationMode == GlobalData.InstallMode.Remove)
                     {
                         this.label1.Text = Resources.IDS_FINISH_REMOVE_SUCCESS;
 
@@ -268,7 +268,7 @@ namespace Obrefen.CalveLor.Installer
 
                     this.richTextBox1.Refresh();
                 }
-                else if (StatusCode.Instance.Code == (uint)StatusCode.INSTALLER_ERROR.EXIT_USER_CANCEL)
+                else if (StatusCode.Instance.Code == (uint)StatusCode.Canceled)
                 {
                     this.log.WriteLine("****************************************");
                     this.log.WriteLine("***   Installation Canceled by user");
@@ -278,7 +278,7 @@ namespace Obrefen.CalveLor.Installer
                     infoBitmap.MakeTransparent(System.Drawing.Color.Magenta);
                     this.pictureBox1.Image = (Image)infoBitmap;
 
-                    if (this.data.InstallationMode == InstallerMode.Remove)
+                    if (this.data.InstallationMode == GlobalData.InstallMode.Remove)
                     {
                         this.label1.Text = Resources.IDS_FINISH_USEREXIT_REMOVE;
                         this.richTextBox1.SelectedText = Resources.IDS_FINISH_USEREXIT_MESSAGE_REMOVE + "\n\n";

@@ -117,16 +117,16 @@ namespace Obrefen.CalveLor.Installer
             int column;
             switch (config)
             {
-                case GlobalData.Config.Configure:
+                case GlobalData.Config.MakeReady:
                     column = 0;
                     break;
-                case GlobalData.Config.QuickPrintStandalone:
+                case GlobalData.Config.Express:
                     column = 1;
                     break;
-                case GlobalData.Config.FfpmExpress:
+                case GlobalData.Config.StandaloneRms:
                     column = 2;
                     break;
-                case GlobalData.Config.FfpmApplication:
+                case GlobalData.Config.PrintManagerApp:
                     column = 3;
                     break;
                 default:
@@ -145,8 +145,8 @@ namespace Obrefen.CalveLor.Installer
             int row;
             switch (platform)
             {
-                case GlobalData.WindowsProduct.Win8:
-                case GlobalData.WindowsProduct.Win10:
+                case GlobalData.WindowsProduct.Windows8:
+                case GlobalData.WindowsProduct.Windows10:
                     row = 0;
                     break;
                 case GlobalData.WindowsProduct.Server2012:
@@ -227,7 +227,7 @@ namespace Obrefen.CalveLor.Installer
                     cannotUpgrade = true;
                     this.log.WriteLine("Can not upgrade. Installed version is newer.");
                     StatusCode.Instance.StatusRecords.Add(
-                        new StatusCode.StatusRecord(StatusCode.Icon.Critical,
+                        new StatusCode.StatusRecord(StatusCode.Icon.Error,
                         Resources.IDS_INIT_INSTALLEDNEWER,
                         Resources.IDS_INIT_INSTALLEDNEWER_ACTION,
                         true));
@@ -250,7 +250,7 @@ namespace Obrefen.CalveLor.Installer
                     cannotUpgrade = true;
                     this.log.WriteLine("Current and Previous configuration does not match! Can Not Upgrade");
                     StatusCode.Instance.StatusRecords.Add(
-                        new StatusCode.StatusRecord(StatusCode.Icon.Critical,
+                        new StatusCode.StatusRecord(StatusCode.Icon.Error,
                         Resources.IDS_INIT_MISMATCH,
                         Resources.IDS_INIT_MISMATCH_ACTION,
                         true));
@@ -267,7 +267,7 @@ namespace Obrefen.CalveLor.Installer
                 this.log.WriteLine("QuickPrint Installed: Can not upgrade Quick print.");
                 cannotUpgrade = true;
                 StatusCode.Instance.StatusRecords.Add(
-                    new StatusCode.StatusRecord(StatusCode.Icon.Critical,
+                    new StatusCode.StatusRecord(StatusCode.Icon.Error,
                     Resources.IDS_INIT_QUICKPRINTINSTALLED,
                     Resources.IDS_INIT_QUICKPRINTINSTALLED_ACTION,
                     true));
@@ -283,7 +283,7 @@ namespace Obrefen.CalveLor.Installer
                 this.log.WriteLine("Cannot install because FFPM Lite was found.");
                 cannotUpgrade = true;
                 StatusCode.Instance.StatusRecords.Add(
-                    new StatusCode.StatusRecord(StatusCode.Icon.Critical,
+                    new StatusCode.StatusRecord(StatusCode.Icon.Error,
                     Resources.IDS_INIT_FFMPLITEINSTALLED,
                     Resources.IDS_INIT_FFMPLITEINSTALLED_ACTION,
                     true));
@@ -338,7 +338,7 @@ namespace Obrefen.CalveLor.Installer
             if (!principal.IsInRole(WindowsBuiltInRole.Administrator))
             {
                 this.log.WriteLine("Prerequisite Missing: No Administrative Rights");
-                StatusCode.Instance.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Critical, Resources.IDS_INIT_ADMINISTRATOR_FAIL, Resources.IDS_INIT_LOGON_ADMIN, true));
+                StatusCode.Instance.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Error, Resources.IDS_INIT_ADMINISTRATOR_FAIL, Resources.IDS_INIT_LOGON_ADMIN, true));
             }
             else
             {
@@ -349,7 +349,7 @@ namespace Obrefen.CalveLor.Installer
             if (identity.Name.ToUpperInvariant().Contains(this.data.XdlAdminAccountName.ToUpperInvariant()))
             {
                 this.log.WriteLine("Prerequisite Missing: Logged on as XDL_ADMIN.");
-                StatusCode.Instance.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Critical, Resources.IDS_INIT_XDLADMIN_LOGGEDON, Resources.IDS_INIT_LOGON_ADMIN, true));
+                StatusCode.Instance.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Error, Resources.IDS_INIT_XDLADMIN_LOGGEDON, Resources.IDS_INIT_LOGON_ADMIN, true));
             }
 
             this.log.TraceExit(MethodInfo.GetCurrentMethod());
@@ -430,7 +430,7 @@ namespace Obrefen.CalveLor.Installer
                     this.log.WriteLine("Upgrade from version: " + this.data.PreviousVersion);
                     this.data.InstallationMode = GlobalData.InstallMode.Upgrade;
                 }
-                else if (this.data.InstallationMode == GlobalData.InstallMode.New)
+                else if (this.data.InstallationMode == GlobalData.InstallMode.Install)
                 {
                     this.log.WriteLine("Installing new.");
                 }
@@ -494,14 +494,14 @@ namespace Obrefen.CalveLor.Installer
                     {
                         // FfpmApplication gets a message box and a Warning. Every other
                         // configuration that requires IIS gets a Critical record instead.
-                        if (this.data.Configuration == GlobalData.Config.FfpmApplication)
+                        if (this.data.Configuration == GlobalData.Config.PrintManagerApp)
                         {
                             this.ShowMessageBox(Resources.IDS_INIT_NO_IIS_FFPMAPP, this.data.ProductInstallerName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             StatusCode.Instance.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Warning, Resources.IDS_INIT_IIS_NOTFOUND, Resources.IDS_INIT_IIS_NOTFOUND_ACTION, false));
                         }
                         else
                         {
-                            StatusCode.Instance.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Critical, Resources.IDS_INIT_IIS_NOTFOUND, Resources.IDS_INIT_IIS_NOTFOUND_ACTION, true));
+                            StatusCode.Instance.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Error, Resources.IDS_INIT_IIS_NOTFOUND, Resources.IDS_INIT_IIS_NOTFOUND_ACTION, true));
                         }
                     }
                 }
@@ -533,7 +533,7 @@ namespace Obrefen.CalveLor.Installer
                 StatusCode.Instance.StatusRecords.Clear();
                 StatusCode.Instance.StatusRecords.Add(
                     new StatusCode.StatusRecord(
-                        StatusCode.Icon.Critical,
+                        StatusCode.Icon.Error,
                         Resources.IDS_INIT_NOHOMEEDITION,
                         Resources.IDS_INIT_NOHOMEEDITION_ACTION,
                         true));
@@ -548,10 +548,10 @@ namespace Obrefen.CalveLor.Installer
             // Check if this platform is something we can install on.
             switch (this.data.OperatingSystem)
             {
-                case GlobalData.WindowsProduct.Win8:
+                case GlobalData.WindowsProduct.Windows8:
                     this.ShowSuccessMessage(Resources.IDS_INIT_OSWIN8);
                     break;
-                case GlobalData.WindowsProduct.Win10:
+                case GlobalData.WindowsProduct.Windows10:
                     this.ShowSuccessMessage(Resources.IDS_INIT_OSWIN10);
                     break;
                 case GlobalData.WindowsProduct.Server2012:
@@ -570,7 +570,7 @@ namespace Obrefen.CalveLor.Installer
                         StatusCode.Instance.StatusRecords.Clear();
                     }
 
-                    StatusCode.Instance.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Critical,
+                    StatusCode.Instance.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Error,
                                                                                    Resources.IDS_INIT_OSNOTSUPPORTED,
                                                                                    Resources.IDS_INIT_OSNOTSUPPORTED_ACTION,
                                                                                    true));
@@ -611,7 +611,7 @@ namespace Obrefen.CalveLor.Installer
             if (this.IsAnotherInstallerRunning())
             {
                 this.log.WriteLine("Prerequisite Missing: Another Installer is running.");
-                StatusCode.Instance.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Critical, Resources.IDS_INIT_ANOTHERINSTALL_FAIL, Resources.IDS_INIT_ANOTHERINSTALL_ACTION, true));
+                StatusCode.Instance.StatusRecords.Add(new StatusCode.StatusRecord(StatusCode.Icon.Error, Resources.IDS_INIT_ANOTHERINSTALL_FAIL, Resources.IDS_INIT_ANOTHERINSTALL_ACTION, true));
             }
             else
             {
@@ -717,7 +717,7 @@ namespace Obrefen.CalveLor.Installer
                     this.utils.RegistrySetValue(InstallerUtils.HKey.LocalMachine, @"SYSTEM\CurrentControlSet\Control\FileSystem", @"NtfsDisable8dot3NameCreation", 0);
                     // Clearing first makes the 8dot3 record the only entry, at index 0.
                     StatusCode.Instance.StatusRecords.Clear();
-                    StatusCode.Instance.StatusRecords.Insert(0, new StatusCode.StatusRecord(StatusCode.Icon.Critical, Resources.IDS_INIT_8DOT3, Resources.IDS_INIT_8DOT3_ACTION, true));
+                    StatusCode.Instance.StatusRecords.Insert(0, new StatusCode.StatusRecord(StatusCode.Icon.Error, Resources.IDS_INIT_8DOT3, Resources.IDS_INIT_8DOT3_ACTION, true));
                     this.data.RebootRequired = true;
                     result = 1640;
                     break;
@@ -944,7 +944,7 @@ namespace Obrefen.CalveLor.Installer
             this.GetVersionFromBuildInfoAttribute();
 
             // Early exit
-            if (this.data.InstallationMode == GlobalData.InstallMode.New
+            if (this.data.InstallationMode == GlobalData.InstallMode.Install
                 && this.AnotherVersionAlreadyInstalledThatWeDoNotKnowHowToUpgrade())
             {
                 // The upgrade check runs only when the mode is New, because && short-circuits. It
@@ -956,7 +956,7 @@ namespace Obrefen.CalveLor.Installer
 
             // The mode is tested once. CheckChangeInstallationMode may switch it to Reinstall or
             // Upgrade, but the two calls after it still run.
-            if (this.data.InstallationMode == GlobalData.InstallMode.New)
+            if (this.data.InstallationMode == GlobalData.InstallMode.Install)
             {
                 this.CheckChangeInstallationMode();
                 this.SetDefaultInstallDirectory();

@@ -38,7 +38,7 @@ namespace Obrefen.CalveLor.Installer
 
             if (cmsClientRadioButton.Checked)
             {
-                data.CmsConfiguration = Support.GlobalData.CmsConfig.CMS_CLIENT;
+                data.CmsConfiguration = Support.GlobalData.CmsConfig.Client;
                 cmsServerAddress.Enabled = true;
             }
 
@@ -52,7 +52,7 @@ namespace Obrefen.CalveLor.Installer
 
             if (cmsNoneRadioButton.Checked)
             {
-                data.CmsConfiguration = Support.GlobalData.CmsConfig.CMS_NONE;
+                data.CmsConfiguration = Support.GlobalData.CmsConfig.None;
                 // Choosing none puts the address back to loopback and locks it. Choosing server
                 // only locks it and keeps whatever text is there.
                 cmsServerAddress.Text = "127.0.0.1";
@@ -68,7 +68,7 @@ namespace Obrefen.CalveLor.Installer
 
             if (cmsServerRadioButton.Checked)
             {
-                data.CmsConfiguration = Support.GlobalData.CmsConfig.CMS_SERVER;
+                data.CmsConfiguration = Support.GlobalData.CmsConfig.Server;
                 cmsServerAddress.Enabled = false;
             }
         }
@@ -89,10 +89,10 @@ namespace Obrefen.CalveLor.Installer
             {
                 switch (data.CmsConfiguration)
                 {
-                    case Support.GlobalData.CmsConfig.CMS_SERVER:
+                    case Support.GlobalData.CmsConfig.Server:
                         cmsServerRadioButton.Checked = true;
                         break;
-                    case Support.GlobalData.CmsConfig.CMS_CLIENT:
+                    case Support.GlobalData.CmsConfig.Client:
                         cmsClientRadioButton.Checked = true;
                         cmsServerAddress.Enabled = true;
                         cmsServerAddress.Text = data.CmsServerAddress;
@@ -163,17 +163,17 @@ namespace Obrefen.CalveLor.Installer
             if (data.IsAMakereadyConfig && cmsGroupBox.Visible == true)
             {
                 cmsGroupBox.Enabled = true;
-                cmsServerRadioButton.Enabled = License.IsFeatureLicensed(License.FeatureNameCopyrightManagement);
+                cmsServerRadioButton.Enabled = Licensing.License.IsFeatureLicensed(Licensing.License.FeatureNameCopyrightManagement);
 
                 //Set CMS radio buttons
                 switch (data.CmsConfiguration)
                 {
                     
-                    case Support.GlobalData.CmsConfig.CMS_SERVER:
+                    case Support.GlobalData.CmsConfig.Server:
                         cmsServerRadioButton.Checked = cmsServerRadioButton.Enabled;
                         break;
                     
-                    case Support.GlobalData.CmsConfig.CMS_CLIENT:
+                    case Support.GlobalData.CmsConfig.Client:
                         cmsClientRadioButton.Checked = true;
                         break;
                     
@@ -202,7 +202,7 @@ namespace Obrefen.CalveLor.Installer
         private void OptionsInstallWizardNext(object sender, WizardPageEventArgs e)
         {
             log.TraceEnter(System.Reflection.MethodBase.GetCurrentMethod());
-            if (data.CmsConfiguration == GlobalData.CmsConfig.CMS_CLIENT)
+            if (data.CmsConfiguration == GlobalData.CmsConfig.Client)
             {
                 // Blank or whitespace-only input such as "   " is rejected. Cancelling keeps the
                 // wizard on this page with a yellow prompt and two beeps.

@@ -71,7 +71,7 @@ namespace Obrefen.CalveLor.Installer
             }
             else
             {
-                if (data.CmsConfiguration == GlobalData.CmsConfig.CMS_SERVER)
+                if (data.CmsConfiguration == GlobalData.CmsConfig.Server)
                     EnableWizardButton(WizardButtons.Next, true);
                 else
                 {
@@ -102,7 +102,7 @@ namespace Obrefen.CalveLor.Installer
             else
             { 
                 // With the box unchecked, CmsRemoveDatabase keeps whatever value it already had.
-                if (data.CmsConfiguration == GlobalData.CmsConfig.CMS_SERVER && checkBoxRemoveDatabase.Checked)
+                if (data.CmsConfiguration == GlobalData.CmsConfig.Server && checkBoxRemoveDatabase.Checked)
                 {
                     // No is the default button, so pressing Enter keeps the database. Declining
                     // also cancels Next and stays on this page.

@@ -377,7 +377,7 @@ namespace Obrefen.CalveLor.Installer
             // The database is rebuilt on Install, on Upgrade, and on Repair only when
             // CmsRemoveDatabase is set. Any other case only runs the alter script against the
             // existing database.
-            if (this.data.InstallationMode == GlobalData.InstallMode.Install || (this.data.CmsRemoveDatabase && this.data.InstallationMode == GlobalData.InstallMode.Repair) || this.data.InstallationMode == GlobalData.InstallMode.Upgrade)
+            if (this.data.InstallationMode == GlobalData.InstallMode.Install || (this.data.CmsRemoveDatabase && this.data.InstallationMode == GlobalData.InstallMode.Reinstall) || this.data.InstallationMode == GlobalData.InstallMode.Upgrade)
             {
                 this.log.WriteLine("Creating CMS database.");
 
@@ -1118,10 +1118,10 @@ namespace Obrefen.CalveLor.Installer
 
             // The compatibility layer is set only for CalveLorEZ on Server2008 or Vista64bit. The
             // executable's full path is the value name under the Layers key.
-            if (this.data.OperatingSystem == GlobalData.OS.Server2008
-                || this.data.OperatingSystem == GlobalData.OS.Vista64bit)
+            if (this.data.OperatingSystem == GlobalData.WindowsProduct.Server2008
+                || this.data.OperatingSystem == GlobalData.WindowsProduct.Vista64bit)
             {
-                if (this.data.Configuration == GlobalData.Config.CalveLorEz)
+                if (this.data.Configuration == GlobalData.Config.Express)
                 {
                     string calveLorEzPath = Path.Combine(this.data.InstallDirectory, "CalveLorEZ.exe");
 
@@ -1944,7 +1944,7 @@ namespace Obrefen.CalveLor.Installer
 
             // Only the first matching branch runs. Server is checked before the print manager
             // flag, so a Server configuration never takes the print manager branch.
-            if (this.data.Configuration == GlobalData.Config.Server)
+            if (this.data.Configuration == GlobalData.Config.MakeReady)
             {
                 // Register Com objects.
                 this.RegisterComObjects();
@@ -1969,13 +1969,13 @@ namespace Obrefen.CalveLor.Installer
                 }
 
                 // Configure CMS
-                if (this.data.CmsConfiguration == GlobalData.CmsInstallType.Server && this.data.MakereadyWithIis)
+                if (this.data.CmsConfiguration == GlobalData.CmsConfig.Server && this.data.MakereadyWithIis)
                 {
                     // The CMS server needs IIS for its virtual directories. Without
                     // MakereadyWithIis, Server configurations get neither CMS server nor client.
                     this.ConfigureCmsServer();
                 }
-                else if (this.data.CmsConfiguration == GlobalData.CmsInstallType.Client)
+                else if (this.data.CmsConfiguration == GlobalData.CmsConfig.Client)
                 {
                     this.ConfigureCmsClient();
                 }
@@ -1999,7 +1999,7 @@ namespace Obrefen.CalveLor.Installer
                     this.log.WriteLine("IIS not installed. Skipping ConfigureInternetInformationServices().");
                 }
             }
-            else if (this.data.Configuration == GlobalData.Config.SubmissionPrintManager)
+            else if (this.data.Configuration == GlobalData.Config.StandaloneRms)
             {
                 // The standalone flag is written before COM registration and IIS setup.
                 this.SetStandaloneRmsRegistry();
@@ -2012,7 +2012,7 @@ namespace Obrefen.CalveLor.Installer
                 // Install SharePoint UI
                 this.ConfigureSharePointConnector();
             }
-            else if (this.data.Configuration == GlobalData.Config.CalveLorEz)
+            else if (this.data.Configuration == GlobalData.Config.Express)
             {
                 // Register COM objects
                 this.RegisterComObjects();
@@ -2164,7 +2164,7 @@ namespace Obrefen.CalveLor.Installer
             this.ShowStatus(Properties.Resources.IDS_STATUS_RESTOREUSERDATA);
 
             // Restore the files from a preinstall or reinstall
-            if (this.data.InstallationMode == GlobalData.InstallMode.Repair && Directory.Exists(this.data.ReinstallBackupDirectory))
+            if (this.data.InstallationMode == GlobalData.InstallMode.Reinstall && Directory.Exists(this.data.ReinstallBackupDirectory))
             {
                 // The Repair restore runs only when the backup folder exists.
                 this.log.WriteLine("REINSTALL -> restore settings");

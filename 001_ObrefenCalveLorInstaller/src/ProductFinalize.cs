@@ -264,11 +264,11 @@ namespace Obrefen.CalveLor.Installer
          switch (result)
          {
             case 0: // no errors
-               StatusCode.Instance.Code = StatusCodes.ERROR_SUCCESS;
+               StatusCode.Instance.Code = StatusCode.Success;
                EnableAllWizardButtons(true);
 					if (data.InstallationMode == GlobalData.InstallMode.Remove)
 					{
-						StatusCode.Instance.Code = StatusCodes.ERROR_INSTALL_FAILURE;
+						StatusCode.Instance.Code = StatusCode.Failed;
 						SetActivePage ("Finish");
 					}
 					else
@@ -276,18 +276,18 @@ namespace Obrefen.CalveLor.Installer
 					break; 				
 
 				case 1610: // cancelled
-					StatusCode.Instance.Code = StatusCodes.ERROR_INSTALL_USEREXIT;
+					StatusCode.Instance.Code = StatusCode.Canceled;
 					EnableAllWizardButtons(true);
 					SetActivePage("Finish");
                break; 
 
 				case 1620: // failure
-					StatusCode.Instance.Code = StatusCodes.ERROR_INSTALL_FAILURE;
+					StatusCode.Instance.Code = StatusCode.Failed;
 					SetActivePage("Finish");
                break; 
 
             default: // invalid return code
-					StatusCode.Instance.Code = StatusCodes.ERROR_INSTALL_FAILURE;
+					StatusCode.Instance.Code = StatusCode.Failed;
 					StatusCode.Instance.Message = "Invalid Return Code, Send Log To Development For Analysis.";
                log.WriteLine(StatusCode.Instance.Message);
 
@@ -381,7 +381,7 @@ namespace Obrefen.CalveLor.Installer
 			catch (System.InvalidOperationException ioEx)
 			{
 				log.WriteLine(ioEx.ToString());
-				StatusCode.Instance.Code = StatusCodes.ERROR_INSTALL_FAILURE;
+				StatusCode.Instance.Code = StatusCode.Failed;
 				data.InstallationMode = GlobalData.InstallMode.Remove;
 
 				// Go to the removal page
@@ -411,7 +411,7 @@ namespace Obrefen.CalveLor.Installer
 
          switch (data.Configuration)
          {
-            case GlobalData.Config.Ffas60:
+            case GlobalData.Config.MakeReady:
                CopyJobOptionsFiles();
                ModifyIndesignDirectory();
 
@@ -419,16 +419,16 @@ namespace Obrefen.CalveLor.Installer
                ConfigureDirectoryAccess();
                break;
 
-            case GlobalData.Config.Ffas72_m:
+            case GlobalData.Config.Express:
                ConfigureDirectoryAccess();
                break;
 
-            case GlobalData.Config.Ffas72_h:
+            case GlobalData.Config.StandaloneRms:
                GrantXdlAdminRights();
                ConfigureDirectoryAccess();
                break;
 
-            case GlobalData.Config.Ffas61:
+            case GlobalData.Config.PrintManagerApp:
                CopyJobOptionsFiles();
                ModifyIndesignDirectory();
 

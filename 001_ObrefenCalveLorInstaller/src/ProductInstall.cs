@@ -126,28 +126,28 @@ namespace Obrefen.CalveLor.Installer
 		{
 			switch (result)
 			{
-				case (int)InstallationState.Default:
+				case StatusCode.Success:
 					// Success code
-					StatusCode.Instance.Code = (int)InstallationState.Default;
+					StatusCode.Instance.Code = StatusCode.Success;
 					EnableAllWizardButtons(true);
 					PressButton(WizardButtons.Next);
 					break;
-				case (int)InstallationState.UserExit:
+				case StatusCode.Canceled:
 					// This whole Install dance was canceled
-					StatusCode.Instance.Code = (int)InstallationState.UserExit;
+					StatusCode.Instance.Code = StatusCode.Canceled;
 					EnableAllWizardButtons(true);
 					SetActivePage("Finish");
 					break;
-				case (int)InstallationState.AbnormalEnd:
+				case StatusCode.Failed:
 					// Something bad happened
 					// Just send it to the remove page to cleanup the mess
-					StatusCode.Instance.Code = (int)InstallationState.AbnormalEnd;
-					data.InstallationMode = GlobalData.InstallMode.ProductRemove;
+					StatusCode.Instance.Code = StatusCode.Failed;
+					data.InstallationMode = GlobalData.InstallMode.Remove;
 					SetActivePage("ProductRemove");
 					break;
 				default:
 					// I have no idea what just happened...
-					StatusCode.Instance.Code = (int)InstallationState.AbnormalEnd;
+					StatusCode.Instance.Code = StatusCode.Failed;
 					StatusCode.Instance.Message =
 						"Invalid Return Code, Send Log To Development For Analysis.";
 					log.WriteLine(StatusCode.Instance.Message);
@@ -788,11 +788,11 @@ namespace Obrefen.CalveLor.Installer
 			// Other CmsConfiguration values add no CCMS_OPTION at all.
 			switch (data.CmsConfiguration)
 			{
-				case GlobalData.CmsConfig.CmsServer:
+				case GlobalData.CmsConfig.Server:
 					log.WriteLine("Installing Copyright Management Server.");
 					pc.StartInfo.Arguments += " CCMS_OPTION=2";
 					break;
-				case GlobalData.CmsConfig.CmsClientOnly:
+				case GlobalData.CmsConfig.Client:
 					log.WriteLine("Installing Copyright Management Client Only.");
 					pc.StartInfo.Arguments += " CCMS_OPTION=1";
 					break;
@@ -848,12 +848,12 @@ namespace Obrefen.CalveLor.Installer
 			catch (Win32Exception ex)
 			{
 				log.WriteLine(ex.ToString());
-				return (int)InstallationState.UserExit;
+				return StatusCode.Canceled;
 			}
 			catch (SystemException ex)
 			{
 				log.WriteLine(ex.ToString());
-				return (int)InstallationState.AbnormalEnd;
+				return StatusCode.Failed;
 			}
 			#endregion // [Invoke installMSI]
 
@@ -861,15 +861,15 @@ namespace Obrefen.CalveLor.Installer
 			// The bootstrapper's exit code is compared directly with InstallationState values, so
 			// those enum values must match the codes the package returns. RebootRequired is turned
 			// into Default here, so callers never see it from this method.
-			if (result == (int)InstallationState.UserExit)
+			if (result == StatusCode.Canceled)
 			{
 				log.WriteLine("Cancel detected while running an installer.");
 			}
-			else if (result == (int)InstallationState.RebootRequired)
+			else if (result == StatusCode.RebootRequired)
 			{
 				log.WriteLine("Reboot required to complete or continue the configuration.");
 				data.RebootRequired = true;
-				result = (int)InstallationState.Default;
+				result = StatusCode.Success;
 			}
 			else
 			{
@@ -888,13 +888,13 @@ namespace Obrefen.CalveLor.Installer
 					utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine,
 						@"Software\Obrefen\Documents On Demand\CurrentVersion\Installation");
 
-					return (int)InstallationState.AbnormalEnd;
+					return StatusCode.Failed;
 				}
 				log.WriteLine("Install State Default.");
-				result = (int)InstallationState.Default;
+				result = StatusCode.Success;
 			}
 
-			if (result == (int)InstallationState.Default)
+			if (result == StatusCode.Success)
 			{
 				// Registration and the registry values below are written only when the package
 				// reports Default.
@@ -938,7 +938,7 @@ namespace Obrefen.CalveLor.Installer
 				// Determine if this is a Trial Install of CalveLor EX.
 				// If this is a trial version.. we need to register with out XrxViewer handlers..
 				if (data.IsAExpressConfig &&
-				    !License.IsProductLicensed(License.ProductId.CalveLor_Express_20))
+				    !Licensing.License.IsProductLicensed(Licensing.License.ProductId.Express))
 				{
 					// We check for the existence of the registry handlers for XRXE files
 					// If no handler... then first install..
@@ -959,7 +959,7 @@ namespace Obrefen.CalveLor.Installer
 							InstallerUtils.HKey.ClassesRoot,
 							@".xrxe\bootstrap",
 							string.Empty,
-							"bootstrap.xrx." + License.Version);
+							"bootstrap.xrx." + Licensing.License.Version);
 						// The check above reads this value to tell a first trial install from a
 						// repeat, so it must be written. It holds DateTime.Today as ticks, with
 						// one day equal to 864,000,000,000 ticks. new DateTime(ticks) gives back
@@ -1045,9 +1045,9 @@ namespace Obrefen.CalveLor.Installer
 			ShowProgress(CalveLorInstaller.IDS_STEP_OF_COUNT, ConfigurePagesStep, ConfigurePagesCount);
 
 			// Install CalveLor Print.. copy files, set accounts and permissions, folders, shortcuts
-			if ((data.InstallationMode == GlobalData.InstallMode.ProductInstall) ||
-			    (data.InstallationMode == GlobalData.InstallMode.ProductUpgrade) ||
-			    (data.InstallationMode == GlobalData.InstallMode.ProductReinstall))
+			if ((data.InstallationMode == GlobalData.InstallMode.Install) ||
+			    (data.InstallationMode == GlobalData.InstallMode.Upgrade) ||
+			    (data.InstallationMode == GlobalData.InstallMode.Reinstall))
 			{
 				log.WriteLine("*** Install CalveLor ***");
 				try
@@ -1060,15 +1060,15 @@ namespace Obrefen.CalveLor.Installer
 				catch (InvalidOperationException ex)
 				{
 					log.WriteLine(ex.ToString());
-					StatusCode.Instance.Code = (int)InstallationState.AbnormalEnd;
-					data.InstallationMode = GlobalData.InstallMode.ProductRemove;
+					StatusCode.Instance.Code = StatusCode.Failed;
+					data.InstallationMode = GlobalData.InstallMode.Remove;
 					SetActivePage("ProductRemove");
 				}
 			}
 			else
 			{
 				log.WriteLine("This isn't an Install or an Upgrade or a REINSTALL.");
-				StatusCode.Instance.Code = (int)InstallationState.AbnormalEnd;
+				StatusCode.Instance.Code = StatusCode.Failed;
 				SetActivePage("Finish");
 			}
 			#region Debug Code
@@ -1128,28 +1128,28 @@ namespace Obrefen.CalveLor.Installer
 			// Any result other than Default ends the worker here, so the component steps below run
 			// only after the package installed. Every return path sets e.Result to an int, which
 			// the completion handler relies on.
-			if (iRet != (int)InstallationState.Default) // Error code, possibly cancel..
+			if (iRet != StatusCode.Success) // Error code, possibly cancel..
 			{
-				if (iRet == (int)InstallationState.RebootRequired)
+				if (iRet == StatusCode.RebootRequired)
 				{
 					// Success save for reboot required.
 					log.WriteLine("MSI installation requires a reboot.");
-					e.Result = (int)InstallationState.Default;
+					e.Result = StatusCode.Success;
 					data.RebootRequired = true;
 				}
-				else if (iRet == (int)InstallationState.UserExit)
+				else if (iRet == StatusCode.Canceled)
 				{
 					log.WriteLine("MSI installation canceled by the user.");
-					e.Result = (int)InstallationState.UserExit;
+					e.Result = StatusCode.Canceled;
 				}
 				else
 				{
 					log.WriteLine("*** Installation Terminated ***");
 					log.WriteLine("*** Aborting Installation ***");
-					data.InstallationMode = GlobalData.InstallMode.ProductRemove;
+					data.InstallationMode = GlobalData.InstallMode.Remove;
 					log.WriteLine("ABORT Before end of method.");
 					log.TraceExit(MethodBase.GetCurrentMethod());
-					e.Result = (int)InstallationState.AbnormalEnd;
+					e.Result = StatusCode.Failed;
 				}
 				return;
 			}
@@ -1167,7 +1167,7 @@ namespace Obrefen.CalveLor.Installer
 				InstallWebServiceEnhancements();
 				InstallCommonPrinterSupport();
 				InstallIccProfiles();
-				if (data.CmsConfiguration == GlobalData.CmsConfig.CmsServer)
+				if (data.CmsConfiguration == GlobalData.CmsConfig.Server)
 				{
 					InstallCmsServer();
 				}
@@ -1191,14 +1191,14 @@ namespace Obrefen.CalveLor.Installer
 			{
 				log.WriteLine("Indeterminate Configuration Mode in Product Install.");
 				log.AddWarningWriteLine("Indeterminate Configuration Mode in Product Install.");
-				StatusCode.Instance.Code = (int)InstallationState.AbnormalEnd;
-				e.Result = (int)InstallationState.AbnormalEnd;
+				StatusCode.Instance.Code = StatusCode.Failed;
+				e.Result = StatusCode.Failed;
 				return;
 			}
 
 			#region Cleanup...
 			// Remove the Start Menu shortcuts created by program driver
-			utils.DeleteItemFromSpecialFolder(@"Obrefen CalveLor Software", InstallerUtils.CSIDL_COMMON_PROGRAMS);
+			utils.DeleteItemFromSpecialFolder(@"Obrefen CalveLor Software", Constants.CsidlCommonPrograms);
 			int count = 1;
 			string shortcutName
 				= utils.ReadPrivateProfileString("controller", "shortcut" + count, string.Empty,
@@ -1207,7 +1207,7 @@ namespace Obrefen.CalveLor.Installer
 			// one. With shortcut1, shortcut2 and shortcut4 present, shortcut4 is never reached.
 			while (!String.IsNullOrEmpty(shortcutName))
 			{
-				utils.DeleteItemFromSpecialFolder(shortcutName, InstallerUtils.CSIDL_COMMON_PROGRAMS);
+				utils.DeleteItemFromSpecialFolder(shortcutName, Constants.CsidlCommonPrograms);
 				count++;
 				shortcutName
 					= utils.ReadPrivateProfileString("controller", "shortcut" + count, string.Empty,
@@ -1218,7 +1218,7 @@ namespace Obrefen.CalveLor.Installer
 			log.TraceExit(MethodBase.GetCurrentMethod());
 			#endregion // Debug Code
 
-			e.Result = (int)InstallationState.Default;
+			e.Result = StatusCode.Success;
 			#endregion // Cleanup...
 		}
 
@@ -1228,13 +1228,13 @@ namespace Obrefen.CalveLor.Installer
 			if (e.Cancelled)
 			{
 				// We got a user cancel event
-				result = (int)InstallationState.UserExit;
+				result = StatusCode.Canceled;
 				log.WriteLine("RunWorkerCompleted: Canceled");
 			}
 			else if (e.Error != null)
 			{
 				// We got an error
-				result = (int)InstallationState.AbnormalEnd;
+				result = StatusCode.Failed;
 				log.WriteLine("RunWorkerCompleted: Error: " + e.Error.Message);
 				log.WriteLine("RunWorkerCompleted: Error: " + e.Error);
 			}

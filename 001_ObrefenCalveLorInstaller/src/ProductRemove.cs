@@ -61,7 +61,7 @@ namespace Obrefen.CalveLor.Installer
             // The key name ends with the integer value of Configuration. For example, a
             // configuration whose enum value is 3 deletes "CalveLor_3".
             this.utils.RegistryDeleteSubKeyTree(
-                InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+                InstallerUtils.HKey.LocalMachine,
                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\CalveLor_" + (int) this.data.Configuration);
 
             this.log.TraceExit(MethodInfo.GetCurrentMethod());
@@ -73,26 +73,26 @@ namespace Obrefen.CalveLor.Installer
 
             this.ShowStatus(Resources.IDS_STATUS_REMOVE_REGISTRYCLEANUP);
 
-            this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKEY_LOCAL_MACHINE, @"SOFTWARE\Obrefen\Documents On Demand");
-            this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKEY_LOCAL_MACHINE, @"SOFTWARE\Obrefen\Obrefen Document Submission");
-            this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKEY_LOCAL_MACHINE, @"SOFTWARE\Obrefen\PDFW");
-            this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKEY_LOCAL_MACHINE, @"SOFTWARE\Obrefen\DocuCS");
-            this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKEY_LOCAL_MACHINE, @"SOFTWARE\Obrefen\CalveLorInst");
+            this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Obrefen\Documents On Demand");
+            this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Obrefen\Obrefen Document Submission");
+            this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Obrefen\PDFW");
+            this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Obrefen\DocuCS");
+            this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Obrefen\CalveLorInst");
 
-            this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKEY_CURRENT_USER, @"SOFTWARE\Obrefen\Documents On Demand");
+            this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.CurrentUser, @"SOFTWARE\Obrefen\Documents On Demand");
 
-            this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.HKEY_CURRENT_USER, @"SOFTWARE\Obrefen\Obrefen Document Submission");
+            this.utils.RegistryDeleteSubKeyTree(InstallerUtils.HKey.CurrentUser, @"SOFTWARE\Obrefen\Obrefen Document Submission");
 
             this.log.WriteLine("Restoring Adobe registry values.");
             // An empty value name reads the key's default value. Nothing is restored when that
             // value is missing or empty.
-            String sZeroDefaultReg = (String)this.utils.RegistryGetValue(InstallerUtils.HKey.HKEY_CLASSES_ROOT, @"AcroExch.Document\shell\Print\command", String.Empty, String.Empty);
+            String sZeroDefaultReg = (String)this.utils.RegistryGetValue(InstallerUtils.HKey.ClassesRoot, @"AcroExch.Document\shell\Print\command", String.Empty, String.Empty);
 
             if (!String.IsNullOrEmpty(sZeroDefaultReg))
             {
                 // AcroExch.Document.7 is always written. The Acrobat.Document keys are written
                 // only if they already exist.
-                this.utils.RegistrySetValue(InstallerUtils.HKey.HKEY_CLASSES_ROOT, @"AcroExch.Document.7\shell\Print\command", String.Empty, sZeroDefaultReg);
+                this.utils.RegistrySetValue(InstallerUtils.HKey.ClassesRoot, @"AcroExch.Document.7\shell\Print\command", String.Empty, sZeroDefaultReg);
                 // The upper bound is exclusive, so only versions 10 and 11 are checked.
                 for (Int32 i = 10; i < 12; i++)
                 {
@@ -103,7 +103,7 @@ namespace Obrefen.CalveLor.Installer
                         // The key is opened only to test that it exists, and it is closed before
                         // the value is written through utils.
                         workingKey.Close();
-                        this.utils.RegistrySetValue(InstallerUtils.HKey.HKEY_CLASSES_ROOT, sKey, String.Empty, sZeroDefaultReg);
+                        this.utils.RegistrySetValue(InstallerUtils.HKey.ClassesRoot, sKey, String.Empty, sZeroDefaultReg);
                     }
                 }
             }
@@ -199,7 +199,7 @@ namespace Obrefen.CalveLor.Installer
 
             // Read registry for values that need to be preserved
             this.data.PreviousClientNewRepositoryValue = this.utils.RegistryGetValue(
-                InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+                InstallerUtils.HKey.LocalMachine,
                 @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation",
                 "ClientNewRepository",
                 null) as string;
@@ -334,7 +334,7 @@ namespace Obrefen.CalveLor.Installer
             this.ConfigurePagesStep += 1;
             this.ShowProgress(Resources.IDS_STEP_OF_COUNT, this.ConfigurePagesStep, this.ConfigurePagesCount);
 
-            if (this.data.InstallationMode == GlobalData.InstallMode.UninstallOnly)
+            if (this.data.InstallationMode == GlobalData.InstallMode.Remove)
             {
                 if (this.data.UnattendedMode)
                 {
@@ -390,9 +390,9 @@ namespace Obrefen.CalveLor.Installer
                 }
             }
 
-            if ((this.data.InstallationMode == GlobalData.InstallMode.UninstallOnly)
+            if ((this.data.InstallationMode == GlobalData.InstallMode.Remove)
                 || (this.data.InstallationMode == GlobalData.InstallMode.Upgrade)
-                || (this.data.InstallationMode == GlobalData.InstallMode.Reconfigure))
+                || (this.data.InstallationMode == GlobalData.InstallMode.Reinstall))
             {
                 this.log.WriteLine("Starting uninstall. InstallationMode is {0}", this.data.InstallationMode);
                 try
@@ -446,14 +446,14 @@ namespace Obrefen.CalveLor.Installer
             // Remove Applications
             this.ShowStatus(Resources.IDS_REMOVE_APPLICATIONS);
 
-            if (this.data.InstallationMode == GlobalData.InstallMode.UninstallOnly)
+            if (this.data.InstallationMode == GlobalData.InstallMode.Remove)
             {
                 // Only a full uninstall unregisters the property schema. An upgrade or a
                 // reconfigure keeps it.
                 this.UnregisterSchemas();
             }
 
-            if ((this.data.InstallationMode == GlobalData.InstallMode.UninstallOnly)
+            if ((this.data.InstallationMode == GlobalData.InstallMode.Remove)
                 || (this.data.InstallationMode == GlobalData.InstallMode.Upgrade))
             {
                 this.StopApplicationsAndServices();
@@ -506,7 +506,7 @@ namespace Obrefen.CalveLor.Installer
                 // other step has run.
                 this.DeleteArpEntry();
             }
-            else if (this.data.InstallationMode == GlobalData.InstallMode.Reconfigure)
+            else if (this.data.InstallationMode == GlobalData.InstallMode.Reinstall)
             {
                 // Runs first so the settings files are copied while InstallDirectory is still
                 // intact. Reconfigure keeps files, environment variables, accounts, registry and
@@ -586,7 +586,7 @@ namespace Obrefen.CalveLor.Installer
             }
 
             String GUIDAdobe = this.utils.RegistryGetValue(
-                InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+                InstallerUtils.HKey.LocalMachine,
                 @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation",
                 "PMAppGuidA") as String;
             // The GUID value is deleted only when removal reports success, so a failed removal can
@@ -594,7 +594,7 @@ namespace Obrefen.CalveLor.Installer
             if (this.utils.RemoveMsiPackage(GUIDAdobe, "Acrobat"))
             {
                 this.utils.RegistryDeleteValue(
-                    InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+                    InstallerUtils.HKey.LocalMachine,
                     @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation",
                     "PMAppGuidA");
             }
@@ -731,14 +731,14 @@ namespace Obrefen.CalveLor.Installer
             // Only a full uninstall schedules these deletes. RunOnce entries run once at the next
             // logon and are then removed by Windows. Example value: the ComSpec shell followed by
             // '/C RMDIR /S /Q "<folder>"'.
-            if (this.data.InstallationMode == GlobalData.InstallMode.UninstallOnly)
+            if (this.data.InstallationMode == GlobalData.InstallMode.Remove)
             {
                 // Setup run object to remove left over files after reboot
                 StringBuilder cmdFixedFFFiles = new StringBuilder(Environment.GetEnvironmentVariable("ComSpec"));
                 cmdFixedFFFiles.Append("  /C RMDIR /S /Q  ");
                 cmdFixedFFFiles.Append("\"" + this.data.InstallerFilesDirectory + "\"");
                 this.utils.RegistrySetValue(
-                    InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+                    InstallerUtils.HKey.LocalMachine,
                     @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce",
                     "RemoveInstallerFixedFiles",
                     cmdFixedFFFiles.ToString());
@@ -753,7 +753,7 @@ namespace Obrefen.CalveLor.Installer
                     cmdFFFiles.Append("  /C RMDIR /S /Q  ");
                     cmdFFFiles.Append("\"" + this.data.InstallDirectory + "\"");
                     this.utils.RegistrySetValue(
-                        InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+                        InstallerUtils.HKey.LocalMachine,
                         @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce",
                         "RemoveCalveLorDir",
                         cmdFFFiles.ToString());
@@ -762,7 +762,7 @@ namespace Obrefen.CalveLor.Installer
 
             // Support
             string supportDir = this.utils.RegistryGetValue(
-                InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+                InstallerUtils.HKey.LocalMachine,
                 @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation",
                 "LocalSupportDir",
                 @"C:\Obrefen\CalveLor\Support") as string;
@@ -815,13 +815,13 @@ namespace Obrefen.CalveLor.Installer
             this.utils.StopService("MSSQL$CCMDATABASE", true);
 
             string installLocation = this.utils.RegistryGetValue(
-                InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+                InstallerUtils.HKey.LocalMachine,
                 @"SOFTWARE\Microsoft\Microsoft SQL Server\CCMDATABASE\Setup",
                 "SQLPath",
                 string.Empty) as string;
 
             string bootstrapDir = this.utils.RegistryGetValue(
-                InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+                InstallerUtils.HKey.LocalMachine,
                 @"SOFTWARE\Microsoft\Microsoft SQL Server\90\Bootstrap",
                 "BootstrapDir",
                 string.Empty) as string;
@@ -848,7 +848,7 @@ namespace Obrefen.CalveLor.Installer
             // run did.
             this.utils.RemoveDirectoryTree(installLocation);
             this.utils.RegistryDeleteSubKeyTree(
-                InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+                InstallerUtils.HKey.LocalMachine,
                 @"SOFTWARE\Microsoft\Microsoft SQL Server\CCMDATABASE");
 
             this.usrGrp.DeleteLocalGroup("Obrefen CalveLor Copyright Management Service Search Users");
@@ -1126,7 +1126,7 @@ namespace Obrefen.CalveLor.Installer
             // If the value is missing or not a string, the builder starts empty. The value is a
             // comma-separated list of MSI product codes.
             StringBuilder value = new StringBuilder(this.utils.RegistryGetValue(
-                InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+                InstallerUtils.HKey.LocalMachine,
                 @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation",
                 "Uninstall",
                 string.Empty) as string);
@@ -1148,7 +1148,7 @@ namespace Obrefen.CalveLor.Installer
             // The list is deleted after every entry has been tried, whatever each removal
             // returned.
             this.utils.RegistryDeleteValue(
-                InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+                InstallerUtils.HKey.LocalMachine,
                 @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation",
                 "Uninstall");
 
@@ -1218,7 +1218,7 @@ namespace Obrefen.CalveLor.Installer
             // The 12.0 and 6.0 hives are both checked. If both exist, removal runs once for each
             // location.
             string shareLocation = this.utils.RegistryGetValue(
-                    InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+                    InstallerUtils.HKey.LocalMachine,
                     @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\12.0",
                     "Location",
                     string.Empty) as string;
@@ -1229,7 +1229,7 @@ namespace Obrefen.CalveLor.Installer
             }
 
             shareLocation = this.utils.RegistryGetValue(
-                    InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+                    InstallerUtils.HKey.LocalMachine,
                     @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\6.0",
                     "Location",
                     string.Empty) as string;

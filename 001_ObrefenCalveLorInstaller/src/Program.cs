@@ -136,7 +136,7 @@ namespace Obrefen.CalveLor.Installer
                 if (Environment.CommandLine.IndexOf("uninstall", StringComparison.OrdinalIgnoreCase) > 0)
                 {    // User doing a control panel uninstall of the package
                     ApplicationLog = new InstallerLog("Remove");
-                    GlobalData.Instance.InstallationMode = GlobalData.InstallMode.IM_REMOVE;
+                    GlobalData.Instance.InstallationMode = GlobalData.InstallMode.Remove;
                 }
                 else if ((args.Length == 1) && (args[0].Equals("restart", StringComparison.OrdinalIgnoreCase)))
                 {   // running after a reboot
@@ -164,14 +164,14 @@ namespace Obrefen.CalveLor.Installer
 
                     // These are set after restoring, so they override whatever modes the saved
                     // data held.
-                    GlobalData.Instance.InstallationMode = GlobalData.InstallMode.IM_RESTART;
-                    GlobalData.Instance.ControllerMode = GlobalData.ControlMode.CTRL_CONFIG;
-                    GlobalData.Instance.Configuration = GlobalData.Config.CFG_INSTALL;
+                    GlobalData.Instance.InstallationMode = GlobalData.InstallMode.Install;
+                    GlobalData.Instance.ControllerMode = GlobalData.ControlMode.Restarting;
+                    GlobalData.Instance.Configuration = GlobalData.Instance.Configuration;
                 }
                 else
                 {   // This is a normal install of the package
                     ApplicationLog = new InstallerLog("Install");
-                    GlobalData.Instance.InstallationMode = GlobalData.InstallMode.IM_INSTALL;
+                    GlobalData.Instance.InstallationMode = GlobalData.InstallMode.Install;
                 }
 
                 // Initialize installer program resources.
@@ -233,7 +233,7 @@ namespace Obrefen.CalveLor.Installer
                 // Runs from finally so the temporary folders are still scheduled for deletion when
                 // setup fails. It is skipped in CTRL_RESUME mode, because a resume after reboot
                 // still needs those folders.
-                if (GlobalData.Instance.ControllerMode != GlobalData.ControlMode.CTRL_RESUME)
+                if (GlobalData.Instance.ControllerMode != GlobalData.ControlMode.Rebooting)
                 {
                     // Create RunOnce entry in registry Machine Hive 
                     StringBuilder sb_FileDelCommand = new StringBuilder(Environment.GetEnvironmentVariable("ComSpec"));
@@ -245,13 +245,13 @@ namespace Obrefen.CalveLor.Installer
                     sb_FileDelCommand.Append("\"" + GlobalData.Instance.InstallationTempDirectory + "\"");
                     // RunOnce values under HKLM run once at the next restart and are then deleted
                     // by Windows.
-                    ApplicationUtilities.RegistrySetValue(InstallerUtils.HKey.HKLM, @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", "RemoveInstallerTemp", sb_FileDelCommand.ToString());
+                    ApplicationUtilities.RegistrySetValue(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", "RemoveInstallerTemp", sb_FileDelCommand.ToString());
 
                     // Create RunOnce entry in registry Machine Hive 
                     sb_FileDelCommand = new StringBuilder(Environment.GetEnvironmentVariable("ComSpec"));
                     sb_FileDelCommand.Append("  /C RMDIR /S /Q  ");
                     sb_FileDelCommand.Append("\"" + GlobalData.Instance.StagingArea + "\"");
-                    ApplicationUtilities.RegistrySetValue(InstallerUtils.HKey.HKLM, @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", "RemoveInstallerStaging", sb_FileDelCommand.ToString());
+                    ApplicationUtilities.RegistrySetValue(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", "RemoveInstallerStaging", sb_FileDelCommand.ToString());
                 }
             }
             // Only reached after a SecurityException, because every other path returns from inside

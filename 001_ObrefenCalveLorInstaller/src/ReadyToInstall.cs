@@ -60,11 +60,11 @@ namespace Obrefen.CalveLor.Installer {
             this.listBox1.Items.Add(Resources.IDS_READY_LICENSESTATUS);
             // Performance and Experience are always reported as licensed. Express checks the two
             // feature names, and any other configuration is reported as site licensed.
-            if (this.data.Configuration == GlobalData.ConfigurationOptions.PERFORMANCE || this.data.Configuration == GlobalData.ConfigurationOptions.EXPERIENCE) {
+            if (this.data.Configuration == GlobalData.Config.MakeReady || this.data.Configuration == GlobalData.Config.PrintManagerApp) {
                 this.listBox1.Items.Add(Tab + Resources.IDS_READY_LICENSED);
             }
-            else if (this.data.Configuration == GlobalData.ConfigurationOptions.EXPRESS) {
-                if (License.IsFeatureLicensed("ExpressToPrintXX") || License.IsFeatureLicensed("ExpressToPrintNfrXX")) {
+            else if (this.data.Configuration == GlobalData.Config.Express) {
+                if (Licensing.License.IsFeatureLicensed("ExpressToPrintXX") || Licensing.License.IsFeatureLicensed("ExpressToPrintNfrXX")) {
                     this.listBox1.Items.Add(Tab + Resources.IDS_READY_LICENSED);
                 }
                 else {
@@ -91,7 +91,7 @@ namespace Obrefen.CalveLor.Installer {
                 this.listBox1.Items.Add(string.Empty);
             }
 
-            if (this.data.CmsConfiguration == GlobalData.CmsSelection.CmsServer) {
+            if (this.data.CmsConfiguration == GlobalData.CmsConfig.Server) {
                 this.listBox1.Items.Add(Resources.IDS_READY_DESTINATION_DATABASE);
                 this.listBox1.Items.Add(Tab + Environment.SpecialFolder.CommonProgramFiles + @"\...");
                 this.listBox1.Items.Add(string.Empty);
@@ -107,7 +107,7 @@ namespace Obrefen.CalveLor.Installer {
 
             this.listBox1.Items.Add(Resources.IDS_READY_INSTALL_LICENSEOPTIONS);
             this.listBox1.Items.Add(Tab + Resources.IDS_READY_INSTALL_LICENSEOPTIONSINSTALLl_NOTE);
-            string[] options = License.GetLicensedEnabledOptions();
+            string[] options = Licensing.License.GetLicensedEnabledOptions();
             // Options are indented 12 spaces, twice the Tab depth, so they sit under the note
             // line.
             foreach (string option in options) {
@@ -123,10 +123,10 @@ namespace Obrefen.CalveLor.Installer {
                 this.listBox1.Items.Add(Tab + Resources.IDS_OPT_RSCSUB);
             if (this.data.RemoteJobManagerClientRequested)
                 this.listBox1.Items.Add(Tab + Resources.IDS_OPT_RSCMGR);
-            if (this.data.CmsConfiguration == GlobalData.CmsSelection.CmsServer) {
+            if (this.data.CmsConfiguration == GlobalData.CmsConfig.Server) {
                 this.listBox1.Items.Add(Tab + Resources.IDS_OPT_CMS_SERVER);
             }
-            else if (this.data.CmsConfiguration == GlobalData.CmsSelection.InstallCmsClient) {
+            else if (this.data.CmsConfiguration == GlobalData.CmsConfig.Client) {
                 this.listBox1.Items.Add(Tab + Resources.IDS_OPT_CMS_CLIENT);
                 // The server address is indented one level deeper than the CMS client line it
                 // belongs to.
@@ -141,7 +141,7 @@ namespace Obrefen.CalveLor.Installer {
                     selections.Append(" " + Resources.IDS_TEMPLATE_GENERIC + ",");
                 }
 
-                if ((this.data.TemplateSelections & GlobalData.IndustrySelections.Prek12) == GlobalData.IndustrySelections.Prek12) {
+                if ((this.data.TemplateSelections & GlobalData.IndustrySelections.PreK12) == GlobalData.IndustrySelections.PreK12) {
                     selections.Append(" " + Resources.IDS_TEMPLATE_PREK12 + ",");
                 }
 
@@ -355,10 +355,10 @@ namespace Obrefen.CalveLor.Installer {
 
         private void CheckBoxPreK12CheckedChanged(object sender, EventArgs e) {
             if (this.checkBoxPreK_12.Checked) {
-                this.data.TemplateSelections |= GlobalData.IndustrySelections.Prek12;
+                this.data.TemplateSelections |= GlobalData.IndustrySelections.PreK12;
             }
             else {
-                this.data.TemplateSelections &= ~GlobalData.IndustrySelections.Prek12;
+                this.data.TemplateSelections &= ~GlobalData.IndustrySelections.PreK12;
             }
 
             this.EnableWizardButton(WizardButtons.Next, this.data.TemplateSelections != GlobalData.IndustrySelections.None);

@@ -120,7 +120,7 @@ namespace Obrefen.CalveLor.Installer
                     if (arg.IndexOf("/UNINSTALL", System.StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         log.WriteLine("  uninstall switch");
-                        GlobalData.Instance.InstallationMode = GlobalData.InstallMode.Uninstall;
+                        GlobalData.Instance.InstallationMode = GlobalData.InstallMode.Remove;
                     }
                     else if (arg.IndexOf("/SD:", System.StringComparison.OrdinalIgnoreCase) >= 0)
                     {
@@ -144,7 +144,7 @@ namespace Obrefen.CalveLor.Installer
                         log.WriteLine("  silent remove switch");
                         // Silent remove is an unattended uninstall. It sets the same mode as
                         // "/UNINSTALL" and also suppresses prompting.
-                        GlobalData.Instance.InstallationMode = GlobalData.InstallMode.Uninstall;
+                        GlobalData.Instance.InstallationMode = GlobalData.InstallMode.Remove;
                         GlobalData.Instance.UnattendedMode = true;
                     }
                     else if (arg.IndexOf("CONTROLLER", System.StringComparison.OrdinalIgnoreCase) >= 0)
@@ -175,7 +175,7 @@ namespace Obrefen.CalveLor.Installer
             // The installation source directory and temp directory parameters are only
             // required during install mode, they use the current directory during uninstall mode.
             // 
-            if (GlobalData.Instance.InstallationMode != GlobalData.InstallMode.Uninstall)
+            if (GlobalData.Instance.InstallationMode != GlobalData.InstallMode.Remove)
             {
                 // Install mode needs both the source and temp directories. A missing one shows the
                 // launch-with-setup message and stops startup with an error.
@@ -218,7 +218,7 @@ namespace Obrefen.CalveLor.Installer
             // XML restore.
             var controllerIni = Support.GlobalData.Instance.ControllerIni;
 
-            if ((GlobalData.Instance.InstallationMode != GlobalData.InstallMode.Uninstall) &&
+            if ((GlobalData.Instance.InstallationMode != GlobalData.InstallMode.Remove) &&
                 !GlobalData.Instance.BootstrapRetrofitMode)
             {
                 // A missing key reads as "false". Only a case-insensitive "true" turns the mode
@@ -241,7 +241,7 @@ namespace Obrefen.CalveLor.Installer
                     Support.GlobalData.Instance.DiskMarker = @"makeready.label";
                     break;
                 case "FFPMAPP":
-                    Support.GlobalData.Instance.Configuration = Support.GlobalData.Config.FFPMApp;
+                    Support.GlobalData.Instance.Configuration = Support.GlobalData.Config.PrintManagerApp;
                     Support.GlobalData.Instance.ProductName = Properties.Resources.IDS_PRODUCT_NAME_FFPMAPP;
                     Support.GlobalData.Instance.ProductInstallerName = Properties.Resources.IDS_INSTALLER_NAME_FFPMAPP;
                     Support.GlobalData.Instance.DiskFolder = @"PrintManagerApp";
@@ -255,7 +255,7 @@ namespace Obrefen.CalveLor.Installer
                     Support.GlobalData.Instance.DiskMarker = @"sarms.label";
                     break;
                 case "EXPRESS":
-                    Support.GlobalData.Instance.Configuration = Support.GlobalData.Config.EXPress;
+                    Support.GlobalData.Instance.Configuration = Support.GlobalData.Config.Express;
                     Support.GlobalData.Instance.ProductName = Properties.Resources.IDS_PRODUCT_NAME_EXPRESS;
                     Support.GlobalData.Instance.ProductInstallerName = Properties.Resources.IDS_INSTALLER_NAME_EXPRESS;
                     // This variant has no disk folder or marker file, so both are set to empty
@@ -266,7 +266,7 @@ namespace Obrefen.CalveLor.Installer
                 // An unknown configuration throws. The worker then completes with an error, and
                 // the Finish page reports it.
                 default:
-                    Support.GlobalData.Instance.Configuration = Support.GlobalData.Config.Invalid;
+                    Support.GlobalData.Instance.Configuration = Support.GlobalData.Config.None;
                     log.WriteLine("Error: Configuration Unknown");
                     throw new System.ArgumentOutOfRangeException(Properties.Resources.IDS_ERROR_FATALINIT);
             }
@@ -394,7 +394,7 @@ namespace Obrefen.CalveLor.Installer
             }
 
             // We need system information
-            if (GlobalData.Instance.ControllerMode != GlobalData.ControllerConnect.FromMaster)
+            if (GlobalData.Instance.ControllerMode != GlobalData.ControlMode.Restarting)
             {
                 log.RecordSystemInfo();
                 log.RecordDriveInfo();
@@ -428,17 +428,17 @@ namespace Obrefen.CalveLor.Installer
             }
 
             // Remove any potential orphaned uninstall cleanup actions from previous removal
-            utils.RegistryDeleteValue(InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+            utils.RegistryDeleteValue(InstallerUtils.HKey.LocalMachine,
                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", "RemoveInstallerFixedFiles");
             // Deleting each value separately means the entries are handled one by one. These are
             // the RunOnce actions a previous removal may have left to run at the next logon.
-            utils.RegistryDeleteValue(InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+            utils.RegistryDeleteValue(InstallerUtils.HKey.LocalMachine,
                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", "RemoveCalveLorDir");
-            utils.RegistryDeleteValue(InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+            utils.RegistryDeleteValue(InstallerUtils.HKey.LocalMachine,
                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", "RemoveInstallerTemp");
-            utils.RegistryDeleteValue(InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+            utils.RegistryDeleteValue(InstallerUtils.HKey.LocalMachine,
                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", "RemoveUserProfile");
-            utils.RegistryDeleteValue(InstallerUtils.HKey.HKEY_LOCAL_MACHINE,
+            utils.RegistryDeleteValue(InstallerUtils.HKey.LocalMachine,
                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", "RemoveInstallerStaging");
 
             // SEE_MASK_NOZONECHECKS set to "1" suppresses the zone security warning when files are

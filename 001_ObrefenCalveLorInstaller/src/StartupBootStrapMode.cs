@@ -64,7 +64,7 @@ namespace Obrefen.CalveLor.Installer
             radioButtonRemoteManagementServer.Text = Properties.Resources.IDS_PRODUCT_NAME_SARMS;
             // Disabled on platforms that do not support this product. The developer override can
             // still enable it.
-            radioButtonRemoteManagementServer.Enabled = init.IsPlatformSupported(GlobalData.Config.SARMS, GlobalData.Instance.OperatingSystem);
+            radioButtonRemoteManagementServer.Enabled = init.IsPlatformSupported(GlobalData.Config.StandaloneRms, GlobalData.Instance.OperatingSystem);
 
             groupBox1.Refresh();
         }

@@ -120,20 +120,20 @@ namespace Obrefen.CalveLor.Installer.Support
 		#region Non-volatile Data
 
 		private readonly string authorizationServiceInstallDirectory =
-			Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),
-						 @"Obrefen\CalveLor Authorization Service");
+			Path.GetFullPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),
+						 @"Obrefen\CalveLor Authorization Service"));
 
 		private static readonly string ControllerXmlFilePath =
-			Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),
-						 @"Obrefen\CalveLor\Install\Controller.xml");
+			Path.GetFullPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),
+						 @"Obrefen\CalveLor\Install\Controller.xml"));
 
 		private static readonly string FixedDirectoryPath =
-			Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),
-						 @"Obrefen\CalveLor");
+			Path.GetFullPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),
+						 @"Obrefen\CalveLor"));
 
 		private static readonly string InstallerFilesDirectoryPath =
-		Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),
-					 @"Obrefen\CalveLor\Install");
+		Path.GetFullPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),
+					 @"Obrefen\CalveLor\Install"));
 
 		private const string UpgradeBackupDirectoryFolderName = "UpgradeBackupDirectory";
 
@@ -156,7 +156,7 @@ namespace Obrefen.CalveLor.Installer.Support
 		private ControlMode controllerMode = ControlMode.Normal;
 		private Config configuration = Config.None;
 		private bool cpaCpsPackageRemove;
-		private string cpaInstallDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), @"Obrefen\CalveLor\Common Printer Administration");
+		private string cpaInstallDirectory = Path.GetFullPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), @"Obrefen\CalveLor\Common Printer Administration"));
 		private string firstDefaultPath = @"E:\Obrefen\CalveLor";
 		private string hideHighSecurity = "0";
 		private string installDirectory = string.Empty;

@@ -58,11 +58,7 @@ namespace Obrefen.CalveLor.Tests
             data.SaveToXml(log, new InstallerUtils(log));
 
             data.InstallDirectory = @"C:\elsewhere";
-            // Mono's XmlDocument reads a path through a URI, which turns the backslashes of the fixed
-            // Controller.xml path into folders, so the restore reads a copy at a plain path.
-            string xml = Path.Combine(Path.GetTempPath(), "SupportTests.Controller.xml");
-            File.Copy(data.ControllerXmlFile, xml, true);
-            data.RestoreFromXml(log, xml);
+            data.RestoreFromXml(log);
 
             Assert.Equal(@"D:\Obrefen\Round Trip", data.InstallDirectory);
             data.InstallDirectory = saved;
