@@ -86,7 +86,7 @@ namespace Obrefen.CalveLor.Installer
             else
             {
                 data.InstallationSourceDirectory = baseDisk;
-                data.Version = Constants.BootStrapBaseVersion;
+                data.Version = string.Format(CultureInfo.InvariantCulture, "{0} [{0}]", Constants.BootStrapBaseVersion);
                 log.WriteLine("Base install disk: {0}, version {1}", baseDisk, data.Version);
             }
             log.TraceExit(MethodBase.GetCurrentMethod());
