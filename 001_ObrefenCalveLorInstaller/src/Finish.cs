@@ -5,7 +5,9 @@ namespace Obrefen.CalveLor.Installer
     using System.ComponentModel;
     using System.Diagnostics;
     using System.Drawing;
+    using System.IO;
     using System.Reflection;
+    using System.Runtime.Serialization.Formatters.Binary;
     using System.Text;
     using System.Threading;
     using System.Windows.Forms;
@@ -132,6 +134,19 @@ namespace Obrefen.CalveLor.Installer
                     // The prompt appears only for OS major version 6. It is skipped for
                     // NoRebootForInstall and in unattended mode, so no dialog blocks the reboot.
                     MessageBox.Show(this, Obrefen.CalveLor.Installer.Properties.Resources.IDS_FINISH_REBOOT_LOGON, data.ProductInstallerName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                }
+
+                // A reboot in the middle of the installation leaves the log and the settings beside
+                // controller.exe, where "controller.exe restart" reads them at the next logon.
+                if (this.data.ControllerMode == GlobalData.ControlMode.Rebooting)
+                {
+                    string exePath = Assembly.GetExecutingAssembly().Location;
+                    BinaryFormatter f = new BinaryFormatter();
+                    using (Stream stream = File.Create(Path.Combine(Path.GetDirectoryName(exePath), "LogFile.bin")))
+                        f.Serialize(stream, this.log);
+                    using (Stream stream = File.Create(Path.Combine(Path.GetDirectoryName(exePath), "GlobalData.bin")))
+                        f.Serialize(stream, this.data);
+                    this.utils.RegistrySetValue(InstallerUtils.HKey.LocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", "RestartInstaller", "\"" + exePath + "\" restart");
                 }
 
                 // Any failure in building or starting the command falls through to asking the user

@@ -203,13 +203,13 @@ namespace Obrefen.CalveLor.Installer
             catch (UnauthorizedAccessException)
             {
                 // inform user that they could running without Administrator privledges
-                MessageBox.Show("\\n" + Resources.IDS_INIT_ADMINISTRATOR_FAIL + "\\n\\n", Resources.IDS_INSTALLER_NAME, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show("\n" + Resources.IDS_INIT_ADMINISTRATOR_FAIL + "\n\n", Resources.IDS_INSTALLER_NAME, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return 1620;
             }
             catch (Exception se)
             {
                 // report the error message
-                MessageBox.Show(Resources.IDS_FATAL_ERROR + "\\n" + se.Message, Resources.IDS_INSTALLER_NAME, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(Resources.IDS_FATAL_ERROR + "\n" + se.Message, Resources.IDS_INSTALLER_NAME, MessageBoxButtons.OK, MessageBoxIcon.Hand);
 
                 // ApplicationLog may still be null here, for the same reason.
                 if (ApplicationLog != null)

@@ -248,6 +248,7 @@ namespace Obrefen.CalveLor.Installer.Support
 		}
 
 
+		[field: NonSerialized]
 		public FileVersionInfo AcrobatVersionFound
 		{
 			get;
