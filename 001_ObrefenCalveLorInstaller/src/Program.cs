@@ -166,7 +166,6 @@ namespace Obrefen.CalveLor.Installer
                     // data held.
                     GlobalData.Instance.InstallationMode = GlobalData.InstallMode.Install;
                     GlobalData.Instance.ControllerMode = GlobalData.ControlMode.Restarting;
-                    GlobalData.Instance.Configuration = GlobalData.Instance.Configuration;
                 }
                 else
                 {   // This is a normal install of the package
