@@ -340,7 +340,7 @@ namespace Obrefen.CalveLor.DBInstaller
                         Process process = null;
                         try {
                               process = new Process();
-                              process.StartInfo.FileName = "\"" + OracleInstallDirectory + @"\bin\SqlPlus.exe" + "\"";
+                              process.StartInfo.FileName = OracleInstallDirectory + @"\bin\SqlPlus.exe";
                               process.StartInfo.Arguments = DocUserAccountName + "/" + DocUserAccountPassword;
                               process.StartInfo.Arguments
                                     += " @\"" + UTIL.GetSpaceFreeSqlScriptPath( doUpgradeScript ) + "\"";
@@ -771,7 +771,7 @@ namespace Obrefen.CalveLor.DBInstaller
                         }
 
                         process = new Process();
-                        process.StartInfo.FileName = "\"" + OracleInstallDirectory + @"\bin\SqlPlus.exe" + "\"";
+                        process.StartInfo.FileName = OracleInstallDirectory + @"\bin\SqlPlus.exe";
                         // With /nolog SQL*Plus starts unconnected, and the CONNECT written at the
                         // top of each script logs in with &1/&2. A script without that CONNECT
                         // runs without a session.
