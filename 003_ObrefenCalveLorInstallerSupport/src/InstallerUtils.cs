@@ -2641,7 +2641,7 @@ namespace Obrefen.CalveLor.Installer.Support
                     var windowsFolder = Environment.GetEnvironmentVariable("WINDIR") ?? @"C:\Windows";
                     removeProcess.StartInfo.FileName = Path.Combine(windowsFolder, @"Microsoft.Net\Framework\v2.0.50727\InstallUtil.exe");
                     removeProcess.StartInfo.Arguments = string.Format(CultureInfo.InvariantCulture, @"/u ""{0}""", execPath);
-                    removeProcess.StartInfo.WorkingDirectory = string.Format(CultureInfo.InvariantCulture, @"""{0}""", Path.GetDirectoryName(execPath));
+                    removeProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(execPath);
                     removeProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
                     this.log.WriteLine("Run process: {0} {1}", removeProcess.StartInfo.FileName, removeProcess.StartInfo.Arguments);
@@ -2663,9 +2663,9 @@ namespace Obrefen.CalveLor.Installer.Support
                     removeProcess = new Process();
                     try
                     {
-                        removeProcess.StartInfo.FileName = string.Format(CultureInfo.InvariantCulture, @"""{0}""", execPath);
+                        removeProcess.StartInfo.FileName = execPath;
                         removeProcess.StartInfo.Arguments = @"-remove";
-                        removeProcess.StartInfo.WorkingDirectory = string.Format(CultureInfo.InvariantCulture, @"""{0}""", Path.GetDirectoryName(execPath));
+                        removeProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(execPath);
                         removeProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
                         this.log.WriteLine("Run process: {0} {1}", removeProcess.StartInfo.FileName, removeProcess.StartInfo.Arguments);
@@ -2687,9 +2687,9 @@ namespace Obrefen.CalveLor.Installer.Support
                     removeProcess = new Process();
                     try
                     {
-                        removeProcess.StartInfo.FileName = string.Format(CultureInfo.InvariantCulture, @"""{0}""", execPath);
+                        removeProcess.StartInfo.FileName = execPath;
                         removeProcess.StartInfo.Arguments = @"/UnregServer";
-                        removeProcess.StartInfo.WorkingDirectory = string.Format(CultureInfo.InvariantCulture, @"""{0}""", Path.GetDirectoryName(execPath));
+                        removeProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(execPath);
                         removeProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
                         this.log.WriteLine("Run process: {0} {1}", removeProcess.StartInfo.FileName, removeProcess.StartInfo.Arguments);
@@ -2712,7 +2712,7 @@ namespace Obrefen.CalveLor.Installer.Support
                     this.log.WriteLine("Dang service is still installed. Blowing aware registry key.");
                     try
                     {
-                        var installKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services");
+                        var installKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services", true);
                         if (installKey != null)
                         {
                             installKey.DeleteSubKeyTree(serviceName);

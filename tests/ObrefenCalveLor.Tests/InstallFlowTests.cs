@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -25,8 +26,8 @@ namespace Obrefen.CalveLor.Tests
         [DllImport("__Internal")]
         private static extern int mono_runtime_set_main_args(int argc, string[] argv);
 
-        private static readonly string Source = Path.Combine(Path.GetFullPath(Path.Combine(
-            Path.GetDirectoryName(typeof(InstallFlowTests).Assembly.Location), "..", "..", "..", "..", "..")), "stubs", "install-source");
+        private static readonly string Stubs = Path.Combine(Path.GetFullPath(Path.Combine(
+            Path.GetDirectoryName(typeof(InstallFlowTests).Assembly.Location), "..", "..", "..", "..", "..")), "stubs");
 
         // The IIS features InstallerUtils.IsInternetInformationServerInstalled looks for.
         private const string IisFeatures = "ADSICompatibility ASP ASPBinaries ASPNET AnonymousAuthentication " +
@@ -43,12 +44,13 @@ namespace Obrefen.CalveLor.Tests
         private static readonly string[] UserPages =
         {
             "StartupBootStrapMode", "WelcomeBootstrapMode", "StatusDisplay", "Welcome", "Eula", "TemplateSelection",
-            "DestinationFolder", "ReadyToInstall"
+            "DestinationFolder", "ReadyToInstall", "OptionsRemove"
         };
 
         private readonly string[] savedArgs = Environment.GetCommandLineArgs();
         private readonly string savedDirectory = Environment.CurrentDirectory;
         private readonly string work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        private readonly string source;
         private readonly System.Windows.Forms.Timer answerer = new System.Windows.Forms.Timer { Interval = 200 };
         private int answered;
         private ControllerSheet sheet;
@@ -57,6 +59,13 @@ namespace Obrefen.CalveLor.Tests
         {
             Reset();
             Environment.CurrentDirectory = work;
+            // The stand-ins' record and the installed products of this test alone; a copy of the
+            // install source whose Install\Controller.ini (read in bootstrap mode) installs here too.
+            Environment.SetEnvironmentVariable("STUB_LOG", Path.Combine(work, "stubs.log"));
+            Environment.SetEnvironmentVariable("OBREFEN_MSI_STATE", Path.Combine(work, "msi-products"));
+            source = Path.Combine(work, "source");
+            Process.Start("cp", "-a \"" + Path.Combine(Stubs, "install-source") + "\" \"" + source + "\"").WaitForExit();
+            File.AppendAllText(Path.Combine(source, "Install", "Controller.ini"), "DefaultPath01=" + Path.Combine(work, "CalveLor") + "\n");
             answerer.Tick += delegate
             {
                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f != sheet).ToArray())
@@ -73,6 +82,8 @@ namespace Obrefen.CalveLor.Tests
             if (sheet != null) sheet.Dispose();
             mono_runtime_set_main_args(savedArgs.Length, savedArgs);
             Environment.CurrentDirectory = savedDirectory;
+            Environment.SetEnvironmentVariable("STUB_LOG", null);
+            Environment.SetEnvironmentVariable("OBREFEN_MSI_STATE", null);
             Reset();
         }
 
@@ -89,21 +100,30 @@ namespace Obrefen.CalveLor.Tests
         private void Start(string configuration)
         {
             string ini = Path.Combine(work, "controller.ini");
-            File.WriteAllText(ini, "[controller]\nConfiguration=" + configuration + "\nShowEula=true\n");
+            File.WriteAllText(ini, "[controller]\nConfiguration=" + configuration + "\nShowEula=true\nDefaultPath01=" + Path.Combine(work, "CalveLor") + "\n");
             Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\FileSystem").SetValue("NtfsDisable8dot3NameCreation", 0);
             using (RegistryKey iis = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\InetStp\Components"))
                 foreach (string feature in IisFeatures.Split(' ')) iis.SetValue(feature, 1);
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Obrefen", false);
 
-            string[] args = { typeof(Program).Assembly.Location, "/INSTALL", "/SD:" + Source, "/TD:" + work };
+            Open(GlobalData.InstallMode.Install, "Install", "/INSTALL", "/SD:" + source, "/TD:" + work);
+        }
+
+        /// <summary>
+        /// Builds and shows the sheet as Program.Main does for "controller.exe arguments" in the
+        /// given mode, with the log of that mode's feature.
+        /// </summary>
+        private void Open(GlobalData.InstallMode mode, string feature, params string[] arguments)
+        {
+            string[] args = new[] { typeof(Program).Assembly.Location }.Concat(arguments).ToArray();
             mono_runtime_set_main_args(args.Length, args);
-            var log = new InstallerLog("Install");
+            var log = new InstallerLog(feature);
             var utils = new InstallerUtils(log);
             typeof(Program).GetProperty("ApplicationLog").SetValue(null, log);
             typeof(Program).GetProperty("ApplicationUtilities").SetValue(null, utils);
             typeof(Program).GetProperty("UserGroupSupport").SetValue(null, new UserGroup(log, utils));
-            GlobalData.Instance.ControllerIni = ini;
-            GlobalData.Instance.InstallationMode = GlobalData.InstallMode.Install;
+            GlobalData.Instance.ControllerIni = Path.Combine(work, "controller.ini");
+            GlobalData.Instance.InstallationMode = mode;
             sheet = new ControllerSheet();
             sheet.Show();
             answerer.Start();
@@ -167,20 +187,89 @@ namespace Obrefen.CalveLor.Tests
         }
 
         /// <summary>
-        /// Mono's ServiceController throws in ProductInstall (the message queue service's status):
-        /// its error handling switches to Remove and runs ProductRemove, which stops at the same
-        /// call, so Finish shows the failure and the exit code is 1620.
+        /// ProductInstall and ProductConfigure run to their end on the stand-ins and the package is
+        /// installed; ProductFinalize stops where Mono has no NTFS access lists
+        /// (Directory.GetAccessControl), so Finish shows 1620. The message queue install asked for
+        /// a restart, which Finish starts through the shutdown stand-in.
         /// </summary>
         [Theory]
-        [InlineData("EXPRESS")]
-        [InlineData("SARMS")]
-        [InlineData("BootStrap")]
-        public void InstallRunsItsStepsToFinishWithTheCodeTheyCompute(string configuration)
+        [InlineData("EXPRESS", "Express")]
+        [InlineData("SARMS", "StandaloneRMS")]
+        [InlineData("BootStrap", "StandaloneRMS")]
+        public void InstallRunsToTheAccessListStepOfProductFinalize(string configuration, string package)
         {
             Start(configuration);
             Assert.IsType<Finish>(RunTo("Finish", 300));
             Assert.Equal(1620, StatusCode.Instance.Code);
-            Assert.Equal(GlobalData.InstallMode.Remove, GlobalData.Instance.InstallationMode);
+            Assert.Contains(ProductCode(package), File.ReadAllText(Path.Combine(work, "msi-products")));
+            string log = File.ReadAllText(Program.ApplicationLog.LogFilePath);
+            int error = log.IndexOf("RunWorkerCompleted: Error: ");
+            Assert.InRange(log.IndexOf("Enter: ProductConfigure.ProductConfigureSetActive()"), 0, error);
+            Assert.InRange(log.IndexOf("Enter: ProductFinalize.ProductFinalizeSetActive()"), 0, error);
+            Assert.Contains("at Obrefen.CalveLor.Installer.ProductFinalize.ConfigureDirectoryAccess", log.Substring(error));
+
+            sheet.FinishButton.PerformClick();
+            Assert.Contains("shutdown -r -f -t 11", File.ReadAllText(Path.Combine(work, "stubs.log")));
+        }
+
+        /// <summary>
+        /// After an install, the uninstall (asking, or unattended) runs ProductRemove to its end:
+        /// the package is removed and Finish shows success.
+        /// </summary>
+        [Theory]
+        [InlineData("/UNINSTALL")]
+        [InlineData("/SilentRemove")]
+        public void UninstallAfterAnInstallRemovesThePackage(string argument)
+        {
+            Start("EXPRESS");
+            RunTo("Finish", 300);
+            string installed = File.ReadAllText(Path.Combine(work, "msi-products"));
+            sheet.Dispose();
+            Reset();
+
+            Open(GlobalData.InstallMode.Remove, "Remove", argument);
+            Assert.IsType<Finish>(RunTo("Finish", 300));
+            Assert.Equal(0, StatusCode.Instance.Code);
+            Assert.Contains(ProductCode("Express"), installed);
+            Assert.DoesNotContain(ProductCode("Express"), File.ReadAllText(Path.Combine(work, "msi-products")));
+        }
+
+        /// <summary>
+        /// A run that reboots in the Rebooting mode (which nothing in the code enters by itself)
+        /// leaves its log and settings beside controller.exe with a RunOnce entry; "controller.exe
+        /// restart" then resumes that run through ProductInstall and ProductConfigure.
+        /// </summary>
+        [Fact]
+        public void RestartResumesTheRunThatRebooted()
+        {
+            Start("EXPRESS");
+            RunTo("Finish", 300);
+            GlobalData.Instance.ControllerMode = GlobalData.ControlMode.Rebooting;
+            sheet.FinishButton.PerformClick();
+            Assert.Equal("\"" + typeof(Program).Assembly.Location + "\" restart",
+                Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce").GetValue("RestartInstaller"));
+
+            string dir = Directory.CreateDirectory(Path.Combine(work, "restart")).FullName, log = Program.ApplicationLog.LogFilePath;
+            foreach (string bin in new[] { "LogFile.bin", "GlobalData.bin" })
+                File.Move(Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), bin), Path.Combine(dir, bin));
+            int resumed = File.ReadAllText(log).Length;
+            // The same machine after the reboot: the restarted copy shares this run's registry.
+            using (Process p = RemoveFlowTests.StartCopy(dir, "restart", null, Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH")))
+            {
+                DateTime end = DateTime.Now.AddSeconds(240);
+                while (!File.ReadAllText(log).Substring(resumed).Contains("Enter: ProductFinalize.ProductFinalizeSetActive()") && DateTime.Now < end)
+                    Thread.Sleep(500);
+                p.Kill();
+            }
+            string restarted = File.ReadAllText(log).Substring(resumed);
+            Assert.False(File.Exists(Path.Combine(dir, "GlobalData.bin")));
+            Assert.InRange(restarted.IndexOf("Enter: ProductInstall.ProductInstallSetActive()"), 0, restarted.IndexOf("Enter: ProductConfigure.ProductConfigureSetActive()"));
+            Assert.Contains("Enter: ProductFinalize.ProductFinalizeSetActive()", restarted);
+        }
+
+        private string ProductCode(string package)
+        {
+            return File.ReadAllLines(Path.Combine(source, package, package + ".msi")).Single(line => line.StartsWith("ProductCode=")).Substring(12);
         }
 
         [Theory]

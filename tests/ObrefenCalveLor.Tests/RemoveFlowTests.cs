@@ -15,8 +15,8 @@ using Xunit;
 namespace Obrefen.CalveLor.Tests
 {
     /// <summary>
-    /// The setup wizard's flows other than install: uninstall, silent remove, cancel, a bad
-    /// argument, a missing controller.ini and the restart after a reboot.
+    /// The setup wizard's flows other than install that need no install before them: the
+    /// uninstall through its options, cancel, a bad argument and a missing controller.ini.
     /// </summary>
     public class RemoveFlowTests
     {
@@ -97,12 +97,12 @@ namespace Obrefen.CalveLor.Tests
             using (Answer(answers))
             {
                 button.PerformClick();
-                Wait(sheet, until, 120);
+                Wait(sheet, until, 300);
             }
         }
 
         [Fact]
-        public void UninstallAsksOptionsThenDecliningTheRemovalEndsOnFinishWith1610()
+        public void UninstallAsksOptionsThenRemovesTheCmsDatabaseAndEndsWith0()
         {
             InstallerLog log = Reset(GlobalData.InstallMode.Remove);
             // What an installed CMS server left for the uninstall to read.
@@ -112,22 +112,11 @@ namespace Obrefen.CalveLor.Tests
             {
                 Click(sheet, sheet.NextButton, "OptionsRemove");
                 ((CheckBox)sheet.ActivePage.Controls.Find("checkBoxRemoveDatabase", true)[0]).Checked = true;
-                Click(sheet, sheet.NextButton, "Finish", DialogResult.Yes, DialogResult.No);
+                Click(sheet, sheet.NextButton, "Finish", DialogResult.Yes, DialogResult.Yes);
                 Assert.True(GlobalData.Instance.CmsRemoveDatabase);
                 Assert.IsType<Finish>(sheet.ActivePage);
-                Assert.Equal(1610, StatusCode.Instance.Code);
-            }
-        }
-
-        [Fact]
-        public void SilentRemoveRunsUnattendedToFinishWhereMonosServiceControllerStopsIt()
-        {
-            InstallerLog log = Reset(GlobalData.InstallMode.Remove);
-            using (ControllerSheet sheet = Run("/SilentRemove", "Finish"))
-            {
-                Assert.IsType<Finish>(sheet.ActivePage);
-                Assert.Equal(1620, StatusCode.Instance.Code);
-                Assert.Contains("RunWorkerCompleted: Error: System.NotImplementedException", File.ReadAllText(log.LogFilePath));
+                Assert.Equal(0, StatusCode.Instance.Code);
+                Assert.Contains("Enter: ProductRemove.ProductRemoveWorkerDoWork()", File.ReadAllText(log.LogFilePath));
             }
         }
 
@@ -159,9 +148,9 @@ namespace Obrefen.CalveLor.Tests
 
         /// <summary>
         /// Starts controller.exe from a copy of its folder, less one file, in a working folder of
-        /// its own, with the test's environment and a registry of its own.
+        /// its own, with the test's environment and, unless one is named, a registry of its own.
         /// </summary>
-        private static Process StartCopy(string dir, string args, string without = null)
+        internal static Process StartCopy(string dir, string args, string without = null, string registry = null)
         {
             foreach (string f in Directory.GetFiles(ExeDir))
                 if (Path.GetFileName(f) != without)
@@ -171,7 +160,7 @@ namespace Obrefen.CalveLor.Tests
                 UseShellExecute = false,
                 WorkingDirectory = dir,
             };
-            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "registry");
+            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry ?? Path.Combine(dir, "registry");
             return Process.Start(psi);
         }
 
@@ -196,36 +185,6 @@ namespace Obrefen.CalveLor.Tests
             }
             string log = Directory.GetFiles(Path.Combine(dir, "Obrefen", "CalveLor", "Logs"), "*.Remove.log").Single();
             Assert.Contains("Error during startup." + Environment.NewLine + "Setup could not start. Its configuration is missing or not valid.", File.ReadAllText(log));
-        }
-
-        [Fact]
-        public void ARebootMidInstallSavesTheRunAndRestartResumesTheConfigureSteps()
-        {
-            InstallerLog log = Reset(GlobalData.InstallMode.Install);
-            GlobalData data = GlobalData.Instance;
-            data.Configuration = GlobalData.Config.Express;
-            data.ControllerMode = GlobalData.ControlMode.Rebooting;
-            data.RebootRequired = true;
-            data.UnattendedMode = true;
-            var sheet = new Obrefen.CalveLor.Installer.Wizard.WizardSheet();
-            sheet.Pages.Add(new Finish());
-            sheet.Show();
-            Application.DoEvents();
-
-            string dir = TempDir();
-            Assert.Equal("\"" + typeof(Program).Assembly.Location + "\" restart",
-                Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce").GetValue("RestartInstaller"));
-            foreach (string bin in new[] { "LogFile.bin", "GlobalData.bin" })
-                File.Move(Path.Combine(ExeDir, bin), Path.Combine(dir, bin));
-            using (Process p = StartCopy(dir, "restart"))
-            {
-                DateTime end = DateTime.Now.AddSeconds(60);
-                while (!File.ReadAllText(log.LogFilePath).Contains("Preparation.PreparationSetActive") && DateTime.Now < end)
-                    Thread.Sleep(500);
-                p.Kill();
-            }
-            Assert.False(File.Exists(Path.Combine(dir, "GlobalData.bin")));
-            Assert.Contains("Preparation.PreparationSetActive", File.ReadAllText(log.LogFilePath));
         }
     }
 }
