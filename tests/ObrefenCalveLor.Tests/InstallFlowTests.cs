@@ -208,8 +208,11 @@ namespace Obrefen.CalveLor.Tests
             Assert.InRange(log.IndexOf("Enter: ProductFinalize.ProductFinalizeSetActive()"), 0, error);
             Assert.Contains("at Obrefen.CalveLor.Installer.ProductFinalize.ConfigureDirectoryAccess", log.Substring(error));
 
+            // Finish starts shutdown without waiting for it.
             sheet.FinishButton.PerformClick();
-            Assert.Contains("shutdown -r -f -t 11", File.ReadAllText(Path.Combine(work, "stubs.log")));
+            string stubs = Path.Combine(work, "stubs.log");
+            for (int i = 0; i < 50 && !File.ReadAllText(stubs).Contains("shutdown -r -f -t 11"); i++) Thread.Sleep(200);
+            Assert.Contains("shutdown -r -f -t 11", File.ReadAllText(stubs));
         }
 
         /// <summary>
