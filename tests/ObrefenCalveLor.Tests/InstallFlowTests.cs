@@ -19,7 +19,8 @@ namespace Obrefen.CalveLor.Tests
     /// <summary>
     /// The wizard's install flows, one per Configuration value controller.ini may hold, run as
     /// controller.exe /INSTALL /SD:&lt;source&gt; /TD:&lt;temp&gt; runs them, the pages clicked as a
-    /// user clicks them and every message box answered Yes (or OK).
+    /// user clicks them and every message box answered Yes (or OK), and the flows that follow an
+    /// install: the uninstall and the restart after a reboot.
     /// </summary>
     public sealed class InstallFlowTests : IDisposable
     {
