@@ -106,6 +106,7 @@ namespace Obrefen.CalveLor.Tests
             using (RegistryKey iis = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\InetStp\Components"))
                 foreach (string feature in IisFeatures.Split(' ')) iis.SetValue(feature, 1);
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Obrefen", false);
+            File.Delete(GlobalData.Instance.ControllerXmlFile);
 
             Open(GlobalData.InstallMode.Install, "Install", "/INSTALL", "/SD:" + source, "/TD:" + work);
         }
