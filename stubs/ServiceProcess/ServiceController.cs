@@ -2,7 +2,7 @@
 // database helper (002) and the support library (003) call. Mono's own ServiceController throws
 // NotImplementedException on Linux. A service exists where Windows keeps it, as the key
 // HKLM\SYSTEM\CurrentControlSet\Services\<name> in Mono's registry; its state is the value Status
-// under that key (stubs/register-service writes both for whoever installs a service).
+// under that key (stubs/bin/register-service writes both for whoever installs a service).
 namespace System.ServiceProcess
 {
     using System;
