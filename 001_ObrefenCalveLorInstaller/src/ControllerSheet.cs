@@ -242,7 +242,7 @@ namespace Obrefen.CalveLor.Installer {
         private void InitializeComponent() {
             SuspendLayout();
             // ControllerSheet
-            AcceptButton = BackButton;
+            AcceptButton = NextButton;
             AutoScaleBaseSize = new System.Drawing.Size(5, 14);
             ClientSize = new System.Drawing.Size(500, 361);
             HelpButton = true;
