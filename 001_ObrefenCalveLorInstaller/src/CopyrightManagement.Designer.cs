@@ -123,6 +123,7 @@ namespace Obrefen.CalveLor.Installer
             this.helpProvider1.SetHelpString(this.proxyPasswordTextBox, "Password Help");
             this.proxyPasswordTextBox.Location = new System.Drawing.Point( 248, 72 );
             this.proxyPasswordTextBox.Name = "proxyPasswordTextBox";
+            this.proxyPasswordTextBox.PasswordChar = '*';
             this.helpProvider1.SetShowHelp(this.proxyPasswordTextBox, true);
             this.proxyPasswordTextBox.Size = new System.Drawing.Size( 192, 21 );
             this.proxyPasswordTextBox.TabIndex = 13;
