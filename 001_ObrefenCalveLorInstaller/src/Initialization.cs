@@ -189,7 +189,10 @@ namespace Obrefen.CalveLor.Installer
                     (BuildInfoAttribute)Attribute.GetCustomAttribute(
                         Assembly.GetExecutingAssembly(), typeof(BuildInfoAttribute));
 
-                this.data.Version = bia.Identifier;
+                if (!GlobalData.Instance.BootstrapRetrofitMode)
+                {
+                    this.data.Version = bia.Identifier;
+                }
 
                 // Check if version is compatible
                 int packageVersion = 0;
