@@ -826,7 +826,7 @@ namespace Obrefen.CalveLor.Installer
                 "BootstrapDir",
                 string.Empty) as string;
 
-            if (bootstrapDir != null)
+            if (!string.IsNullOrEmpty(bootstrapDir))
             {
                 try
                 {
