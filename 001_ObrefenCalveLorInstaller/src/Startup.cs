@@ -107,11 +107,11 @@ namespace Obrefen.CalveLor.Installer
 
             try
             {
-                foreach (var arg in args)
+                for (var i = 1; i < args.Length; i++)
                 {
-                    // The first element is the executable's own path, so it is checked like any
-                    // switch. Any element that matches no branch below, that path included, ends
-                    // the startup with an error.
+                    var arg = args[i];
+                    // The first element is the executable's own path, so it is skipped. Any
+                    // element that matches no branch below ends the startup with an error.
                     log.WriteLine("Reading command line parameter: " + arg);
 
                     // Matching is by substring, not by whole argument. "/UNINSTALL" contains
