@@ -93,6 +93,7 @@ namespace Obrefen.CalveLor.Installer
             // Next stays disabled until an option is chosen, so only Back is available.
             EnableAllWizardButtons(false);
             EnableWizardButton(WizardButtons.Back, true);
+            EnableWizardButton(WizardButtons.Next, radioButtonRemoteManagementServer.Checked);
             SetTopmostWindow(true);
             Console.Beep();
             Console.Beep();
