@@ -1047,7 +1047,10 @@ namespace Obrefen.CalveLor.DBInstaller
             foreach (DirectoryInfo info in dirList)
             {
                 string new_destination = System.IO.Path.Combine(destination.FullName, info.Name);
-                result = this.CopyTree(info, new DirectoryInfo(new_destination), searchPattern);
+                if (!this.CopyTree(info, new DirectoryInfo(new_destination), searchPattern))
+                {
+                    result = false;
+                }
             }
 
             return result;
@@ -2718,9 +2721,8 @@ namespace Obrefen.CalveLor.DBInstaller
                 outRespFile = System.IO.Path.Combine(dirinfo.FullName, originalRespFileInfo.Name);
                 if (originalRespFileInfo.Exists)
                 {
-                    // File.Copy does not overwrite, so an existing file of that name in C:\temp
-                    // makes this throw IOException.
-                    System.IO.File.Copy(originalRespFile, outRespFile);
+                    // An existing file of that name in C:\temp is overwritten.
+                    System.IO.File.Copy(originalRespFile, outRespFile, true);
                     LOG.WriteLine("CopyRespFileToTempDirectory(): Copying response file from {0} to {1}.", originalRespFile, outRespFile);
                 }
             }
@@ -2782,6 +2784,7 @@ namespace Obrefen.CalveLor.DBInstaller
                 if (timeoutInMinutes < 1)
                 {
                     proc.WaitForExit();
+                    returnCode = proc.ExitCode;
                 }
                 else
                 {
@@ -2793,9 +2796,9 @@ namespace Obrefen.CalveLor.DBInstaller
                         TimeSpan elapsedTime = DateTime.Now - proc.StartTime;
                         Console.Write("\rElapsed Time: {0:0#}:{1:0#}:{2:0#}", elapsedTime.Hours, elapsedTime.Minutes, elapsedTime.Seconds);
                         System.Threading.Thread.Sleep(500);
-                        // Elapsed.Minutes is the minutes part of the interval. With a timeout of
+                        // Whole elapsed minutes of the interval are compared. With a timeout of
                         // 10 this throws once 11 minutes have passed.
-                        if (sw.Elapsed.Minutes > timeoutInMinutes)
+                        if ((int)sw.Elapsed.TotalMinutes > timeoutInMinutes)
                         {
                             returnCode = -1;
                             // The process keeps running after this throws; finally only closes the
