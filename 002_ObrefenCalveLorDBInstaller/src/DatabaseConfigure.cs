@@ -1075,6 +1075,7 @@ namespace Obrefen.CalveLor.DBInstaller
                   localPath = "";
                   if( DATA.DatabaseConfigurationMode == DBInstallerData.DatabaseConfigMode.NewInstall ||
                       DATA.DatabaseConfigurationMode == DBInstallerData.DatabaseConfigMode.RunScript ||
+                      DATA.DatabaseConfigurationMode == DBInstallerData.DatabaseConfigMode.CreateScript ||
                       DATA.DatabaseConfigurationMode == DBInstallerData.DatabaseConfigMode.Upgrade ) {
                         localPath = Path.Combine( CalveLorSQLDirectory, "wfinstall.sql" );
 
