@@ -162,8 +162,8 @@ namespace Obrefen.CalveLor.Installer.Support
           this.logFileFullName = Path.Combine(directoryPath, this.logFileName);
         }
 
-        // Create the log file.
-        using (StreamWriter logFileWriter = new StreamWriter(this.logFileFullName))
+        // Create the log file, or append to it when the name is still in use.
+        using (StreamWriter logFileWriter = new StreamWriter(this.logFileFullName, true))
         {
           logFileWriter.WriteLine(InstallerLog.SeparatorLineSymbol);
           logFileWriter.WriteLine(" \tBegin log: " + this.logFileName);
