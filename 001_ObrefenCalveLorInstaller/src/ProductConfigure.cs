@@ -442,7 +442,7 @@ namespace Obrefen.CalveLor.Installer
 
                 // The .mdf and .ldf are removed so that the create script below starts without
                 // leftover data files.
-                if (sqlServerDir != null)
+                if (!string.IsNullOrEmpty(sqlServerDir))
                 {
                     // the CCM database will be installed in the same directory as the
                     // SQL master files...append with Data and Create Path
@@ -466,7 +466,7 @@ namespace Obrefen.CalveLor.Installer
                 }
 
                 // to ensure that the file does not exist, delete it
-                if (sqlServerDir != null)
+                if (!string.IsNullOrEmpty(sqlServerDir))
                 {
                     string dataPath = Path.Combine(sqlServerDir, @"Data\CCM_log.LDF");
                     this.log.WriteLine("LogFile: " + dataPath);
