@@ -36,7 +36,7 @@ namespace Obrefen.CalveLor.DBInstaller
 
         #region Constructor
         /// <summary>
-        /// Creates the log file and writes its header. An empty prefix takes the current time.
+        /// Creates the log file, or appends to one of the same name, and writes its header. An empty prefix takes the current time.
         /// </summary>
         public DBInstallerLog(string featureName, string logNamePrefix)
         {
@@ -51,7 +51,7 @@ namespace Obrefen.CalveLor.DBInstaller
             this.logFileName = string.Format(CultureInfo.InvariantCulture, "{0}.{1}.log", this.namePrefix, featureName);
             this.logFileFullName = Path.Combine(LogsDirectory, this.logFileName);
 
-            using (StreamWriter logFileWriter = new StreamWriter(this.logFileFullName))
+            using (StreamWriter logFileWriter = new StreamWriter(this.logFileFullName, true))
             {
                 logFileWriter.WriteLine(SeparatorLineSymbol);
                 logFileWriter.WriteLine(" \tBegin log: " + this.logFileName);
