@@ -47,17 +47,26 @@ namespace Obrefen.CalveLor.Tests
 
                 var sheet = new ControllerSheet();
                 sheet.Show();
-                DateTime end = DateTime.Now.AddSeconds(60);
-                while ((sheet.ActivePage == null || sheet.ActivePage.Name == from) && DateTime.Now < end)
-                {
-                    Application.DoEvents();
-                    Thread.Sleep(20);
-                }
+                RunWhile(sheet, from);
                 return sheet;
             }
             finally
             {
                 mono_runtime_set_main_args(saved.Length, saved);
+            }
+        }
+
+        /// <summary>
+        /// Lets the wizard run while the page named <paramref name="from"/> is active, for 60
+        /// seconds at most.
+        /// </summary>
+        private static void RunWhile(ControllerSheet sheet, string from)
+        {
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while ((sheet.ActivePage == null || sheet.ActivePage.Name == from) && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
             }
         }
 
@@ -68,6 +77,8 @@ namespace Obrefen.CalveLor.Tests
             {
                 Assert.Equal(0, StatusCode.Instance.Code);
                 Assert.IsType<Initialization>(sheet.ActivePage);
+                // Its worker ends first, so that no later test finds the status records it adds.
+                RunWhile(sheet, "Initialization");
             }
         }
     }
