@@ -61,7 +61,8 @@ namespace Obrefen.CalveLor.Tests
             Assert.Contains("SQLNET.AUTHENTICATION_SERVICES= (NONE)", File.ReadAllText(Path.Combine(oracleBase, "OraHome", "NETWORK", "ADMIN", "sqlnet.ora")));
             if (script == null)
             {
-                Assert.True(File.Exists(Path.Combine(dir, "Orant", "InstNewCreateDatabase.sql")));
+                // The written script installs the application schema when RunScript runs it.
+                Assert.Contains("wfinstall.sql", File.ReadAllText(Path.Combine(dir, "Orant", "InstNewCreateDatabase.sql")));
                 Assert.DoesNotContain("Script returned", log);
             }
             else

@@ -297,6 +297,17 @@ namespace Obrefen.CalveLor.Tests
         }
 
         [Fact]
+        public void EnterGoesOnAsNextDoes()
+        {
+            Start("EXPRESS");
+            RunTo("Welcome", 90);
+            // What the form does when Enter is pressed on a page.
+            sheet.AcceptButton.PerformClick();
+            Pump(1);
+            Assert.IsType<Eula>(sheet.ActivePage);
+        }
+
+        [Fact]
         public void NoTemplateTickedLeavesNextDisabled()
         {
             Start("EXPRESS");

@@ -37,6 +37,9 @@ namespace Obrefen.CalveLor.Tests
             log.WriteLineSecure("s3cret", "password is {0}", "s3cret");
             // A second log of the same name takes a newer prefix rather than overwriting the first.
             var again = new InstallerLog(feature, "2026.01.02.03.04");
+            again.WriteLine("kept");
+            // A third within the same minute takes that newer name too, and adds to its log.
+            var third = new InstallerLog(feature, "2026.01.02.03.04");
 
             Assert.Equal("2026.01.02.03.04.Install." + feature + ".log", Path.GetFileName(log.LogFilePath));
             Assert.NotEqual(log.LogFilePath, again.LogFilePath);
@@ -44,8 +47,10 @@ namespace Obrefen.CalveLor.Tests
             string text = File.ReadAllText(log.LogFilePath);
             Assert.Contains("password is *****", text);
             Assert.DoesNotContain("s3cret", text);
+            Assert.Contains("kept", File.ReadAllText(again.LogFilePath));
             File.Delete(log.LogFilePath);
             File.Delete(again.LogFilePath);
+            File.Delete(third.LogFilePath);
         }
 
         [Fact]
