@@ -322,10 +322,10 @@ namespace Obrefen.CalveLor.DBInstaller
                     }
 
                     // Wait and check that the process goes away.
-                    int iLoop;
-                    // Each pass waits 3 s and iLoop counts those seconds. WaitForExit runs up to
+                    int waitedSeconds;
+                    // Each pass waits 3 s and waitedSeconds counts those seconds. WaitForExit runs up to
                     // 61 times, about 183 s, before the second Kill.
-                    for (iLoop = 0; !proc.WaitForExit(3000) && iLoop < 180; iLoop += 3) ;
+                    for (waitedSeconds = 0; !proc.WaitForExit(3000) && waitedSeconds < 180; waitedSeconds += 3) ;
 
                     if (!proc.HasExited)
                     {
@@ -1430,32 +1430,32 @@ namespace Obrefen.CalveLor.DBInstaller
         public int OracleExists()
         {
             LOG.TraceEnter(MethodBase.GetCurrentMethod());
-            int oraInstallec = 0;
-            int check = 0;
-            int exist = 0;
+            int oracleState = 0;
+            int expectedChecks = 0;
+            int passedChecks = 0;
             string oraHome = null;
 
-            string test1 = FindTestdb();
+            string testdbValue = FindTestdb();
             // For an xe testdb only Oracle10gExpressExists runs, and its code is returned
             // unchanged because the block below is skipped.
-            if (string.IsNullOrEmpty(test1) || !test1.ToLower(CultureInfo.InvariantCulture).Equals("orahome"))
+            if (string.IsNullOrEmpty(testdbValue) || !testdbValue.ToLower(CultureInfo.InvariantCulture).Equals("orahome"))
             {
-                oraInstallec = Oracle10gExpressExists();
-                if (string.IsNullOrEmpty(test1))
+                oracleState = Oracle10gExpressExists();
+                if (string.IsNullOrEmpty(testdbValue))
                 {
-                    // With no testdb, the XE result code (0, 1 or 2) seeds exist, and check later
-                    // reaches 4. The all-present case therefore needs exist to reach 4, for
+                    // With no testdb, the XE result code (0, 1 or 2) seeds passedChecks, and expectedChecks later
+                    // reaches 4. The all-present case therefore needs passedChecks to reach 4, for
                     // example XE code 1 plus all three OraHome checks.
-                    exist = oraInstallec;
-                    check++;
+                    passedChecks = oracleState;
+                    expectedChecks++;
                 }
             }
 
             // Lower-cases with InstalledUICulture here instead of the invariant culture above.
             // Both give "xe" for the letters X and E.
-            if (string.IsNullOrEmpty(test1) || !test1.ToLower(System.Globalization.CultureInfo.InstalledUICulture).Equals("xe"))
+            if (string.IsNullOrEmpty(testdbValue) || !testdbValue.ToLower(System.Globalization.CultureInfo.InstalledUICulture).Equals("xe"))
             {
-                check += 3;
+                expectedChecks += 3;
                 try
                 {
                     LOG.WriteLine(@"Checking Registry entry: HKLM\SOFTWARE\ORACLE\KEY_OraHome\ORACLE_HOME");
@@ -1467,7 +1467,7 @@ namespace Obrefen.CalveLor.DBInstaller
                         if (Directory.Exists(oraHome))
                         {
                             LOG.WriteLine("Directory Exists: {0}", oraHome);
-                            exist++;
+                            passedChecks++;
                         }
                         else
                         {
@@ -1493,7 +1493,7 @@ namespace Obrefen.CalveLor.DBInstaller
                         if (System.IO.File.Exists(searchpath))
                         {
                             LOG.WriteLine("File Exists: {0}", searchpath);
-                            exist++;
+                            passedChecks++;
 
                         }
                         else
@@ -1510,19 +1510,19 @@ namespace Obrefen.CalveLor.DBInstaller
                 // Oracle hangs around after an uninstall
                 try
                 {
-                    // A leftover Program Files\Oracle folder alone makes exist non-zero, so the
+                    // A leftover Program Files\Oracle folder alone makes passedChecks non-zero, so the
                     // result becomes 2 rather than 0.
-                    string PForacleBase = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) + @"\Oracle";
+                    string programFilesOracleDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) + @"\Oracle";
 
-                    if (Directory.Exists(PForacleBase))
+                    if (Directory.Exists(programFilesOracleDir))
                     {
-                        LOG.WriteLine("Directory exists: {0}", PForacleBase);
-                        exist++;
+                        LOG.WriteLine("Directory exists: {0}", programFilesOracleDir);
+                        passedChecks++;
 
                     }
                     else
                     {
-                        LOG.WriteLine("Directory does not exist: {0}", PForacleBase);
+                        LOG.WriteLine("Directory does not exist: {0}", programFilesOracleDir);
                     }
                 }
                 catch (Exception ex)
@@ -1530,17 +1530,17 @@ namespace Obrefen.CalveLor.DBInstaller
                     LOG.WriteLine("Exception doing some Oracle logging stuff: {0}", ex.ToString());
                 }
 
-                // check - exist is zero only when every expected check hit. Any hit short of that
+                // expectedChecks - passedChecks is zero only when every expected check hit. Any hit short of that
                 // counts as partial.
-                if (check - exist == 0)
+                if (expectedChecks - passedChecks == 0)
                 {
                     LOG.WriteLine("Oracle Exists.");
-                    oraInstallec = 1;
+                    oracleState = 1;
                 }
-                else if (exist != 0)
+                else if (passedChecks != 0)
                 {
                     LOG.WriteLine("Oracle is partially installed and in an indeterminate state.");
-                    oraInstallec = 2;
+                    oracleState = 2;
                 }
                 else
                 {
@@ -1589,7 +1589,7 @@ namespace Obrefen.CalveLor.DBInstaller
                     if (counter > 0)
                     {
                         LOG.WriteLine("Oracle is partially installed and in an indeterminate state.");
-                        oraInstallec = 2;
+                        oracleState = 2;
                     }
                     else
                     {
@@ -1635,7 +1635,7 @@ namespace Obrefen.CalveLor.DBInstaller
             }
 
             LOG.TraceExit(MethodBase.GetCurrentMethod());
-            return oraInstallec;
+            return oracleState;
         }
 
         /// <summary>
@@ -1711,13 +1711,13 @@ namespace Obrefen.CalveLor.DBInstaller
                     {
                         // if no testdb available, check what name is the prev install set, use it
                         string prevnameSetByInstaller = string.Empty;
-                        RegistryKey key2 = null;
+                        RegistryKey installDbKey = null;
                         try
                         {
-                            key2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Obrefen\Documents On Demand\CurrentVersion\Installation\InstallDB");
-                            if (key2 != null)
+                            installDbKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Obrefen\Documents On Demand\CurrentVersion\Installation\InstallDB");
+                            if (installDbKey != null)
                             {
-                                prevnameSetByInstaller = key2.GetValue("item1") as string;
+                                prevnameSetByInstaller = installDbKey.GetValue("item1") as string;
                                 // An empty value, or "DocDBs" in any case, is treated as OraHome.
                                 if (string.IsNullOrEmpty(prevnameSetByInstaller) || prevnameSetByInstaller.ToLower(CultureInfo.InvariantCulture).Equals("docdbs"))
                                 {
@@ -1733,9 +1733,9 @@ namespace Obrefen.CalveLor.DBInstaller
                         }
                         finally
                         {
-                            if (key2 != null)
+                            if (installDbKey != null)
                             {
-                                key2.Close();
+                                installDbKey.Close();
                             }
                         }
                         // Taken only when testdb is xe, no KEY_XE subkey is registered, and the
@@ -1755,12 +1755,12 @@ namespace Obrefen.CalveLor.DBInstaller
                                 // Uses the first three characters of the home path as the install
                                 // drive, so "C:\oraclexe\app" gives "C:\". A backslash is added
                                 // only when those three characters end in a colon.
-                                string driver = oraHome.Substring(0, 3);
-                                if (driver.LastIndexOf(':') == driver.Length - 1)
+                                string installDrive = oraHome.Substring(0, 3);
+                                if (installDrive.LastIndexOf(':') == installDrive.Length - 1)
                                 {
-                                    driver += @"\";
+                                    installDrive += @"\";
                                 }
-                                DBInstallerData.Instance.OracleInstallDrv = driver;
+                                DBInstallerData.Instance.OracleInstallDrv = installDrive;
                             }
                             DATA.OracleHomeName = "XE";
                         }
@@ -1894,7 +1894,7 @@ namespace Obrefen.CalveLor.DBInstaller
         public int Oracle11gExists()
         {
             LOG.TraceEnterEx(MethodBase.GetCurrentMethod());
-            int iOracleInstallec = 0;
+            int oracleState = 0;
             int iMaxChecks = 4;
             int iExistingChecks = 0;
             string oraHome = null;
@@ -1957,17 +1957,17 @@ namespace Obrefen.CalveLor.DBInstaller
             // see if oracle 11g is there
             try
             {
-                string oracleHome = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) + @"\Oracle";
+                string programFilesOracleDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) + @"\Oracle";
 
-                if (Directory.Exists(oracleHome))
+                if (Directory.Exists(programFilesOracleDir))
                 {
-                    LOG.WriteLine("Directory exists: {0}", oracleHome);
+                    LOG.WriteLine("Directory exists: {0}", programFilesOracleDir);
                     iExistingChecks++;
 
                 }
                 else
                 {
-                    LOG.WriteLine("Directory does not exist: {0}", oracleHome);
+                    LOG.WriteLine("Directory does not exist: {0}", programFilesOracleDir);
                 }
             }
             catch (Exception ex)
@@ -1979,12 +1979,12 @@ namespace Obrefen.CalveLor.DBInstaller
             if (iMaxChecks - iExistingChecks == 0)
             {
                 LOG.WriteLine("Oracle Exists.");
-                iOracleInstallec = 1;
+                oracleState = 1;
             }
             else if (iExistingChecks != 0)
             {
                 LOG.WriteLine("Oracle is partially installed and in an indeterminate state.");
-                iOracleInstallec = 2;
+                oracleState = 2;
             }
             else
             {
@@ -2022,7 +2022,7 @@ namespace Obrefen.CalveLor.DBInstaller
                 if (counter > 0)
                 {
                     LOG.WriteLine("Oracle is partially installed and in an indeterminate state.");
-                    iOracleInstallec = 2;
+                    oracleState = 2;
                 }
                 else
                 {
@@ -2067,7 +2067,7 @@ namespace Obrefen.CalveLor.DBInstaller
             }
 
             LOG.TraceExitEx(MethodBase.GetCurrentMethod());
-            return iOracleInstallec;
+            return oracleState;
         }
 
         public bool HKLMOracleExistsInRegistry()
@@ -2104,7 +2104,7 @@ namespace Obrefen.CalveLor.DBInstaller
             // Check application file system for signs of existing oracle installations or remnants of old installs.
             // return: 0 no oracle, 1 oracle exists, 2 partial installation or I dunno the status
 
-            int iOracleInstallec = 0;
+            int oracleState = 0;
             // Four checks, all for the home in DATA.OracleHomeName: the ORACLE_BASE folder, the
             // ORACLE_HOME folder, its bin\oci.dll and Program Files\Oracle. A result of 1 needs
             // all four.
@@ -2194,17 +2194,17 @@ namespace Obrefen.CalveLor.DBInstaller
             // Oracle hangs around after an uninstall
             try
             {
-                string oracleHome = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) + @"\Oracle";
+                string programFilesOracleDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) + @"\Oracle";
 
-                if (Directory.Exists(oracleHome))
+                if (Directory.Exists(programFilesOracleDir))
                 {
-                    LOG.WriteLine("Directory exists: {0}", oracleHome);
+                    LOG.WriteLine("Directory exists: {0}", programFilesOracleDir);
                     iExistingChecks++;
 
                 }
                 else
                 {
-                    LOG.WriteLine("Directory does not exist: {0}", oracleHome);
+                    LOG.WriteLine("Directory does not exist: {0}", programFilesOracleDir);
                 }
             }
             catch (Exception ex)
@@ -2216,12 +2216,12 @@ namespace Obrefen.CalveLor.DBInstaller
             if (iMaxChecks - iExistingChecks == 0)
             {
                 LOG.WriteLine("Oracle Exists.");
-                iOracleInstallec = 1;
+                oracleState = 1;
             }
             else if (iExistingChecks != 0)
             {
                 LOG.WriteLine("Oracle is partially installed and is in an indeterminate state.");
-                iOracleInstallec = 2;
+                oracleState = 2;
             }
             else
             {
@@ -2283,7 +2283,7 @@ namespace Obrefen.CalveLor.DBInstaller
                 if (counter > 0)
                 {
                     LOG.WriteLine("Oracle is partially installed and in an indeterminate state.");
-                    iOracleInstallec = 2;
+                    oracleState = 2;
                 }
                 else
                 {
@@ -2291,13 +2291,13 @@ namespace Obrefen.CalveLor.DBInstaller
                 }
             }
             LOG.TraceExit(MethodBase.GetCurrentMethod());
-            return iOracleInstallec;
+            return oracleState;
         }
 
         public int Oracle10gExpressExists()
         {
             LOG.TraceEnterEx(MethodBase.GetCurrentMethod());
-            int iOracleInstallec = 0;
+            int oracleState = 0;
             // The service scan adds one per service named OracleServiceXE or starting with
             // OracleXE. Reaching six therefore needs several such services on top of the home
             // folder, oci.dll and the InstallShield folder.
@@ -2306,22 +2306,22 @@ namespace Obrefen.CalveLor.DBInstaller
             RegistryKey key = null;
 
             // check the RDBMS directory
-            string srvHome = null;
+            string xeHome = null;
             try
             {
                 LOG.WriteLine(@"Checking registry entry: HKLM\SOFTWARE\ORACLE\KEY_XE\ORACLE_HOME");
-                srvHome = RegistryGetValue(DBInstallerUtils.HKey.LocalMachine, @"SOFTWARE\ORACLE\KEY_XE",
+                xeHome = RegistryGetValue(DBInstallerUtils.HKey.LocalMachine, @"SOFTWARE\ORACLE\KEY_XE",
                     "ORACLE_HOME") as string;
-                if (!string.IsNullOrEmpty(srvHome))
+                if (!string.IsNullOrEmpty(xeHome))
                 {
-                    if (Directory.Exists(srvHome))
+                    if (Directory.Exists(xeHome))
                     {
-                        LOG.WriteLine("Directory exists: {0}", srvHome);
+                        LOG.WriteLine("Directory exists: {0}", xeHome);
                         iExistingChecks++;
                     }
                     else
                     {
-                        LOG.WriteLine("Directory Does Not Exist: {0}", srvHome);
+                        LOG.WriteLine("Directory Does Not Exist: {0}", xeHome);
                     }
                 }
                 else
@@ -2366,9 +2366,9 @@ namespace Obrefen.CalveLor.DBInstaller
             // check the bin directory for oci.dll
             try
             {
-                if (!string.IsNullOrEmpty(srvHome))
+                if (!string.IsNullOrEmpty(xeHome))
                 {
-                    string searchpath = srvHome + @"\bin\oci.dll";
+                    string searchpath = xeHome + @"\bin\oci.dll";
                     LOG.WriteLine("Checking for file: {0}", searchpath);
                     if (System.IO.File.Exists(searchpath))
                     {
@@ -2395,16 +2395,16 @@ namespace Obrefen.CalveLor.DBInstaller
             {
                 // The presence of this fixed InstallShield Installation Information folder counts
                 // as one check.
-                string userSysInfoDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) + @"\InstallShield Installation Information\{F0BC0F9E-C4A8-485C-93ED-424DB9EA3F75}";
+                string installShieldInfoDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) + @"\InstallShield Installation Information\{F0BC0F9E-C4A8-485C-93ED-424DB9EA3F75}";
 
-                if (Directory.Exists(userSysInfoDir))
+                if (Directory.Exists(installShieldInfoDir))
                 {
-                    LOG.WriteLine("Directory exists: {0}", userSysInfoDir);
+                    LOG.WriteLine("Directory exists: {0}", installShieldInfoDir);
                     iExistingChecks++;
                 }
                 else
                 {
-                    LOG.WriteLine("Directory does not exist: {0}", userSysInfoDir);
+                    LOG.WriteLine("Directory does not exist: {0}", installShieldInfoDir);
                 }
             }
             catch (Exception ex)
@@ -2416,12 +2416,12 @@ namespace Obrefen.CalveLor.DBInstaller
             if (iMaxChecks - iExistingChecks == 0)
             {
                 LOG.WriteLine("Oracle10gXE Exists.");
-                iOracleInstallec = 1;
+                oracleState = 1;
             }
             else if (iExistingChecks > 1)
             {
                 LOG.WriteLine("Oracle10gXE is partially installed and in an indeterminate state.");
-                iOracleInstallec = 2;
+                oracleState = 2;
             }
             else
             {
@@ -2460,7 +2460,7 @@ namespace Obrefen.CalveLor.DBInstaller
                 if (counter > 0)
                 {
                     LOG.WriteLine("Oracle is partially installed and in an indeterminate state.");
-                    iOracleInstallec = 2;
+                    oracleState = 2;
                 }
                 else
                 {
@@ -2468,7 +2468,7 @@ namespace Obrefen.CalveLor.DBInstaller
                 }
             }
             LOG.TraceExitEx(MethodBase.GetCurrentMethod());
-            return iOracleInstallec;
+            return oracleState;
         }
 
         public int Oracle10gExpressExistsInFileSystem()
@@ -2476,7 +2476,7 @@ namespace Obrefen.CalveLor.DBInstaller
             // Check application file system for signs of existing oracle installations or remnants of old installs.
             // return: 0 no oracle, 1 oracle exists, 2 partial installation or I dunno the status
 
-            int iOracleInstallec = 0;
+            int oracleState = 0;
             // Same four checks as OracleExistsInFileSystem, keyed on DATA.OracleHomeName rather
             // than KEY_XE.
             int iMaxChecks = 4;
@@ -2569,17 +2569,17 @@ namespace Obrefen.CalveLor.DBInstaller
             // Oracle hangs around after an uninstall
             try
             {
-                string oracleHome = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) + @"\Oracle";
+                string programFilesOracleDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) + @"\Oracle";
 
-                if (Directory.Exists(oracleHome))
+                if (Directory.Exists(programFilesOracleDir))
                 {
-                    LOG.WriteLine("Directory exists: {0}", oracleHome);
+                    LOG.WriteLine("Directory exists: {0}", programFilesOracleDir);
                     iExistingChecks++;
 
                 }
                 else
                 {
-                    LOG.WriteLine("Directory does not exist: {0}", oracleHome);
+                    LOG.WriteLine("Directory does not exist: {0}", programFilesOracleDir);
                 }
             }
             catch (Exception ex)
@@ -2591,12 +2591,12 @@ namespace Obrefen.CalveLor.DBInstaller
             if (iMaxChecks - iExistingChecks == 0)
             {
                 LOG.WriteLine("Oracle Exists.");
-                iOracleInstallec = 1;
+                oracleState = 1;
             }
             else if (iExistingChecks != 0)
             {
                 LOG.WriteLine("Oracle is partially installed and is in an indeterminate state.");
-                iOracleInstallec = 2;
+                oracleState = 2;
             }
             else
             {
@@ -2656,7 +2656,7 @@ namespace Obrefen.CalveLor.DBInstaller
                 if (counter > 0)
                 {
                     LOG.WriteLine("Oracle is partially installed and in an indeterminate state.");
-                    iOracleInstallec = 2;
+                    oracleState = 2;
                 }
                 else
                 {
@@ -2664,7 +2664,7 @@ namespace Obrefen.CalveLor.DBInstaller
                 }
             }
             LOG.TraceExit(MethodBase.GetCurrentMethod());
-            return iOracleInstallec;
+            return oracleState;
         }
 
         public void StartProcessManagerServerServices()

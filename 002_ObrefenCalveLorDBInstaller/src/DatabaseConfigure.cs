@@ -161,11 +161,11 @@ namespace Obrefen.CalveLor.DBInstaller
 
             string oracleBase;
             OracleInstallDirectory = UTIL.LocateOraHomeDirectory();
-            int  ok                = UTIL.FindOracleBase( out oracleBase );
+            int  findBaseStatus    = UTIL.FindOracleBase( out oracleBase );
             // A zero result means ORACLE_BASE was found. Otherwise the base is built from the
             // install drive and DatabaseInstallDir. Example: base "D:\ora", OracleOraData
             // "oradata", GlobalDBName "db" give "D:\ora\oradata\db".
-            if( ok == 0 ) {
+            if( findBaseStatus == 0 ) {
                   //Place Oracle subdirectory where Oracle expects, below ORACLE_BASE
                   string tmpPath   = Path.Combine( oracleBase, DATA.OracleOraData );
                   DB_CREATE_FILE_DEST = Path.Combine( tmpPath, DATA.GlobalDBName );
@@ -335,7 +335,7 @@ namespace Obrefen.CalveLor.DBInstaller
                   // connects directly as the doc user and gets the patch log path as its single
                   // argument.
                   if( DATA.PreviousVersion.IndexOf( "8.0n" ) >= 0 ) {
-                        string doUpgradeScript = CalveLorSQLDirectory + @"\wfpatch.sql";
+                        string patchScript = CalveLorSQLDirectory + @"\wfpatch.sql";
 
                         Process process = null;
                         try {
@@ -343,7 +343,7 @@ namespace Obrefen.CalveLor.DBInstaller
                               process.StartInfo.FileName = OracleInstallDirectory + @"\bin\SqlPlus.exe";
                               process.StartInfo.Arguments = DocUserAccountName + "/" + DocUserAccountPassword;
                               process.StartInfo.Arguments
-                                    += " @\"" + UTIL.GetSpaceFreeSqlScriptPath( doUpgradeScript ) + "\"";
+                                    += " @\"" + UTIL.GetSpaceFreeSqlScriptPath( patchScript ) + "\"";
                               process.StartInfo.Arguments
                                     += " \"" + patchLog.LogFileShortPath + "\"";
                               process.StartInfo.CreateNoWindow = true;
@@ -412,7 +412,7 @@ namespace Obrefen.CalveLor.DBInstaller
 		public bool CheckOracleLnsrPort( string OracleNetworkAdminDir, string cfgfile )
 		{
 			LOG.TraceEnter( MethodInfo.GetCurrentMethod() );
-			bool rslt = false;
+			bool portChanged = false;
 			try
 			{
 				string cfgpath = Path.Combine( OracleNetworkAdminDir, cfgfile );
@@ -427,41 +427,41 @@ namespace Obrefen.CalveLor.DBInstaller
 				//
 				// Rebuild config file.
 				//
-				StringBuilder bldrcfg = new StringBuilder();
-				int lidx;
+				StringBuilder newConfigText = new StringBuilder();
+				int portIndex;
 				foreach( string line in cfglines )
 				{
 					// Only lines whose first character is "#" are treated as comments. An indented
 					// comment is still scanned for a port setting.
 					if( line.StartsWith( "#" ) ) {
-						bldrcfg.Append( line + "\r\n" );
+						newConfigText.Append( line + "\r\n" );
 						continue;
 					}
 					// The match needs the exact text "PORT = " with single spaces, so "PORT=NULL"
 					// or "PORT  = NULL" is copied through unchanged. Example: "(ADDRESS =
 					// (PROTOCOL = TCP)(HOST = h)(PORT = NULL))" reads "NULL", has everything up to
 					// the next ")" removed and "1521" inserted, giving "(PORT = 1521))".
-					if( (lidx = line.IndexOf( OraclelsnrPortStr )) >= 0 ) {
-						string lspycfg = line.Substring( lidx + OraclelsnrPortStr.Length, 4 );
-						LOG.WriteLine( "Found port set to {0}", lspycfg );
-						if( lspycfg.ToLower(CultureInfo.InvariantCulture).Equals("null")) {
-							int posLspyLstIdxOK = line.IndexOf( OraclelsnrPortStr ) + OraclelsnrPortStr.Length;
-							string tmpStr = line.Remove( posLspyLstIdxOK, line.IndexOf( ")", posLspyLstIdxOK ) - posLspyLstIdxOK );
-							tmpStr = tmpStr.Insert( posLspyLstIdxOK, OracleDfltLsnrPortNum );
+					if( (portIndex = line.IndexOf( OraclelsnrPortStr )) >= 0 ) {
+						string portValue = line.Substring( portIndex + OraclelsnrPortStr.Length, 4 );
+						LOG.WriteLine( "Found port set to {0}", portValue );
+						if( portValue.ToLower(CultureInfo.InvariantCulture).Equals("null")) {
+							int portValueStart = line.IndexOf( OraclelsnrPortStr ) + OraclelsnrPortStr.Length;
+							string fixedLine = line.Remove( portValueStart, line.IndexOf( ")", portValueStart ) - portValueStart );
+							fixedLine = fixedLine.Insert( portValueStart, OracleDfltLsnrPortNum );
 							// Lines are rejoined with "\r\n" whatever line endings the original
 							// file used.
-							bldrcfg.Append( tmpStr + "\r\n" );
-							rslt = true;
+							newConfigText.Append( fixedLine + "\r\n" );
+							portChanged = true;
 							continue;
 						}
 					}
-					bldrcfg.Append( line + "\r\n" );
+					newConfigText.Append( line + "\r\n" );
 				}
 
 				//
 				// Update the TNS listener port
 				//
-				if( rslt ) {
+				if( portChanged ) {
 					//
 					// Back up the config file and write the new one.
 					//
@@ -471,10 +471,10 @@ namespace Obrefen.CalveLor.DBInstaller
 						// "_MMddyyyyHHmmtt" and ".bak". File.Copy does not overwrite, so a second
 						// run in the same minute throws here. The original is then left unchanged,
 						// but the method still returns true.
-						string tmpStr = Path.Combine( Path.GetDirectoryName( cfgpath ),
+						string backupPath = Path.Combine( Path.GetDirectoryName( cfgpath ),
                                                               Path.GetFileNameWithoutExtension( cfgpath ) + DateTime.Now.ToString("_MMddyyyyHHmmtt") + ".bak" );
-						File.Copy( cfgpath, tmpStr );
-						File.WriteAllText( cfgpath, bldrcfg.ToString() );
+						File.Copy( cfgpath, backupPath );
+						File.WriteAllText( cfgpath, newConfigText.ToString() );
 						LOG.WriteLine( "Changed port number." );
 					}
 					catch( Exception excp ) {
@@ -488,12 +488,12 @@ namespace Obrefen.CalveLor.DBInstaller
 			}
 			catch( Exception exc ) {
 				// A missing file or a line too short for the four-character read lands here. It is
-				// logged only, and whatever rslt holds at that point is returned.
+				// logged only, and whatever portChanged holds at that point is returned.
 				LOG.WriteLine( "Exception caught trying to check port {0}: {1}",
 					           exc.GetType().ToString(), exc.Message );
 			}
 			LOG.TraceExit( MethodInfo.GetCurrentMethod() );
-			return rslt;
+			return portChanged;
 		}
 
 
@@ -901,7 +901,7 @@ namespace Obrefen.CalveLor.DBInstaller
             private void AddCreateDatabaseScriptCommands( StreamWriter sqlScript )
             {
                   LOG.TraceEnter( MethodInfo.GetCurrentMethod() );
-                  string localPath;
+                  string schemaScriptPath;
 
                   // In Rerun the sysdba block is skipped entirely, and the whole script runs under
                   // the CONNECT &3/&4 below as the doc user. None of the pfile, spfile, tablespace
@@ -1072,30 +1072,30 @@ namespace Obrefen.CalveLor.DBInstaller
                   sqlScript.WriteLine( "PROMPT" );
 
                   // Pick the schema script for the configuration mode
-                  localPath = "";
+                  schemaScriptPath = "";
                   if( DATA.DatabaseConfigurationMode == DBInstallerData.DatabaseConfigMode.NewInstall ||
                       DATA.DatabaseConfigurationMode == DBInstallerData.DatabaseConfigMode.RunScript ||
                       DATA.DatabaseConfigurationMode == DBInstallerData.DatabaseConfigMode.CreateScript ||
                       DATA.DatabaseConfigurationMode == DBInstallerData.DatabaseConfigMode.Upgrade ) {
-                        localPath = Path.Combine( CalveLorSQLDirectory, "wfinstall.sql" );
+                        schemaScriptPath = Path.Combine( CalveLorSQLDirectory, "wfinstall.sql" );
 
-                        sqlScript.WriteLine( "PROMPT \"Running " + localPath + "\"" );
+                        sqlScript.WriteLine( "PROMPT \"Running " + schemaScriptPath + "\"" );
                   }
                   else if( DATA.DatabaseConfigurationMode == DBInstallerData.DatabaseConfigMode.Recreate ) {
-                        localPath = Path.Combine( CalveLorSQLDirectory, "wfrecreate.sql" );
+                        schemaScriptPath = Path.Combine( CalveLorSQLDirectory, "wfrecreate.sql" );
 
-                        sqlScript.WriteLine( "PROMPT \"Running " + localPath + "\"" );
+                        sqlScript.WriteLine( "PROMPT \"Running " + schemaScriptPath + "\"" );
                   }
                   else if( DATA.DatabaseConfigurationMode == DBInstallerData.DatabaseConfigMode.Rerun ) {
                         LOG.WriteLine("Normal recompile of schema objects...");
-                        localPath = Path.Combine( CalveLorSQLDirectory, "wfrerun.sql" );
+                        schemaScriptPath = Path.Combine( CalveLorSQLDirectory, "wfrerun.sql" );
 
-                        sqlScript.WriteLine( "PROMPT \"Running " + localPath + "\"" );
+                        sqlScript.WriteLine( "PROMPT \"Running " + schemaScriptPath + "\"" );
                   }
 
                   // The schema script is expected in the Orant folder next to the generated
                   // scripts. SQL*Plus resolves the path exactly as written here.
-                  sqlScript.WriteLine( "@\"" + UTIL.GetSpaceFreeSqlScriptPath( localPath ) + "\"" );
+                  sqlScript.WriteLine( "@\"" + UTIL.GetSpaceFreeSqlScriptPath( schemaScriptPath ) + "\"" );
                   sqlScript.WriteLine( "PROMPT" );
 
                   sqlScript.Flush();
@@ -1117,19 +1117,19 @@ namespace Obrefen.CalveLor.DBInstaller
                   sqlScript.WriteLine( "PROMPT" );
 
                   LOG.WriteLine( "Oracle install dir {0}", OracleInstallDirectory );
-                  string localPath9 = Path.Combine(OracleInstallDirectory, @"rdbms\admin\XAView");
-                  LOG.WriteLine( "resulting XAView sqlScriptPath {0}", localPath9 );
+                  string oracleAdminScriptPath = Path.Combine(OracleInstallDirectory, @"rdbms\admin\XAView");
+                  LOG.WriteLine( "resulting XAView sqlScriptPath {0}", oracleAdminScriptPath );
 
-                  sqlScript.WriteLine( "PROMPT \"Running " + localPath9 + "\"" );
+                  sqlScript.WriteLine( "PROMPT \"Running " + oracleAdminScriptPath + "\"" );
                   // No extension is given. SQL*Plus adds .sql by default when it runs XAView and
                   // CatXPend from the Oracle home.
-                  sqlScript.WriteLine( "@\"" + UTIL.GetSpaceFreeSqlScriptPath( localPath9 ) + "\"" );
+                  sqlScript.WriteLine( "@\"" + UTIL.GetSpaceFreeSqlScriptPath( oracleAdminScriptPath ) + "\"" );
                   sqlScript.WriteLine( "PROMPT" );
 
-                  localPath9 = Path.Combine( OracleInstallDirectory, @"rdbms\admin\CatXPend" );
-                  LOG.WriteLine( "resulting CatXPend sqlScriptPath {0}", localPath9 );
-                  sqlScript.WriteLine( "PROMPT \"Running " + localPath9 + "\"" );
-                  sqlScript.WriteLine( "@\"" + UTIL.GetSpaceFreeSqlScriptPath( localPath9 ) + "\"" );
+                  oracleAdminScriptPath = Path.Combine( OracleInstallDirectory, @"rdbms\admin\CatXPend" );
+                  LOG.WriteLine( "resulting CatXPend sqlScriptPath {0}", oracleAdminScriptPath );
+                  sqlScript.WriteLine( "PROMPT \"Running " + oracleAdminScriptPath + "\"" );
+                  sqlScript.WriteLine( "@\"" + UTIL.GetSpaceFreeSqlScriptPath( oracleAdminScriptPath ) + "\"" );
                   sqlScript.WriteLine( "PROMPT" );
 
                   sqlScript.Flush();
@@ -1252,8 +1252,8 @@ namespace Obrefen.CalveLor.DBInstaller
                               // Check if this key has been added, if so we don't need to
                               // delete the links, we know someone already did.
                               //
-					      int item99 = (int) regObrefenSubKey.GetValue( "item99" );
-					      if( item99 == 1 ) {
+					      int shortcutsAlreadyDeleted = (int) regObrefenSubKey.GetValue( "item99" );
+					      if( shortcutsAlreadyDeleted == 1 ) {
 						      return;
 					      }
 				      }
@@ -1420,14 +1420,14 @@ namespace Obrefen.CalveLor.DBInstaller
             // ----------------------------------------------------------
             // Reinstall any COM registry values that got clobbered.
             // -----------------------------------------------------------
-            DBInstallerLog log = new DBInstallerLog( "ComRegDC", LOG.NamePrefix );
+            DBInstallerLog comRegLog = new DBInstallerLog( "ComRegDC", LOG.NamePrefix );
             try {
                 process = new Process();
                 process.StartInfo.FileName = "CMD.EXE";
                 process.StartInfo.Arguments = "/C \"" + DATA.InstallDirectory + "\\RegisterAllComObjects.bat\"";
                 // The redirection works because the command goes through CMD.EXE. ">>" appends, so
                 // output from several runs accumulates in the same log file.
-                process.StartInfo.Arguments += " >> " + log.LogFileShortPath;
+                process.StartInfo.Arguments += " >> " + comRegLog.LogFileShortPath;
                 process.StartInfo.WorkingDirectory = DATA.InstallDirectory;
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.CreateNoWindow = true;
@@ -1444,7 +1444,7 @@ namespace Obrefen.CalveLor.DBInstaller
                 }
                 // The merge sits in finally, so the registration output reaches the main log even
                 // when the batch run fails.
-                LOG.MergeFile( "ComRegDC", log.LogFileShortPath, true );
+                LOG.MergeFile( "ComRegDC", comRegLog.LogFileShortPath, true );
             }
 
             // ----------------------------------------------------------

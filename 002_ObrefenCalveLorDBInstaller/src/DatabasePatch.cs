@@ -70,7 +70,7 @@ namespace Obrefen.CalveLor.DBInstaller
         private const int XWFDATAInitialSizeKB = 204864; //204864 (200 MB), 2097216 (2 GB)
         private const int XWFDATAMaxFileSizeKB = 2097216;
 
-        private const string XWFINDXITblspc = "XWFINDX";
+        private const string XWFINDXTblspc = "XWFINDX";
         private const int XWFINDXInitialSizeKB = 20544; //20544 (20 MB) 2097216 (2 GB)
         private const int XWFINDXMaxFileSizeKB = 2097216;
 
@@ -192,20 +192,20 @@ namespace Obrefen.CalveLor.DBInstaller
             LOG.TraceEnter(System.Reflection.MethodBase.GetCurrentMethod());
            
             // Expand XWFLOB1 tablespace           
-            int exitCode1, exitCode2;
+            int expandResult, schemaResult;
             LOG.WriteLine("Increasing  XWFLOB1 tablespace size by {0} GB.....", XWFLOBTBSpaceSizeIncreaseGB);          
-            exitCode1 = ExpandOraSegment(DatabasePatch.OraSegment.LOBSegment, XWFLOBTBSpaceSizeIncreaseGB);
-            LOG.WriteLine("Increasing  XWFLOB1 : result= {0}. {1}", exitCode1, (exitCode1 == 0 ? "Success" : "Error"));          
+            expandResult = ExpandOraSegment(DatabasePatch.OraSegment.LOBSegment, XWFLOBTBSpaceSizeIncreaseGB);
+            LOG.WriteLine("Increasing  XWFLOB1 : result= {0}. {1}", expandResult, (expandResult == 0 ? "Success" : "Error"));          
           
             // Update Schema for xeroxcalvelor_9_0
             LOG.WriteLine("Udating schema to FF9.0 .....");
-            exitCode2 = UpdateDBSchema();
-            LOG.WriteLine("Udating schema to FF9.0: result= {0}. {1}", exitCode2, (exitCode2 == 0 ? "Success" : "Error"));
+            schemaResult = UpdateDBSchema();
+            LOG.WriteLine("Udating schema to FF9.0: result= {0}. {1}", schemaResult, (schemaResult == 0 ? "Success" : "Error"));
             //Done
             LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
             // Both steps always run. The schema update runs even when the tablespace expansion
             // failed, and a failure in either gives 1620.
-            if (  (exitCode1 != 0) || (exitCode2 != 0))  return 1620;
+            if (  (expandResult != 0) || (schemaResult != 0))  return 1620;
 
             return 0;
         }
@@ -227,20 +227,20 @@ namespace Obrefen.CalveLor.DBInstaller
             string strSQLScriptDir = System.IO.Path.Combine(ffInstallDir, @"Orant");
 
             // Create a log file to log this step
-            DBInstallerLog oRALogFile = new DBInstallerLog("UpgradeCompileXWFAdm.SqlScript", LOG.NamePrefix);
+            DBInstallerLog scriptLog = new DBInstallerLog("UpgradeCompileXWFAdm.SqlScript", LOG.NamePrefix);
 
             // start the process with the correct arguments to run the script, not connect to the database
-            string oraSQLCScriptApp = string.Format(
+            string sqlPlusArguments = string.Format(
                                                    "{0}/{1} as sysdba @\"{2}\\xwfadm.sql\" \"{3}\" ",
                                                    DATA.OracleSysAccountName,
                                                    DATA.OracleAdminAccountPassword,
                                                    strSQLScriptDir,                                                  
-                                                   oRALogFile.LogFileShortPath);
+                                                   scriptLog.LogFileShortPath);
 
-            LOG.WriteLine("Spawning process to compile xwfadm.sql and logging to {0} temporarily ...", oRALogFile.LogFileShortPath);
+            LOG.WriteLine("Spawning process to compile xwfadm.sql and logging to {0} temporarily ...", scriptLog.LogFileShortPath);
 
             exitCode = UTIL.RunProcess(oraSqlAppPath,
-                                       oraSQLCScriptApp,
+                                       sqlPlusArguments,
                                        strSQLScriptDir,
                                        5,
                                        true,
@@ -248,8 +248,8 @@ namespace Obrefen.CalveLor.DBInstaller
                                      );
 
             // Update the DBInstall log with entries off the temporary log and then delete it.
-            if (File.Exists(oRALogFile.LogFileShortPath))
-                LOG.MergeFile("CompileXWFAdm", oRALogFile.LogFileShortPath, true);
+            if (File.Exists(scriptLog.LogFileShortPath))
+                LOG.MergeFile("CompileXWFAdm", scriptLog.LogFileShortPath, true);
 
             LOG.WriteLine("Script xwfadm.sql returned: " + exitCode.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
@@ -276,20 +276,20 @@ namespace Obrefen.CalveLor.DBInstaller
             string strSQLScriptDir = System.IO.Path.Combine(ffInstallDir, @"Orant");
 
             // Create a log file to log this step
-            DBInstallerLog oRALogFile = new DBInstallerLog("UpgradeDropXWFAdm.SqlScript", LOG.NamePrefix);
+            DBInstallerLog scriptLog = new DBInstallerLog("UpgradeDropXWFAdm.SqlScript", LOG.NamePrefix);
 
             // start the process with the correct arguments to run the script, not connect to the database
-            string oraSQLCScriptApp = string.Format(
+            string sqlPlusArguments = string.Format(
                                                    "{0}/{1} as sysdba @\"{2}\\xwfadm_drop.sql\" \"{3}\" ", 
                                                    DATA.OracleSysAccountName,
                                                    DATA.OracleAdminAccountPassword,
                                                    strSQLScriptDir,
-                                                   oRALogFile.LogFileShortPath);
+                                                   scriptLog.LogFileShortPath);
 
-            LOG.WriteLine("Spawning process to drop xwfadm and logging to {0} temporarily ...", oRALogFile.LogFileShortPath);
+            LOG.WriteLine("Spawning process to drop xwfadm and logging to {0} temporarily ...", scriptLog.LogFileShortPath);
 
             exitCode = UTIL.RunProcess(oraSqlAppPath,
-                                       oraSQLCScriptApp,
+                                       sqlPlusArguments,
                                        strSQLScriptDir,
                                        5,
                                        true,
@@ -297,8 +297,8 @@ namespace Obrefen.CalveLor.DBInstaller
                                      );
 
             // Update the DBInstall log with entries off the temporary log and then delete it.
-            if (File.Exists(oRALogFile.LogFileShortPath))
-                LOG.MergeFile("DropXWFAdm", oRALogFile.LogFileShortPath, true);
+            if (File.Exists(scriptLog.LogFileShortPath))
+                LOG.MergeFile("DropXWFAdm", scriptLog.LogFileShortPath, true);
 
             LOG.WriteLine("Script xwfadm_drop.sql returned: " + exitCode.ToString(System.Globalization.CultureInfo.InvariantCulture));
             LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
@@ -334,7 +334,7 @@ namespace Obrefen.CalveLor.DBInstaller
             }
             else if (segment == OraSegment.INDEXSegment)
             {
-                tblspc = XWFINDXITblspc;
+                tblspc = XWFINDXTblspc;
                 initialSizeKB = XWFINDXInitialSizeKB;
                 maxSizeKB = XWFINDXMaxFileSizeKB;
             }
@@ -349,24 +349,24 @@ namespace Obrefen.CalveLor.DBInstaller
             string strSQLScriptDir = System.IO.Path.Combine(CalveLorInstallDirectory, @"Orant");
 
             // Create a log object to log this step
-            DBInstallerLog oRALogFile = new DBInstallerLog("UpgradeExpandLOB.SqlScript", LOG.NamePrefix);
+            DBInstallerLog scriptLog = new DBInstallerLog("UpgradeExpandLOB.SqlScript", LOG.NamePrefix);
 
             // start the process with the correct arguments to run the script, not connect to the database
-            string oraSQLCScriptApp = string.Format(
+            string sqlPlusArguments = string.Format(
                                                    "{0}/{1} as sysdba @\"{2}\\expandTBSpace.sql\" \"{3}\" {4} {5} {6} {7}",
                                                    DATA.OracleSysAccountName,
                                                    DATA.OracleAdminAccountPassword,
                                                    strSQLScriptDir,
-                                                   oRALogFile.LogFileShortPath,
+                                                   scriptLog.LogFileShortPath,
                                                    tblspc,
                                                    initialSizeKB,
                                                    maxSizeKB,
                                                    increaseGB
                                                    );
 
-            LOG.WriteLine("Spawning process to run expandTBSpace.sql and logging to {0} temporarily ...",oRALogFile.LogFileShortPath);            
+            LOG.WriteLine("Spawning process to run expandTBSpace.sql and logging to {0} temporarily ...",scriptLog.LogFileShortPath);            
             exitCode = UTIL.RunProcess(oraSqlAppPath,
-                                       oraSQLCScriptApp,
+                                       sqlPlusArguments,
                                        strSQLScriptDir,
                                        10,
                                        true,
@@ -374,8 +374,8 @@ namespace Obrefen.CalveLor.DBInstaller
                                      );
 
             // Update the DBInstall log with entries off the temporary log and then delete it.
-            if (File.Exists(oRALogFile.LogFileShortPath))
-                 LOG.MergeFile("Expand" + segment, oRALogFile.LogFileShortPath, true);
+            if (File.Exists(scriptLog.LogFileShortPath))
+                 LOG.MergeFile("Expand" + segment, scriptLog.LogFileShortPath, true);
 
             LOG.WriteLine("Script expandTBSpace.sql returned: " + exitCode.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
@@ -393,20 +393,20 @@ namespace Obrefen.CalveLor.DBInstaller
             int exitCode = 1620;
             
             // Create a log file to log this step
-            DBInstallerLog oRALogFile = new DBInstallerLog("UpgradeSchema.SqlScript", LOG.NamePrefix);
+            DBInstallerLog scriptLog = new DBInstallerLog("UpgradeSchema.SqlScript", LOG.NamePrefix);
             // These values appear in plain text in the arguments, so they are masked when the
             // command line is logged. This step takes the account straight from DATA, not from
             // DocUserAccountName.
             string[] arrayToCensor = new string[] { DATA.OracleUserAccountName, DATA.OracleUserAccountPassword, DATA.OracleSysAccountName, DATA.OracleAdminAccountPassword };
             // This holds the full path of the script file, not a directory.
-            string strSQLScriptDir = CalveLorInstallDirectory + "\\Orant\\wfupgrade80To90.sql";
+            string upgradeScriptPath = CalveLorInstallDirectory + "\\Orant\\wfupgrade80To90.sql";
             // The order here defines the upgrade script's variables: &1 log path, &2 sys account,
             // &3 admin password, &4 user account, &5 user password, &6 install directory. The
             // script path, log path and install directory are quoted because they may contain
             // spaces.
-            string oraSQLCScriptApp = string.Format(" /NOLOG @\"{0}\" \"{1}\" {2} {3} {4} {5} \"{6}\"",
-                                           UTIL.GetSpaceFreeSqlScriptPath(strSQLScriptDir),
-                                           oRALogFile.LogFileShortPath,
+            string sqlPlusArguments = string.Format(" /NOLOG @\"{0}\" \"{1}\" {2} {3} {4} {5} \"{6}\"",
+                                           UTIL.GetSpaceFreeSqlScriptPath(upgradeScriptPath),
+                                           scriptLog.LogFileShortPath,
                                            DATA.OracleSysAccountName,
                                            DATA.OracleAdminAccountPassword,
                                            DATA.OracleUserAccountName,
@@ -420,14 +420,14 @@ namespace Obrefen.CalveLor.DBInstaller
                 try
                 {                    
                     proc.StartInfo.FileName = OracleInstallDirectory + "\\bin\\SqlPlus.exe";
-                    proc.StartInfo.Arguments = oraSQLCScriptApp;
+                    proc.StartInfo.Arguments = sqlPlusArguments;
                     proc.StartInfo.CreateNoWindow = true;
                     proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     // UseShellExecute must be false for CreateNoWindow to take effect.
                     proc.StartInfo.UseShellExecute = false;
                     proc.StartInfo.WorkingDirectory = System.IO.Path.Combine(CalveLorInstallDirectory, "Orant");
 
-                    LOG.WriteLine("SQL Script log file: " + oRALogFile);
+                    LOG.WriteLine("SQL Script log file: " + scriptLog);
                     LOG.WriteLineSecure(arrayToCensor, false, "Run script: {0} {1} from start up path {2}",
                                         proc.StartInfo.FileName,
                                         proc.StartInfo.Arguments,
@@ -443,8 +443,8 @@ namespace Obrefen.CalveLor.DBInstaller
                     exitCode = proc.ExitCode;
 
                     // Update the DBInstall log with entries off the temporary log and then delete it.
-                    if (exitCode == 0 && File.Exists(oRALogFile.LogFileShortPath))
-                        LOG.MergeFile("UpgradeSchema", oRALogFile.LogFileShortPath, true);
+                    if (exitCode == 0 && File.Exists(scriptLog.LogFileShortPath))
+                        LOG.MergeFile("UpgradeSchema", scriptLog.LogFileShortPath, true);
 
                     LOG.WriteLine("Script wfupgrade80To90.sql returned: " + exitCode.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
@@ -457,7 +457,7 @@ namespace Obrefen.CalveLor.DBInstaller
                 }
                 catch (Exception ex)
                 {
-                    LOG.WriteLine("Error running upgrade sql script, " + strSQLScriptDir);
+                    LOG.WriteLine("Error running upgrade sql script, " + upgradeScriptPath);
                     LOG.WriteLine("Exception: " + ex.ToString());
 
                     exitCode = -1;
@@ -478,8 +478,8 @@ namespace Obrefen.CalveLor.DBInstaller
 
             }
             // Update the DBInstall log with entries off the temporary log and then delete it.
-            if (exitCode == 0 && File.Exists(oRALogFile.LogFileShortPath))
-                LOG.MergeFile("Upgrade", oRALogFile.LogFileShortPath, true);
+            if (exitCode == 0 && File.Exists(scriptLog.LogFileShortPath))
+                LOG.MergeFile("Upgrade", scriptLog.LogFileShortPath, true);
 
             LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
             if (exitCode != 0)
@@ -505,10 +505,10 @@ namespace Obrefen.CalveLor.DBInstaller
 
 
             ////create the log for the database creation script
-            DBInstallerLog DatabaseCreationLogFile = new DBInstallerLog("Patch.SqlScript", LOG.NamePrefix);
+            DBInstallerLog patchLog = new DBInstallerLog("Patch.SqlScript", LOG.NamePrefix);
 
-            string databaseCreationScript = CalveLorInstallDirectory + @"\Orant\runFFPatch.sql";
-            string patchCreationScript = CalveLorInstallDirectory + @"\Orant\wfpatch.sql";
+            string patchRunnerScript = CalveLorInstallDirectory + @"\Orant\runFFPatch.sql";
+            string patchScript = CalveLorInstallDirectory + @"\Orant\wfpatch.sql";
            
             //try to open the file for writing
             StreamWriter fileWriter;
@@ -518,7 +518,7 @@ namespace Obrefen.CalveLor.DBInstaller
             {
                 // runFFPatch.sql is rewritten on every run. If writing it throws, the exception is
                 // only logged, and SQL*Plus below still runs whatever file is at that path.
-                fileWriter = new StreamWriter(databaseCreationScript);
+                fileWriter = new StreamWriter(patchRunnerScript);
 
                 //dont echo what the script does
                 fileWriter.WriteLine("SET ECHO OFF;");
@@ -545,10 +545,10 @@ namespace Obrefen.CalveLor.DBInstaller
                 
 
                 ////start spooling all of the output to a log file for collecting any errors
-                fileWriter.WriteLine("SPOOL " + DatabaseCreationLogFile.LogFileShortPath + ";");
+                fileWriter.WriteLine("SPOOL " + patchLog.LogFileShortPath + ";");
                 // This echoes the SPOOL command into the spool log itself, so the log shows where
                 // it was written.
-                fileWriter.WriteLine("PROMPT \"SPOOL " + DatabaseCreationLogFile.LogFileShortPath + ";\"");
+                fileWriter.WriteLine("PROMPT \"SPOOL " + patchLog.LogFileShortPath + ";\"");
 
                 ////set the line length to a best fit for the text being logged
                 ////you cant see the log files very easily if the line length isn't set
@@ -567,7 +567,7 @@ namespace Obrefen.CalveLor.DBInstaller
                 ////run the patch sql file
                 fileWriter.WriteLine("@\"" + 
                     UTIL.GetSpaceFreeSqlScriptPath(
-                    patchCreationScript) + "\"");
+                    patchScript) + "\"");
                 
                 ////exit SQL command is also requirec to insulate against lockups if there is an error during the
                 ////running of the sql file above
@@ -598,7 +598,7 @@ namespace Obrefen.CalveLor.DBInstaller
                     // &3 sys account, &4 admin password, &5 profile name.
                     oraSqlPlus.StartInfo.Arguments = string.Format(
                                         " /NOLOG @\"{0}\" {1} {2} {3} {4} {5}",
-                                        databaseCreationScript,
+                                        patchRunnerScript,
                                         DocUserAccountName,
                                         DocUserAccountPassword,
                                         DATA.OracleSysAccountName,
@@ -610,7 +610,7 @@ namespace Obrefen.CalveLor.DBInstaller
                 {
                     oraSqlPlus.StartInfo.Arguments = string.Format(
                                         " /NOLOG @\"{0}\" {1} {2}",
-                                        databaseCreationScript,
+                                        patchRunnerScript,
                                         DocUserAccountName,
                                         DocUserAccountPassword
                                         );
@@ -622,7 +622,7 @@ namespace Obrefen.CalveLor.DBInstaller
                 //Oracle SQL * Plus MUST be run in the CalveLorDir\Orant you can not cd to it via a batch script.    
                 oraSqlPlus.StartInfo.WorkingDirectory = System.IO.Path.Combine(CalveLorInstallDirectory, "Orant");
 
-                LOG.WriteLine("SQL Script log file: " + DatabaseCreationLogFile);
+                LOG.WriteLine("SQL Script log file: " + patchLog);
                 // Only the passwords are masked, so account names still appear in the log.
                 LOG.WriteLineSecure(
                     new string[] { DocUserAccountPassword, DATA.OracleAdminAccountPassword }, 
@@ -670,8 +670,8 @@ namespace Obrefen.CalveLor.DBInstaller
             }
 
             // Update the DBInstall log with entries off the temporary log and then delete it.
-            if (System.IO.File.Exists(DatabaseCreationLogFile.LogFileShortPath))
-                LOG.MergeFile("FFPatch", DatabaseCreationLogFile.LogFileShortPath, true);
+            if (System.IO.File.Exists(patchLog.LogFileShortPath))
+                LOG.MergeFile("FFPatch", patchLog.LogFileShortPath, true);
 
             LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
             return exitCode;

@@ -205,25 +205,25 @@ namespace Obrefen.CalveLor.DBInstaller
             bool versFound = false;
             bool noComReg = false;
             bool oraInstDrvFound = false;
-            bool exportDualFound = false;
+            bool exportDirFound = false;
             bool moreThanOneFound = false;
             string dbConfigMode = string.Empty;
-            ArrayList errors = new ArrayList();
+            ArrayList unknownOptions = new ArrayList();
 
             foreach (string arg in args)
             {
                 // Quotes are removed anywhere in the argument, not just around it, so a value can
                 // never contain a double quote.
-                string rest = arg.Replace("\"", "");
-                if(rest.StartsWith("-im=", StringComparison.InvariantCultureIgnoreCase))
+                string option = arg.Replace("\"", "");
+                if(option.StartsWith("-im=", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    SetInstallationMode(rest);
+                    SetInstallationMode(option);
                     // Becomes true when -im= follows any earlier mode option, including
                     // -configure, -remove, -patch, -export or -import.
                     moreThanOneFound = installModeFound;
                     installModeFound = true;
                 }
-                else if (rest.StartsWith("-configure", StringComparison.InvariantCultureIgnoreCase))
+                else if (option.StartsWith("-configure", StringComparison.InvariantCultureIgnoreCase))
                 {
                     if (!installModeFound)
                     {
@@ -231,12 +231,12 @@ namespace Obrefen.CalveLor.DBInstaller
                         DBInstallerData.Instance.DBInstallAction = DBInstallerData.DatabaseActionType.Configure;
                         // Keeps the mode text for the log only. A value that is neither a number
                         // nor a DatabaseConfigMode name throws from Enum.Parse.
-                        dbConfigMode = SetDatabaseConfigurationMode(rest);
+                        dbConfigMode = SetDatabaseConfigurationMode(option);
                         installModeFound = true;
                         installActionFound = true;
                     }
                 }
-                else if (rest.StartsWith("-remove", StringComparison.InvariantCultureIgnoreCase))
+                else if (option.StartsWith("-remove", StringComparison.InvariantCultureIgnoreCase))
                 {
                     // Sets only the mode. SetActionAndConfigurationMode later derives the action
                     // and configuration mode from it.
@@ -246,7 +246,7 @@ namespace Obrefen.CalveLor.DBInstaller
                         installModeFound = true;
                     }
                 }
-                else if (rest.StartsWith("-patch", StringComparison.InvariantCultureIgnoreCase))
+                else if (option.StartsWith("-patch", StringComparison.InvariantCultureIgnoreCase))
                 {
                     if (!installModeFound)
                     {
@@ -257,7 +257,7 @@ namespace Obrefen.CalveLor.DBInstaller
                         installModeFound = true;
                     }
                 }
-                else if (rest.StartsWith("-export", StringComparison.InvariantCultureIgnoreCase))
+                else if (option.StartsWith("-export", StringComparison.InvariantCultureIgnoreCase))
                 {
                     // Applied regardless of earlier options, and moreThanOneFound is not set.
                     DBInstallerData.Instance.InstallationMode = DBInstallerData.InstallMode.Upgrade;
@@ -268,48 +268,48 @@ namespace Obrefen.CalveLor.DBInstaller
                     // "-export=" and "-import=" are both 8 characters long, so '=' sits at index 7
                     // and the folder starts at index 8. For example, "-export=C:\dump" gives
                     // "C:\dump". When '=' is elsewhere, TempExportDir keeps its previous value.
-                    if(rest.IndexOf('=') == 7)
+                    if(option.IndexOf('=') == 7)
                     {
-                        DBInstallerData.Instance.TempExportDir = rest.Substring(8);
-                        exportDualFound = true;
+                        DBInstallerData.Instance.TempExportDir = option.Substring(8);
+                        exportDirFound = true;
                     }
                 }
-                else if (rest.StartsWith("-import", StringComparison.InvariantCultureIgnoreCase))
+                else if (option.StartsWith("-import", StringComparison.InvariantCultureIgnoreCase))
                 {
                     DBInstallerData.Instance.InstallationMode = DBInstallerData.InstallMode.Upgrade;
                     DBInstallerData.Instance.DatabaseConfigurationMode = DBInstallerData.DatabaseConfigMode.Upgrade;
                     DBInstallerData.Instance.DBInstallAction = DBInstallerData.DatabaseActionType.Import;
                     installModeFound = true;
                     installActionFound = true;
-                    if (rest.IndexOf('=') == 7)
+                    if (option.IndexOf('=') == 7)
                     {
-                        DBInstallerData.Instance.TempExportDir = rest.Substring(8);
-                        exportDualFound = true;
+                        DBInstallerData.Instance.TempExportDir = option.Substring(8);
+                        exportDirFound = true;
                     }
                 }
-                else if(rest.StartsWith("-fi=", StringComparison.InvariantCultureIgnoreCase))
+                else if(option.StartsWith("-fi=", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    DBInstallerData.Instance.InstallDirectory = rest.Substring(4);
+                    DBInstallerData.Instance.InstallDirectory = option.Substring(4);
                     directoryFound = true;
                 }
-                else if(rest.StartsWith("-ts=", StringComparison.InvariantCultureIgnoreCase))
+                else if(option.StartsWith("-ts=", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    DBInstallerData.Instance.TempSourceDirectory = rest.Substring(4);
+                    DBInstallerData.Instance.TempSourceDirectory = option.Substring(4);
                     tempSourceFound = true;
                 }
-                else if(rest.StartsWith("-pv=", StringComparison.InvariantCultureIgnoreCase))
+                else if(option.StartsWith("-pv=", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    DBInstallerData.Instance.PreviousVersion = rest.Substring(4);
+                    DBInstallerData.Instance.PreviousVersion = option.Substring(4);
                     versFound = true;
                 }
-                else if(rest.StartsWith("-nocomreg", StringComparison.InvariantCultureIgnoreCase))
+                else if(option.StartsWith("-nocomreg", StringComparison.InvariantCultureIgnoreCase))
                 {
                     DBInstallerData.Instance.NoComReg = true;
                     noComReg = true;
                 }
-                else if(rest.StartsWith("-od=", StringComparison.InvariantCultureIgnoreCase))
+                else if(option.StartsWith("-od=", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    string driveStr = rest.Substring(4);
+                    string driveStr = option.Substring(4);
                     // A bare drive such as "D:" becomes "D:\", the drive root, instead of the
                     // current directory on that drive. An empty value also matches, because -1
                     // equals -1, and becomes a single backslash.
@@ -321,20 +321,20 @@ namespace Obrefen.CalveLor.DBInstaller
                     DBInstallerData.Instance.OracleInstallDrv = driveStr;
                     oraInstDrvFound = true;
                 }
-                else if(rest.StartsWith("-lt=", StringComparison.InvariantCultureIgnoreCase))
+                else if(option.StartsWith("-lt=", StringComparison.InvariantCultureIgnoreCase))
                 {
                     try
                     {
                          // The value is used as written for the log name. Nothing checks that it
                          // holds ticks or a date.
-                         logTime = rest.Substring(4);
+                         logTime = option.Substring(4);
                     }
                     catch
                     {
                         logTime = DateTime.Now.ToString("yyyy.MM.dd.HH.mm", System.Globalization.CultureInfo.InvariantCulture);
                     }
                 }
-                else if(rest.StartsWith("-help", StringComparison.InvariantCultureIgnoreCase))
+                else if(option.StartsWith("-help", StringComparison.InvariantCultureIgnoreCase))
                 {
                     // Returns before any log exists, so Main exits with Canceled and writes no
                     // log.
@@ -345,7 +345,7 @@ namespace Obrefen.CalveLor.DBInstaller
                 {
                     // Unknown options are collected here and reported as warnings. They never stop
                     // the run.
-                    errors.Add(rest);
+                    unknownOptions.Add(option);
                 }
             }
 
@@ -420,7 +420,7 @@ namespace Obrefen.CalveLor.DBInstaller
                         DBInstallerData.Instance.OracleInstallDrv);
                 }
 
-                if (exportDualFound)
+                if (exportDirFound)
                 {
                     _instLog.WriteLine("  Export Directory: {0}",
                         DBInstallerData.Instance.TempExportDir);
@@ -433,7 +433,7 @@ namespace Obrefen.CalveLor.DBInstaller
                     _instLog.WriteLine("Warning: more than one install mode on command line, last one will be used");
                 }
 
-                foreach(string s in errors)
+                foreach(string s in unknownOptions)
                 {
                     _instLog.WriteLine("Warning: invalid option \"" + s + "\"");
                 }
@@ -449,7 +449,7 @@ namespace Obrefen.CalveLor.DBInstaller
                     Console.WriteLine("Warning: more than one install mode on command line, last one will be used");
                 }
 
-                foreach(string s in errors)
+                foreach(string s in unknownOptions)
                 {
                     Console.WriteLine("Warning: invalid option \"" + s + "\"");
                 }
