@@ -212,7 +212,7 @@ namespace Obrefen.CalveLor.DBInstaller
             SetSqlNetParameters( oracleNetworkAdminDir + @"\sqlnet.ora", true );
 
             // For some reason, indexes aren't being built if
-            // a listen.ora or tnsnames.ora does not contain "PORT = NULL" and has no
+            // a listener.ora or tnsnames.ora does not contain "PORT = NULL" and has no
             // port number spec'd.  (If it had spec'ed a port number we wouldn't be overriding
             // the value because the function would return false.)
             bool tnsnamesPortChanged = CheckOracleLnsrPort( oracleNetworkAdminDir, OracleTnsnamesCfgFile );

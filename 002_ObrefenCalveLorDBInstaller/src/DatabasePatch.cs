@@ -36,7 +36,7 @@ namespace Obrefen.CalveLor.DBInstaller
         private string CalveLorInstallDirectory;
 
         /// <summary>
-        /// the OrHome install directory
+        /// the Oracle home directory
         /// </summary>
         private string OracleInstallDirectory;
 
