@@ -222,9 +222,7 @@ namespace Obrefen.CalveLor.DBInstaller
             int exitCode = 0;
             string oraSqlAppPath = System.IO.Path.Combine(OracleInstallDirectory, @"bin\SqlPlus.exe");
 
-            string ffInstallDir = CalveLorInstallDirectory;
-            
-            string strSQLScriptDir = System.IO.Path.Combine(ffInstallDir, @"Orant");
+            string strSQLScriptDir = System.IO.Path.Combine(CalveLorInstallDirectory, @"Orant");
 
             // Create a log file to log this step
             DBInstallerLog scriptLog = new DBInstallerLog("UpgradeCompileXWFAdm.SqlScript", LOG.NamePrefix);
@@ -271,9 +269,7 @@ namespace Obrefen.CalveLor.DBInstaller
             int exitCode = 0;
             string oraSqlAppPath = System.IO.Path.Combine(OracleInstallDirectory, @"bin\SqlPlus.exe");
 
-            string ffInstallDir = CalveLorInstallDirectory;
-           
-            string strSQLScriptDir = System.IO.Path.Combine(ffInstallDir, @"Orant");
+            string strSQLScriptDir = System.IO.Path.Combine(CalveLorInstallDirectory, @"Orant");
 
             // Create a log file to log this step
             DBInstallerLog scriptLog = new DBInstallerLog("UpgradeDropXWFAdm.SqlScript", LOG.NamePrefix);

@@ -171,18 +171,14 @@ namespace Obrefen.CalveLor.DBInstaller
         {
             DatabaseInstall databaseInstall = new DatabaseInstall(Program.LOG, Program.UTIL);
 
-            int iRetVal = databaseInstall.DoWork();
-
-            return iRetVal;
+            return databaseInstall.DoWork();
         }
 
         private static int ConfigureDatabase()
         {
             DatabaseConfigure databaseConfigure = new DatabaseConfigure(Program.LOG, Program.UTIL);
 
-            int iRetVal = databaseConfigure.DoWork();
-
-            return iRetVal;
+            return databaseConfigure.DoWork();
         }
 
         /// <summary>
