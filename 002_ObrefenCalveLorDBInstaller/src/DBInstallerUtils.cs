@@ -112,7 +112,7 @@ namespace Obrefen.CalveLor.DBInstaller
         public int FindOracleBase(out string OracleBase)
         {
             LOG.TraceEnter(MethodBase.GetCurrentMethod());
-            int status = 1620;
+            int status = StatusCode.Failed;
             OracleBase = "";
 
             OracleBase = (string)RegistryGetValue(DBInstallerUtils.HKey.LocalMachine, @"SOFTWARE\ORACLE\KEY_" + DATA.OracleHomeName,
@@ -121,7 +121,7 @@ namespace Obrefen.CalveLor.DBInstaller
             if (!string.IsNullOrEmpty(OracleBase))
             {
                 LOG.WriteLine("ORACLE_BASE : {0}", OracleBase);
-                status = 0;
+                status = StatusCode.Success;
             }
             else
             {

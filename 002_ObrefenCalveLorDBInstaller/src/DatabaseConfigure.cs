@@ -165,7 +165,7 @@ namespace Obrefen.CalveLor.DBInstaller
             // A zero result means ORACLE_BASE was found. Otherwise the base is built from the
             // install drive and DatabaseInstallDir. Example: base "D:\ora", OracleOraData
             // "oradata", GlobalDBName "db" give "D:\ora\oradata\db".
-            if( findBaseStatus == 0 ) {
+            if( findBaseStatus == StatusCode.Success ) {
                   //Place Oracle subdirectory where Oracle expects, below ORACLE_BASE
                   string tmpPath   = Path.Combine( oracleBase, DATA.OracleOraData );
                   DB_CREATE_FILE_DEST = Path.Combine( tmpPath, DATA.GlobalDBName );

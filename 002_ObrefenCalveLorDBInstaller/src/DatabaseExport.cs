@@ -52,10 +52,10 @@ namespace Obrefen.CalveLor.DBInstaller
         public int DoWork()
         {
             LOG.TraceEnter(System.Reflection.MethodBase.GetCurrentMethod());
-            int exitCode = 0;
+            int exitCode = StatusCode.Success;
 
             string oracleBase;
-            if (string.IsNullOrEmpty(DATA.TempExportDir) || UTIL.FindOracleBase(out oracleBase) != 0)
+            if (string.IsNullOrEmpty(DATA.TempExportDir) || UTIL.FindOracleBase(out oracleBase) != StatusCode.Success)
             {
                 LOG.WriteLine("ERROR: Export needs an export folder and ORACLE_BASE.");
                 LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());

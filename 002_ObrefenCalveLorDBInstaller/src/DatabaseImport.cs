@@ -53,10 +53,10 @@ namespace Obrefen.CalveLor.DBInstaller
         public int DoWork()
         {
             LOG.TraceEnter(System.Reflection.MethodBase.GetCurrentMethod());
-            int exitCode = 0;
+            int exitCode = StatusCode.Success;
 
             string oracleBase;
-            if (!Directory.Exists(DATA.TempExportDir) || UTIL.FindOracleBase(out oracleBase) != 0)
+            if (!Directory.Exists(DATA.TempExportDir) || UTIL.FindOracleBase(out oracleBase) != StatusCode.Success)
             {
                 LOG.WriteLine("ERROR: Import needs the export folder and ORACLE_BASE: {0}", DATA.TempExportDir);
                 LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());

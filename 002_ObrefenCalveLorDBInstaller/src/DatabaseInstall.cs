@@ -70,7 +70,7 @@ namespace Obrefen.CalveLor.DBInstaller
             {
                 LOG.WriteLine("Oracle XE is already installed.");
                 LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
-                return 0;
+                return StatusCode.Success;
             }
 
             string setupDir = Path.Combine(DATA.TempSourceDirectory, OracleXESetupFolder);
@@ -106,7 +106,7 @@ namespace Obrefen.CalveLor.DBInstaller
             if (exitCode != 0)
                 return StatusCode.Failed;
             else
-                return 0;
+                return StatusCode.Success;
         }
         #endregion
     }

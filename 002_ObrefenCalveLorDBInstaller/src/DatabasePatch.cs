@@ -205,9 +205,9 @@ namespace Obrefen.CalveLor.DBInstaller
             LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
             // Both steps always run. The schema update runs even when the tablespace expansion
             // failed, and a failure in either gives 1620.
-            if (  (expandResult != 0) || (schemaResult != 0))  return 1620;
+            if (  (expandResult != 0) || (schemaResult != 0))  return StatusCode.Failed;
 
-            return 0;
+            return StatusCode.Success;
         }
 
         /// <summary>
@@ -253,9 +253,9 @@ namespace Obrefen.CalveLor.DBInstaller
 
             LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
             if (exitCode != 0)
-                return 1620;
+                return StatusCode.Failed;
             else
-                return 0;
+                return StatusCode.Success;
         }
 
         /// <summary>
@@ -299,9 +299,9 @@ namespace Obrefen.CalveLor.DBInstaller
             LOG.WriteLine("Script xwfadm_drop.sql returned: " + exitCode.ToString(System.Globalization.CultureInfo.InvariantCulture));
             LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
             if (exitCode != 0)
-                return 1620;
+                return StatusCode.Failed;
             else
-                return 0;
+                return StatusCode.Success;
         }
 
         /// <summary>
@@ -377,9 +377,9 @@ namespace Obrefen.CalveLor.DBInstaller
 
             LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
             if (exitCode != 0)
-                return 1620;
+                return StatusCode.Failed;
             else
-                return 0;
+                return StatusCode.Success;
         }
 
         private int UpdateDBSchema()
@@ -480,10 +480,10 @@ namespace Obrefen.CalveLor.DBInstaller
             LOG.TraceExit(System.Reflection.MethodBase.GetCurrentMethod());
             if (exitCode != 0)
             {                
-                return 1620;
+                return StatusCode.Failed;
             }
             else
-                return 0;
+                return StatusCode.Success;
         }
 
 
@@ -641,20 +641,20 @@ namespace Obrefen.CalveLor.DBInstaller
                 // Any nonzero SQLCODE, whatever its value, becomes 1620.
                 if (exitCode == 0)
                     {
-                    exitCode = 0;
+                    exitCode = StatusCode.Success;
                 }
 
                 //if something went wrong, return the appropriate code
                 else
                 {
-                    exitCode = 1620; //INST_E_SQL_SCRIPT
+                    exitCode = StatusCode.Failed; //INST_E_SQL_SCRIPT
                 }
             }
             catch (Exception ex)
             {
                 LOG.WriteLine("Error running sql patch script");
                 LOG.WriteLine("Exception: " + ex.ToString());
-                exitCode = 1620;
+                exitCode = StatusCode.Failed;
             }
             finally
             {            

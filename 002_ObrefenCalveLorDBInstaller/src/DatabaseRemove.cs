@@ -57,7 +57,7 @@ namespace Obrefen.CalveLor.DBInstaller
 
             // Read before the uninstall, which removes the home's registry key.
             string oracleBase;
-            bool baseFound = UTIL.FindOracleBase(out oracleBase) == 0;
+            bool baseFound = UTIL.FindOracleBase(out oracleBase) == StatusCode.Success;
 
             // Nothing may hold the Oracle files open while they are removed.
             UTIL.StopOracleServices();
@@ -84,7 +84,7 @@ namespace Obrefen.CalveLor.DBInstaller
             if (exitCode != 0)
                 return StatusCode.Failed;
             else
-                return 0;
+                return StatusCode.Success;
         }
         #endregion
     }

@@ -83,7 +83,7 @@ namespace Obrefen.CalveLor.DBInstaller
                     return StatusCode.Failed;
                 }
                 
-                iRet = 0;
+                iRet = StatusCode.Success;
                 LOG.WriteLine("DBInstall Action Type = {0}, configuration mode  = {1}", 
                     DBInstallerData.Instance.DBInstallAction.ToString(),
                     DBInstallerData.Instance.DatabaseConfigurationMode.ToString());
@@ -116,7 +116,7 @@ namespace Obrefen.CalveLor.DBInstaller
                         iRet = InstallDatabase();
                         // Configuration runs only when the install returned 0 (Success). Otherwise
                         // the install's own code is returned.
-                        if (iRet == 0)
+                        if (iRet == StatusCode.Success)
                         {
                             iRet = ConfigureDatabase();
                         }
