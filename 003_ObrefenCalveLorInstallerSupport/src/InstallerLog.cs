@@ -795,15 +795,15 @@ namespace Obrefen.CalveLor.Installer.Support
         {
           try
           {
-            bool is64BitOperatingSystem;
+            bool isWow64Process;
 
             // IsWow64Process reports true only for a 32-bit process on a 64-bit OS. A 64-bit
             // process gets false, which is why IntPtr.Size is checked first. For example, a size
             // of 4 with a true result gives "64".
-            NativeMethods.IsWow64Process(Process.GetCurrentProcess().Handle, out is64BitOperatingSystem);
+            NativeMethods.IsWow64Process(Process.GetCurrentProcess().Handle, out isWow64Process);
 
             // Detect whether its a 32 bit or a 64 bit architecture
-            string osBitString = (IntPtr.Size == 8 || (IntPtr.Size == 4 && is64BitOperatingSystem == true)) ? "64" : "32";
+            string osBitString = (IntPtr.Size == 8 || (IntPtr.Size == 4 && isWow64Process == true)) ? "64" : "32";
             // This block writes through its own stream under the lock, so the lines from other
             // threads using this instance cannot interleave with it.
             using (StreamWriter outputStream = new StreamWriter(this.logFileFullName, true))
@@ -1108,11 +1108,11 @@ namespace Obrefen.CalveLor.Installer.Support
 
         // regedit /E exports the key tree to the temp file. Waiting for it to exit makes sure the
         // file is complete before it is read.
-        Process sendMail = Process.Start("regedit", @"/E " + InstallerLog.Quote + logFilePath + @"" + InstallerLog.Quote + @" " + tree);
+        Process regEdit = Process.Start("regedit", @"/E " + InstallerLog.Quote + logFilePath + @"" + InstallerLog.Quote + @" " + tree);
 
-        if (sendMail != null)
+        if (regEdit != null)
         {
-          sendMail.WaitForExit();
+          regEdit.WaitForExit();
         }
 
         // regedit leaves no file when the key is missing, so the absence of the file is read as

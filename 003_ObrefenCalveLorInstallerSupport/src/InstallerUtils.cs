@@ -83,15 +83,15 @@ namespace Obrefen.CalveLor.Installer.Support
         /// <param name="waitTime">Time in milliseconds to wait</param>
         public static void WaitOnProcess(Process process, int waitTime)
         {
-            int itsTimeCount = 0;
+            int elapsedMilliseconds = 0;
             do
             {
                 System.Threading.Thread.Sleep(3 * OneSecond);
-                itsTimeCount += 3 * OneSecond;
+                elapsedMilliseconds += 3 * OneSecond;
             }
-            while (process.HasExited == false && itsTimeCount < waitTime);
+            while (process.HasExited == false && elapsedMilliseconds < waitTime);
 
-            if (itsTimeCount > waitTime)
+            if (elapsedMilliseconds > waitTime)
             {
                 throw new System.TimeoutException(process.StartInfo.FileName + "Has timed out.");
             }
@@ -438,10 +438,10 @@ namespace Obrefen.CalveLor.Installer.Support
                         }
                     }
                 }
-                catch (Exception noTryNoCatch)
+                catch (Exception renameEx)
                 {
                     this.log.WriteLine("INFO: Error renaming bad Default.xpf file.");
-                    this.log.WriteLine("INFO: {0}", noTryNoCatch.Message);
+                    this.log.WriteLine("INFO: {0}", renameEx.Message);
                 }
             }
 
@@ -571,7 +571,7 @@ namespace Obrefen.CalveLor.Installer.Support
         {
             this.log.TraceEnter(MethodBase.GetCurrentMethod());
 
-            bool hasNotFoundAcrobatJobOptionsDirectory = false;
+            bool hasFoundAcrobatJobOptionsDirectory = false;
 
             string jdo;
             foreach (string acrobatRegistryVersion in this.acrobatRegistryVersions)
@@ -584,12 +584,12 @@ namespace Obrefen.CalveLor.Installer.Support
                 }
                 else
                 {
-                    hasNotFoundAcrobatJobOptionsDirectory = true;
+                    hasFoundAcrobatJobOptionsDirectory = true;
                     this.ModifyJobOptionsDirectory(jdo);
                 }
             }
 
-            if (!hasNotFoundAcrobatJobOptionsDirectory && this.data.AcrobatRequired)
+            if (!hasFoundAcrobatJobOptionsDirectory && this.data.AcrobatRequired)
             {
                 this.log.AddWarning(Resources.IDS_JOBOPTIONSNOTFOUND);
             }
@@ -1567,9 +1567,9 @@ namespace Obrefen.CalveLor.Installer.Support
 
             foreach (var feature in iisFeatures)
             {
-                int isRequiredService = (int)this.RegistryGetValue(HKey.LocalMachine, IisRegistryKeyForDetectAndRepair, feature, 0, false);
+                int featureInstalledValue = (int)this.RegistryGetValue(HKey.LocalMachine, IisRegistryKeyForDetectAndRepair, feature, 0, false);
 
-                if (isRequiredService == 0)
+                if (featureInstalledValue == 0)
                 {
                     isIisInstalled = false;
                     this.log.WriteLine("Not installed: {0}.", feature);
@@ -1858,8 +1858,8 @@ namespace Obrefen.CalveLor.Installer.Support
                 var fileEntries = Directory.GetFiles(currentDirectory);
                 var resourceFile = string.Empty;
                 var resourceDir = string.Empty;
-                var resourcePath1 = string.Empty;
-                var resourcePath2 = string.Empty;
+                var targetPath = string.Empty;
+                var webPartTargetPath = string.Empty;
 
                 foreach (var resourcePath in fileEntries)
                 {
@@ -1874,8 +1874,8 @@ namespace Obrefen.CalveLor.Installer.Support
                             if (File.Exists(Path.Combine(Path.Combine(this.data.InstallDirectory, "en"), resourceFile)))
                             {
                                 resourceDir = Path.GetFileName(Path.GetDirectoryName(resourcePath));
-                                var resourceFile1 = Path.Combine(Path.Combine(this.data.InstallDirectory, resourceDir ?? "en"), resourceFile);
-                                this.ForceFileCopy(resourcePath, resourceFile1);
+                                targetPath = Path.Combine(Path.Combine(this.data.InstallDirectory, resourceDir ?? "en"), resourceFile);
+                                this.ForceFileCopy(resourcePath, targetPath);
                             }
                             else
                             {
@@ -1884,31 +1884,31 @@ namespace Obrefen.CalveLor.Installer.Support
                                    resourceFile.IndexOf("InstSupCS.resources", StringComparison.OrdinalIgnoreCase) >= 0)
                                 {
                                     resourceDir = Path.GetFileName(Path.GetDirectoryName(resourcePath));
-                                    resourcePath1 = Path.Combine(Path.Combine(this.data.InstallDirectory, resourceDir ?? "en"), resourceFile);
-                                    this.ForceFileCopy(resourcePath, resourcePath1);
+                                    targetPath = Path.Combine(Path.Combine(this.data.InstallDirectory, resourceDir ?? "en"), resourceFile);
+                                    this.ForceFileCopy(resourcePath, targetPath);
                                 }
                                 else
                                 {
                                     resourceDir = Path.GetFileName(Path.GetDirectoryName(resourcePath));
-                                    resourcePath1 = Path.Combine(Path.Combine(this.data.InstallDirectory, resourceDir ?? "en"), resourceFile);
-                                    this.ForceFileCopy(resourcePath, resourcePath1);
+                                    targetPath = Path.Combine(Path.Combine(this.data.InstallDirectory, resourceDir ?? "en"), resourceFile);
+                                    this.ForceFileCopy(resourcePath, targetPath);
                                 }
                             }
                         }
                         else
                         {      
                             // Handle special cases / strong named DLL's, etc...                      
-                            resourcePath1 = Path.Combine(this.data.InstallDirectory, resourceFile);
-                            if (File.Exists(resourcePath1))
+                            targetPath = Path.Combine(this.data.InstallDirectory, resourceFile);
+                            if (File.Exists(targetPath))
                             {
-                                this.ForceFileCopy(resourcePath, resourcePath1);
+                                this.ForceFileCopy(resourcePath, targetPath);
                             }
                             else if (!string.IsNullOrEmpty(resourceFile) && resourceFile.Equals("Obrefen.CalveLor.SPWebPart.dwp", StringComparison.OrdinalIgnoreCase))
                             {
-                                resourcePath2 = Path.Combine(Path.Combine(this.data.InstallDirectory, "WebPart"), resourceFile);
-                                if (File.Exists(resourcePath2))
+                                webPartTargetPath = Path.Combine(Path.Combine(this.data.InstallDirectory, "WebPart"), resourceFile);
+                                if (File.Exists(webPartTargetPath))
                                 {
-                                    this.ForceFileCopy(resourcePath, resourcePath2);
+                                    this.ForceFileCopy(resourcePath, webPartTargetPath);
                                 }
                             }                       
                         }
@@ -2433,16 +2433,16 @@ namespace Obrefen.CalveLor.Installer.Support
         /// <returns>A string of cleaned up paths</returns>
         public string RemoveDupPathsAndStrip(string source, string searchPattern)
         {
-            string[] distinctPaths = source.Split(';');
-            IList<string> finalPath = new List<string>();
-            var searchLc = string.IsNullOrEmpty(searchPattern) ? "??" : searchPattern.ToUpperInvariant();
+            string[] sourcePaths = source.Split(';');
+            IList<string> uniquePaths = new List<string>();
+            var searchUpper = string.IsNullOrEmpty(searchPattern) ? "??" : searchPattern.ToUpperInvariant();
             
-            foreach (var oldPath in distinctPaths)
+            foreach (var oldPath in sourcePaths)
             {
-                if (oldPath.ToUpperInvariant().Contains(searchLc) == false)
+                if (oldPath.ToUpperInvariant().Contains(searchUpper) == false)
                 {
                     var foundDup = false;
-                    foreach (var newPath in finalPath)
+                    foreach (var newPath in uniquePaths)
                     {
                         if (oldPath.Equals(newPath, StringComparison.OrdinalIgnoreCase))
                         {
@@ -2452,14 +2452,14 @@ namespace Obrefen.CalveLor.Installer.Support
 
                     if (foundDup == false)
                     {
-                        finalPath.Add(oldPath);
+                        uniquePaths.Add(oldPath);
                     }
                 }
             }
 
             var finalString = new StringBuilder(string.Empty);
 
-            foreach (string newPath in finalPath)
+            foreach (string newPath in uniquePaths)
             {
                 finalString.Append(newPath);
                 finalString.Append(";");
@@ -2581,11 +2581,11 @@ namespace Obrefen.CalveLor.Installer.Support
             if (msiState == NativeMethods.INSTALLSTATE_DEFAULT)
             {
                 this.log.WriteLine("Install state: InstallStateDefault");
-                InstallerLog log = new InstallerLog("Remove." + namePrefix, this.log.NamePrefix);
+                InstallerLog removeLog = new InstallerLog("Remove." + namePrefix, this.log.NamePrefix);
 
                 try
                 {
-                    var iArgs = " /qb! /Lv* \"" + log.LogFileShortPath + "\" REBOOT=ReallySuppress /x" + productCode;
+                    var iArgs = " /qb! /Lv* \"" + removeLog.LogFileShortPath + "\" REBOOT=ReallySuppress /x" + productCode;
                     this.log.WriteLine("Run msiexec.exe with arguments: {0}", iArgs);
 
                     var msi = new Process();
@@ -2596,10 +2596,10 @@ namespace Obrefen.CalveLor.Installer.Support
 
                     WaitOnProcess(msi, OneMinute * 10);
                 }
-                catch (Exception args)
+                catch (Exception msiexecEx)
                 {
                     this.log.WriteLine("Error: running msiexec.exe. Ignore maybe Yes? No?.");
-                    this.log.WriteLine("Exception Message: " + args.Message);
+                    this.log.WriteLine("Exception Message: " + msiexecEx.Message);
                     isSuccess = false;
                 }
             }
@@ -2620,8 +2620,8 @@ namespace Obrefen.CalveLor.Installer.Support
             this.log.TraceEnter(MethodBase.GetCurrentMethod());
             this.log.WriteLine("Service name: " + serviceName);
 
-            bool isFailure = this.IsServiceInstalled(serviceName);
-            if (isFailure)
+            bool isStillInstalled = this.IsServiceInstalled(serviceName);
+            if (isStillInstalled)
             {
                 this.log.WriteLine("Removing {0} service...", serviceName);
                 var removeProcess = new Process();
@@ -2704,10 +2704,10 @@ namespace Obrefen.CalveLor.Installer.Support
                     }
                 }
 
-                isFailure = this.IsServiceInstalled(serviceName);
+                isStillInstalled = this.IsServiceInstalled(serviceName);
 
                 // If it is still not removed just obliterate the reg key
-                if (isFailure)
+                if (isStillInstalled)
                 {
                     this.log.WriteLine("Dang service is still installed. Blowing aware registry key.");
                     try
@@ -2719,13 +2719,13 @@ namespace Obrefen.CalveLor.Installer.Support
                             installKey.Close();
                         }
 
-                        isFailure = false;
+                        isStillInstalled = false;
                     }
-                    catch (Exception services)
+                    catch (Exception deleteKeyEx)
                     {
                         this.log.WriteLine("INFO: Giving up, can't even delete the registry key.");
-                        this.log.WriteLine("INFO: " + services);
-                        isFailure = true;
+                        this.log.WriteLine("INFO: " + deleteKeyEx);
+                        isStillInstalled = true;
                     }
                 }
                 else
@@ -2739,7 +2739,7 @@ namespace Obrefen.CalveLor.Installer.Support
             }
 
             this.log.TraceExit(MethodBase.GetCurrentMethod());
-            return !isFailure;
+            return !isStillInstalled;
         }
 
         public void RemoveTwainFilesFromSystem32()
@@ -3274,11 +3274,11 @@ namespace Obrefen.CalveLor.Installer.Support
                 {
                     t.CopyTo(destFile, true);
                 }
-                catch (Exception tOpyEx)
+                catch (Exception copyEx)
                 {
                     result = false;
                     this.log.WriteLine("File copy error for: {0}", t.Name);
-                    this.log.WriteLine("Exception Message: " + tOpyEx.Message);
+                    this.log.WriteLine("Exception Message: " + copyEx.Message);
                 }
             }
 
@@ -3417,9 +3417,9 @@ namespace Obrefen.CalveLor.Installer.Support
                     }
                 }
             }
-            catch (Exception isSvcInstalled)
+            catch (Exception getServicesEx)
             {
-                this.log.WriteLine("INFO: {0}", isSvcInstalled.ToString());
+                this.log.WriteLine("INFO: {0}", getServicesEx.ToString());
                 result = false;
             }
 
@@ -3587,7 +3587,7 @@ namespace Obrefen.CalveLor.Installer.Support
                 }
 
                 // Get a list of likely candidates, then delete them after enumeration
-                var deleteValue = new List<string>();
+                var valuesToDelete = new List<string>();
 
                 var value = new StringBuilder(0x1000);
                 for (uint i = 0; i < 0x7FFFFFFF; i++)
@@ -3605,12 +3605,12 @@ namespace Obrefen.CalveLor.Installer.Support
                         if (valueStr.Contains("PAOVERRIDE") || valueStr.Contains("PRINTER REGISTRATION") ||
                         valueStr.Contains("REGISTERED PRINTER LIST LOCATOR") || valueStr.Contains("PRINTER STATUS"))
                         {
-                            deleteValue.Add(value.ToString());
+                            valuesToDelete.Add(value.ToString());
                         }
                     }
                 }
 
-                foreach (var name in deleteValue)
+                foreach (var name in valuesToDelete)
                 {
                     NativeMethods.RegDeleteValue(hKey, name);
                 }
@@ -3641,9 +3641,9 @@ namespace Obrefen.CalveLor.Installer.Support
                 {
                     try
                     {
-                        var lcValue = value.ToUpperInvariant();
-                        if (lcValue.Contains("PAOVERRIDE") || lcValue.Contains("PRINTER REGISTRATION") ||
-                            lcValue.Contains("REGISTERED PRINTER LIST LOCATOR") || lcValue.Contains("PRINTER STATUS"))
+                        var upperValue = value.ToUpperInvariant();
+                        if (upperValue.Contains("PAOVERRIDE") || upperValue.Contains("PRINTER REGISTRATION") ||
+                            upperValue.Contains("REGISTERED PRINTER LIST LOCATOR") || upperValue.Contains("PRINTER STATUS"))
                         {
                             if (registryKey != null)
                             {
@@ -3696,9 +3696,9 @@ namespace Obrefen.CalveLor.Installer.Support
                 var versionStr = Assembly.ReflectionOnlyLoadFrom(gacFile).GetName().Version.ToString();
                 this.RemoveTracedRefereceCounts(Path.GetFileNameWithoutExtension(fullPath), versionStr);
             }
-            catch (Exception tracedReferences)
+            catch (Exception tracedReferencesEx)
             {
-                this.log.WriteLine("FYI: Unable to remove reference counts: {0}", tracedReferences.Message);
+                this.log.WriteLine("FYI: Unable to remove reference counts: {0}", tracedReferencesEx.Message);
             }
 
             // Now try to remove the assembly from the GAC
@@ -3745,24 +3745,24 @@ namespace Obrefen.CalveLor.Installer.Support
                 this.log.WriteLine("Checking GAC Folders: {0}", gTopDir.FullName);
 
                 var gdiGacDir = new DirectoryInfo(gTopDir.FullName);
-                var gactDirs = gdiGacDir.GetDirectories("*", SearchOption.TopDirectoryOnly);
+                var gacAssemblyDirs = gdiGacDir.GetDirectories("*", SearchOption.TopDirectoryOnly);
 
-                foreach (var gacName in gactDirs)
+                foreach (var gacAssemblyDir in gacAssemblyDirs)
                 {
-                    this.log.WriteLine(" Checking gacName: {0}", gacName.FullName);
+                    this.log.WriteLine(" Checking gacName: {0}", gacAssemblyDir.FullName);
                     foreach (var legacyName in iGacNames)
                     {
                         this.log.WriteLine("   Checking legacyName: {0}", legacyName);
-                        if (gacName.FullName.ToUpperInvariant().Contains(legacyName))
+                        if (gacAssemblyDir.FullName.ToUpperInvariant().Contains(legacyName))
                         {
                             try
                             {
-                                this.log.WriteLine("   Deleting: {0}", gacName.FullName);
-                                Directory.Delete(gacName.FullName, true);
+                                this.log.WriteLine("   Deleting: {0}", gacAssemblyDir.FullName);
+                                Directory.Delete(gacAssemblyDir.FullName, true);
                             }
                             catch (Exception gacEx)
                             {
-                                this.log.WriteLine("ERROR: Unable to delete GAC folder: {0}", gacName.FullName);
+                                this.log.WriteLine("ERROR: Unable to delete GAC folder: {0}", gacAssemblyDir.FullName);
                                 this.log.WriteLine(gacEx.Message);
                             }
                         }
@@ -3862,25 +3862,25 @@ namespace Obrefen.CalveLor.Installer.Support
                 this.log.WriteLine("INFO: Problem setting file attributes.\n{0}", exAttrib.ToString());
             }
 
-            var fileNameBak1 = this.CreateFileBackupCopy(configFilePath);
+            var backupFilePath = this.CreateFileBackupCopy(configFilePath);
 
             try
             {
-                StringBuilder reader1;
-                using (var iReader = new StreamReader(fileNameBak1))
+                StringBuilder configText;
+                using (var iReader = new StreamReader(backupFilePath))
                 {
-                    reader1 = new StringBuilder(iReader.ReadToEnd());
+                    configText = new StringBuilder(iReader.ReadToEnd());
                     iReader.Close();
                 }
 
-                reader1.Replace("%INSTALL_DIR%", this.data.InstallDirectory);
-                reader1.Replace("%APPDATA%", Environment.GetEnvironmentVariable("APPDATA"));
-                reader1.Replace("%DATA_DIR%", this.data.InstallDirectory);
-                reader1.Replace("%ICCPROFILES_DIR%", this.data.InstallDirectory);
+                configText.Replace("%INSTALL_DIR%", this.data.InstallDirectory);
+                configText.Replace("%APPDATA%", Environment.GetEnvironmentVariable("APPDATA"));
+                configText.Replace("%DATA_DIR%", this.data.InstallDirectory);
+                configText.Replace("%ICCPROFILES_DIR%", this.data.InstallDirectory);
                 
                 using (var iWriter = new StreamWriter(configFilePath))
                 {
-                    iWriter.Write(reader1);
+                    iWriter.Write(configText);
                     iWriter.Flush();
                     iWriter.Close();
                 }

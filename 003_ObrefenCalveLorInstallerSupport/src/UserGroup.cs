@@ -665,18 +665,18 @@ namespace Obrefen.CalveLor.Installer.Support
             // dwSize has to be set to the struct size, or LoadUserProfile rejects the structure.
             profileInfo.dwSize = Marshal.SizeOf(profileInfo);
 
-            IntPtr payload;
+            IntPtr userToken;
             // Logon type 2 is interactive and provider 0 is the default, which the user needs for
             // an interactive profile. The domain "." means the local account database.
-            if (NativeMethods.LogonUser(userName, ".", password, Logon32LogonInteractive, Logon32ProviderDefault, out payload))
+            if (NativeMethods.LogonUser(userName, ".", password, Logon32LogonInteractive, Logon32ProviderDefault, out userToken))
             {
                 // This call should actually cause the profile to be created.
-                NativeMethods.LoadUserProfile(payload, ref profileInfo);
-                NativeMethods.UnloadUserProfile(payload, profileInfo.hProfile);
+                NativeMethods.LoadUserProfile(userToken, ref profileInfo);
+                NativeMethods.UnloadUserProfile(userToken, profileInfo.hProfile);
 
-                if (payload != IntPtr.Zero)
+                if (userToken != IntPtr.Zero)
                 {
-                    NativeMethods.CloseHandle(payload);
+                    NativeMethods.CloseHandle(userToken);
                 }
             }
             else
@@ -1015,10 +1015,10 @@ namespace Obrefen.CalveLor.Installer.Support
                 return false;
             }
 
-            IntPtr payload;
+            IntPtr userToken;
             // The token handle from a successful logon is never closed, so each successful check
             // leaves one token handle open. Only the return value counts.
-            return NativeMethods.LogonUser(name, ".", password, Logon32LogonInteractive, Logon32ProviderDefault, out payload);
+            return NativeMethods.LogonUser(name, ".", password, Logon32LogonInteractive, Logon32ProviderDefault, out userToken);
         }
 
         /// <summary>
@@ -1629,11 +1629,11 @@ namespace Obrefen.CalveLor.Installer.Support
             profileInfo.lpUserName = userName;
             profileInfo.dwSize = Marshal.SizeOf(profileInfo);
 
-            IntPtr payload;
-            if (NativeMethods.LogonUser(userName, ".", password, Logon32LogonInteractive, Logon32ProviderDefault, out payload))
+            IntPtr userToken;
+            if (NativeMethods.LogonUser(userName, ".", password, Logon32LogonInteractive, Logon32ProviderDefault, out userToken))
             {
                 // LoadUserProfile required by default registry key.
-                NativeMethods.LoadUserProfile(payload, ref profileInfo);
+                NativeMethods.LoadUserProfile(userToken, ref profileInfo);
 
                 // Open a sub key and set or delete the value
                 string sidString = GetSidString(userName);
@@ -1649,11 +1649,11 @@ namespace Obrefen.CalveLor.Installer.Support
                         this.utils.RegistryDeleteValue(InstallerUtils.HKey.Users, sidString + "\\" + key, name);
                         break;
                 }
-                NativeMethods.UnloadUserProfile(payload, profileInfo.hProfile);
+                NativeMethods.UnloadUserProfile(userToken, profileInfo.hProfile);
 
-                if (payload != IntPtr.Zero)
+                if (userToken != IntPtr.Zero)
                 {
-                    NativeMethods.CloseHandle(payload);
+                    NativeMethods.CloseHandle(userToken);
                 }
             }
             else
