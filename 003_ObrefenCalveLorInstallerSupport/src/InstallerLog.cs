@@ -205,10 +205,9 @@ namespace Obrefen.CalveLor.Installer.Support
           {
             using (StreamWriter logFileWriter = new StreamWriter(this.logFileFullName, true))
             {
-              DateTime localStartTime = this.startTime;
               logFileWriter.WriteLine(InstallerLog.SeparatorLineSymbol);
               logFileWriter.WriteLine("\tEnd log: " + this.logFileFullName);
-              logFileWriter.WriteLine("\tLog Start: {0}", localStartTime.ToString("s", CultureInfo.InvariantCulture));
+              logFileWriter.WriteLine("\tLog Start: {0}", this.startTime.ToString("s", CultureInfo.InvariantCulture));
               logFileWriter.WriteLine("\tLog End  : {0}", logEnd.ToString("s", CultureInfo.InvariantCulture));
               logFileWriter.WriteLine();
               // The Hours, Minutes and Seconds parts are printed without padding. For example, a

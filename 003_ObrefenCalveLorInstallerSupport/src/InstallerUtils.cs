@@ -1396,7 +1396,7 @@ namespace Obrefen.CalveLor.Installer.Support
 
             var isAcrobatInstalled = false;
 
-            this.log.WriteLine("Looking for Acrobat version: {0} or higher.", (int)9);
+            this.log.WriteLine("Looking for Acrobat version: {0} or higher.", 9);
             try
             {
                 string acrobatPath = string.Empty;
@@ -2890,8 +2890,7 @@ namespace Obrefen.CalveLor.Installer.Support
                     }
                     else
                     {
-                        var iClear = arguments.Replace(clearText, "*********");
-                        this.log.WriteLine("  Args: {0}", iClear);
+                        this.log.WriteLine("  Args: {0}", arguments.Replace(clearText, "*********"));
                         this.log.WriteLine("  Data: {0}", this.data.EncodeValue(clearText));
                     }
                 }
