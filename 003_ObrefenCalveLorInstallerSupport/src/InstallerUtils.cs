@@ -510,7 +510,7 @@ namespace Obrefen.CalveLor.Installer.Support
             bool doNotCancel = false;
             var question = this.data.InstallationMode == GlobalData.InstallMode.Remove ? Resources.IDS_CANCEL_QUESTION_REMOVE : Resources.IDS_CANCEL_QUESTION;
 
-            if (StatusCode.Instance.Code != 1610)
+            if (StatusCode.Instance.Code != StatusCode.Canceled)
             {
                 var response = MessageBox.Show(
                     question,
@@ -520,13 +520,13 @@ namespace Obrefen.CalveLor.Installer.Support
                     MessageBoxDefaultButton.Button1);
                 if (response == DialogResult.Yes)
                 {
-                    StatusCode.Instance.Code = 1610;
+                    StatusCode.Instance.Code = StatusCode.Canceled;
                     this.log.WriteLine("User selected to cancel.");
                 }
                 else
                 {
                     this.log.WriteLine("User change their mind. Not canceling.");
-                    StatusCode.Instance.Code = 0;
+                    StatusCode.Instance.Code = StatusCode.Success;
                     doNotCancel = true;
                 }
             }
@@ -2145,12 +2145,12 @@ namespace Obrefen.CalveLor.Installer.Support
 
                 if (File.Exists(file) == false)
                 {
-                    statusValue = 1620;
+                    statusValue = StatusCode.Failed;
                 }
             }
             catch (Exception regExportEx)
             {
-                statusValue = 1620;
+                statusValue = StatusCode.Failed;
                 this.log.WriteLine("INFO: Problem exporting registry.");
                 this.log.WriteLine(regExportEx.ToString());
             }
@@ -2306,7 +2306,7 @@ namespace Obrefen.CalveLor.Installer.Support
             }
             else
             {
-                statusValue = 1620;
+                statusValue = StatusCode.Failed;
             }
 
             this.log.TraceExit(MethodBase.GetCurrentMethod());
@@ -3598,7 +3598,7 @@ namespace Obrefen.CalveLor.Installer.Support
                         // enumeration completed
                         i = 0x7FFFFFFF;
                     }
-                    else if (ret == 0)
+                    else if (ret == NativeMethods.ERROR_SUCCESS)
                     {
                         var valueStr = value.ToString().ToUpperInvariant();
                         if (valueStr.Contains("PAOVERRIDE") || valueStr.Contains("PRINTER REGISTRATION") ||
