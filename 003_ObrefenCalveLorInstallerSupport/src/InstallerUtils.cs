@@ -1506,7 +1506,7 @@ namespace Obrefen.CalveLor.Installer.Support
             bool isIisInstalled = true;
             const string IisRegistryKeyForDetectAndRepair = @"SOFTWARE\Microsoft\InetStp\Components";
 
-            // Detect & Repair as per ISS1043182
+            // Detect & Repair: each of these IIS components must be installed
             var iisFeatures = new[]
             {
                 "ADSICompatibility",
@@ -3499,7 +3499,7 @@ namespace Obrefen.CalveLor.Installer.Support
 
             try
             {
-                // Since Windows 6.0, we must also use the CIS utility as well
+                // Since Windows 6.0, we must also use the takeown and icacls utilities
                 var dInfo = new DirectoryInfo(fullPath);
                 if (dInfo.Parent != null && dInfo.Parent.Parent != null)
                 {
