@@ -80,12 +80,12 @@ namespace Obrefen.CalveLor.Installer
         #endregion
 
         #region Private Methods
-        internal bool IsPlatformSupported(GlobalData.Config config, GlobalData.WindowsProduct operatingSystems)
+        internal bool IsPlatformSupported(GlobalData.Config config, GlobalData.WindowsProduct operatingSystem)
         {
             this.log.TraceEnter(MethodInfo.GetCurrentMethod());
 
             int column = ConfigurationToColumnIndex(config);
-            int row = PlatformToRowIndex(operatingSystems);
+            int row = PlatformToRowIndex(operatingSystem);
             this.log.WriteLine("Indices Config: {0},  operatingSystems {1}", column, row);
 
             // Indexed as table[configuration, platform]. The four lines follow
@@ -1187,13 +1187,13 @@ namespace Obrefen.CalveLor.Installer
                 this.log.WriteLine("Checking for SharePoint 3.0 Installation");
                 // "as string" yields null for a non-string value, which then fails the equality
                 // test below.
-                var result3 = this.utils.RegistryGetValue(
+                var sharePoint12Value = this.utils.RegistryGetValue(
                     InstallerUtils.HKey.LocalMachine,
                     @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\12.0",
                     @"SharePoint",
                     string.Empty) as string;
 
-                if ((result3 != null) && (result3.Equals("Installed", StringComparison.OrdinalIgnoreCase)))
+                if ((sharePoint12Value != null) && (sharePoint12Value.Equals("Installed", StringComparison.OrdinalIgnoreCase)))
                 {
                     this.log.WriteLine("SharePoint installation confirmed.");
                     result = 3;
@@ -1211,13 +1211,13 @@ namespace Obrefen.CalveLor.Installer
                 try
                 {
                     this.log.WriteLine("Checking for SharePoint 2.0 Installation");
-                    string result2 = this.utils.RegistryGetValue(
+                    string sharePoint6Value = this.utils.RegistryGetValue(
                         InstallerUtils.HKey.LocalMachine,
                         @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\6.0",
                         @"SharePoint",
                         string.Empty) as string;
 
-                    if ((result2 != null) && (result2.Equals("Installed", StringComparison.OrdinalIgnoreCase)))
+                    if ((sharePoint6Value != null) && (sharePoint6Value.Equals("Installed", StringComparison.OrdinalIgnoreCase)))
                     {
                         this.log.WriteLine("SharePoint installation confirmed.");
                         result = 2;

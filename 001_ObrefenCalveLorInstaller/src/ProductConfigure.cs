@@ -927,14 +927,14 @@ namespace Obrefen.CalveLor.Installer
                     webDir.Properties["AppFriendlyName"].Value = "Root";
                     
                     // Set default to anonymous
-                    int i = (int)webDir.Properties["AuthFlags"].Value;
+                    int authFlags = (int)webDir.Properties["AuthFlags"].Value;
                     
                     // Add the IIS 1471 authentication setup request
-                    i = i | (int)(MdAuthAnonymous | MdAuthNt);
+                    authFlags = authFlags | (int)(MdAuthAnonymous | MdAuthNt);
                     // The stored flags keep every bit IIS already held for the root and add
                     // anonymous (1) and NT (4). An existing value of 2 (Basic) ends as 2 | 1 | 4 =
                     // 7, so Basic is never removed here.
-                    webDir.Properties["AuthFlags"].Value = i;
+                    webDir.Properties["AuthFlags"].Value = authFlags;
                 }
             }
             catch (Exception e)
@@ -1077,7 +1077,7 @@ namespace Obrefen.CalveLor.Installer
         {
             this.log.TraceEnter(MethodBase.GetCurrentMethod());
 
-            const string MicrosoftWordpadRegistryKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers";
+            const string AppCompatLayersRegistryKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers";
             const string MicrosoftOfficeWebOnlineRegistryKey11 = @"Software\Microsoft\Office\11.0\Common\Internet";
             const string MicrosoftOfficeWebOnlineRegistryKey12 = @"Software\Microsoft\Office\12.0\Common\Internet";
 
@@ -1125,7 +1125,7 @@ namespace Obrefen.CalveLor.Installer
                 {
                     string calveLorEzPath = Path.Combine(this.data.InstallDirectory, "CalveLorEZ.exe");
 
-                    this.utils.RegistrySetValue(InstallerUtils.HKey.LocalMachine, MicrosoftWordpadRegistryKey, calveLorEzPath, "WINXPSP2");
+                    this.utils.RegistrySetValue(InstallerUtils.HKey.LocalMachine, AppCompatLayersRegistryKey, calveLorEzPath, "WINXPSP2");
                 }
             }
 

@@ -130,13 +130,13 @@ namespace Obrefen.CalveLor.Installer
 
          // Now we need to set containers propagate to child objects for all child accounts
          // (1) Get the directory access control list
-         var dirNode = Directory.GetAccessControl(data.InstallDirectory);
+         var directorySecurity = Directory.GetAccessControl(data.InstallDirectory);
 
          // (2) Enable inheritance
-         dirNode.SetAccessRuleProtection(false, true);
+         directorySecurity.SetAccessRuleProtection(false, true);
 
          // (3) Set the directory access control list back onto the directory
-         Directory.SetAccessControl(data.InstallDirectory, dirNode);
+         Directory.SetAccessControl(data.InstallDirectory, directorySecurity);
 
 			usrGrp.GrantFullAccessToDirectory(usrGrp.GetLocalName(WellKnownSidType.WorldSid),
 				data.InstallDirectory);

@@ -707,12 +707,12 @@ namespace Obrefen.CalveLor.Installer
 
 			// Run the selected installer package
 			#region [Invoke installMSI]
-			Process pc = new Process();
+			Process setupProcess = new Process();
 
-			pc.StartInfo.FileName = Path.Combine(data.InstallationSourceDirectory, installMSI);
-			if (!File.Exists(pc.StartInfo.FileName))
+			setupProcess.StartInfo.FileName = Path.Combine(data.InstallationSourceDirectory, installMSI);
+			if (!File.Exists(setupProcess.StartInfo.FileName))
 			{
-				throw new InstallerException("Missing MSI bootstrap program: " + pc.StartInfo.FileName);
+				throw new InstallerException("Missing MSI bootstrap program: " + setupProcess.StartInfo.FileName);
 			}
 
 			#region Commands for msi.exe program
@@ -720,7 +720,7 @@ namespace Obrefen.CalveLor.Installer
 			// Non quiet mode can not silence 'End user License Agreement'.
 			// Quiet mode must be used to silence the EULA.  some root services or t/s
 			// are not allowed to use quite msi.exe commands
-			pc.StartInfo.Arguments += "/S /V";
+			setupProcess.StartInfo.Arguments += "/S /V";
 
 			// Installation parameter required for silent mode
 			// setup.exe parameters: FF install.exe parameters
@@ -728,44 +728,44 @@ namespace Obrefen.CalveLor.Installer
 			//     0 CMS not installed.
 			//     1 Install CMS Client Tools only
 			//     2 Install CMS Server.
-			pc.StartInfo.Arguments += "\"/qb! INSTALLDIR=\\\"" + data.InstallDirectory + "\\\"";
+			setupProcess.StartInfo.Arguments += "\"/qb! INSTALLDIR=\\\"" + data.InstallDirectory + "\\\"";
 
 			// Disables high security options (not applicable to EX)
-			pc.StartInfo.Arguments += " HIDEHIGHSECURITY=" + data.HideHighSecurity;
+			setupProcess.StartInfo.Arguments += " HIDEHIGHSECURITY=" + data.HideHighSecurity;
 
 			// Requires administrator priviledges to install
-			pc.StartInfo.Arguments += " ALLUSERS=1";
+			setupProcess.StartInfo.Arguments += " ALLUSERS=1";
 
 			//Tells FF install.exe that it is being called from a controller installation
-			pc.StartInfo.Arguments += " LAUNCHED_FROM_CONTROLLER=1";
+			setupProcess.StartInfo.Arguments += " LAUNCHED_FROM_CONTROLLER=1";
 
 			// Causes the install to not show up in Add/Remove Programs
-			pc.StartInfo.Arguments += " ARPSYSTEMCOMPONENT=1";
+			setupProcess.StartInfo.Arguments += " ARPSYSTEMCOMPONENT=1";
 
 			// Installation is silent, do not prompt the user to reboot.
-			pc.StartInfo.Arguments += " REBOOT=ReallySuppress";
+			setupProcess.StartInfo.Arguments += " REBOOT=ReallySuppress";
 
 			// Set configuration as a .msi property.
 			InstallerLog innerMSILog; // Used to setup CalveLor.msi logfile params.
 			switch (data.Configuration) // Specifies Config type and log file name
 			{
 				case GlobalData.Config.MakeReady:
-					pc.StartInfo.Arguments += " CFG_MAKEREADY=1";
+					setupProcess.StartInfo.Arguments += " CFG_MAKEREADY=1";
 					innerMSILog = new InstallerLog("MR", log.NamePrefix);
 					log.WriteLine("Install Configuration = MakeReady");
 					break;
 				case GlobalData.Config.PrintManagerApp:
-					pc.StartInfo.Arguments += " CFG_FFPMAPP=1";
+					setupProcess.StartInfo.Arguments += " CFG_FFPMAPP=1";
 					innerMSILog = new InstallerLog("FFPMAPP", log.NamePrefix);
 					log.WriteLine("Install Configuration = Print Manager Advanced Print Path");
 					break;
 				case GlobalData.Config.StandaloneRms:
-					pc.StartInfo.Arguments += " CFG_SARMS=1";
+					setupProcess.StartInfo.Arguments += " CFG_SARMS=1";
 					innerMSILog = new InstallerLog("RmsSA", log.NamePrefix);
 					log.WriteLine("Install Configuration = Standalone RMS");
 					break;
 				case GlobalData.Config.Express:
-					pc.StartInfo.Arguments += " CFG_EXPRESS=1";
+					setupProcess.StartInfo.Arguments += " CFG_EXPRESS=1";
 					innerMSILog = new InstallerLog("EX", log.NamePrefix);
 					log.WriteLine("Install Configuration = CalveLor EX");
 					break;
@@ -778,23 +778,23 @@ namespace Obrefen.CalveLor.Installer
 			if (data.RemoteJobManagerClientRequested)
 			{
 				log.WriteLine("Installing Remote Job Manager Client");
-				pc.StartInfo.Arguments += " JOB_MANAGER_CLIENT_OPTION=1";
+				setupProcess.StartInfo.Arguments += " JOB_MANAGER_CLIENT_OPTION=1";
 			}
 			if (data.RemoteSubmissionClientRequested)
 			{
 				log.WriteLine("Installing Remote Submission Client");
-				pc.StartInfo.Arguments += " SUBMISSION_CLIENT_OPTION=1";
+				setupProcess.StartInfo.Arguments += " SUBMISSION_CLIENT_OPTION=1";
 			}
 			// Other CmsConfiguration values add no CCMS_OPTION at all.
 			switch (data.CmsConfiguration)
 			{
 				case GlobalData.CmsConfig.Server:
 					log.WriteLine("Installing Copyright Management Server.");
-					pc.StartInfo.Arguments += " CCMS_OPTION=2";
+					setupProcess.StartInfo.Arguments += " CCMS_OPTION=2";
 					break;
 				case GlobalData.CmsConfig.Client:
 					log.WriteLine("Installing Copyright Management Client Only.");
-					pc.StartInfo.Arguments += " CCMS_OPTION=1";
+					setupProcess.StartInfo.Arguments += " CCMS_OPTION=1";
 					break;
 			}
 
@@ -817,7 +817,7 @@ namespace Obrefen.CalveLor.Installer
 
 			// 2442801 has SharePoint corruption when icm VBS scripts rely on WScript.Arguments(index)
 			//CCM/JobMask will depend on this.
-			pc.StartInfo.Arguments +=
+			setupProcess.StartInfo.Arguments +=
 				" SHAREPOINT=" + data.SharePointFound.ToString(CultureInfo.InvariantCulture);
 
 			// The option is passed only to turn the tool off. When it is on, the package's own
@@ -825,25 +825,25 @@ namespace Obrefen.CalveLor.Installer
 			if (!data.TapeToolOption)
 			{
 				log.WriteLine("Turning the Tape Tool option off.");
-				pc.StartInfo.Arguments += " TAPE_TOOL_OPTION=0";
+				setupProcess.StartInfo.Arguments += " TAPE_TOOL_OPTION=0";
 			}
 
 			log.WriteLine("See MSI log file: " + innerMSILog.LogFilePath);
-			pc.StartInfo.Arguments += " /Lv* \\\"" + innerMSILog.LogFilePath + "\\\"";
+			setupProcess.StartInfo.Arguments += " /Lv* \\\"" + innerMSILog.LogFilePath + "\\\"";
 
 			// Close out the arguments.
-			pc.StartInfo.Arguments += "\"";
+			setupProcess.StartInfo.Arguments += "\"";
 
 			#endregion // Commands for msi.exe program
 
 			try
 			{
-				log.WriteLine("Running: " + pc.StartInfo.FileName + " " + pc.StartInfo.Arguments);
-				pc.Start();
-				pc.WaitForExit();
-				result = pc.ExitCode;
-				log.WriteLine("Return Code: " + pc.ExitCode.ToString(CultureInfo.InvariantCulture));
-				pc.Close();
+				log.WriteLine("Running: " + setupProcess.StartInfo.FileName + " " + setupProcess.StartInfo.Arguments);
+				setupProcess.Start();
+				setupProcess.WaitForExit();
+				result = setupProcess.ExitCode;
+				log.WriteLine("Return Code: " + setupProcess.ExitCode.ToString(CultureInfo.InvariantCulture));
+				setupProcess.Close();
 			}
 			catch (Win32Exception ex)
 			{
@@ -874,14 +874,14 @@ namespace Obrefen.CalveLor.Installer
 			else
 			{
 				log.WriteLine("QueryProductState for product code {0}", productCode);
-				int iRet = NativeMethods.MsiQueryProductState(productCode.ToString());
+				int productState = NativeMethods.MsiQueryProductState(productCode.ToString());
 				// 5 is the only state accepted as installed. On any other state the method returns
 				// AbnormalEnd before anything is registered. The worker then switches to remove
 				// mode.
-				if (iRet != 5) // INSTALLSTATE_DEFAULT
+				if (productState != 5) // INSTALLSTATE_DEFAULT
 				{
 					log.WriteLine("Product not installed.  Installed State returning: {0}.",
-					              iRet.ToString(CultureInfo.InvariantCulture));
+					              productState.ToString(CultureInfo.InvariantCulture));
 					log.WriteLine("Returning early!");
 
 					// cleanup the reference counter registry entries that MSI set
@@ -1122,22 +1122,22 @@ namespace Obrefen.CalveLor.Installer
 			}
 			utils.DeleteOnDemandConversionMessageQueues();
 			log.WriteLine("*** Launch Setup Executable ***");
-			int iRet = LaunchSetup(); // Install based on AutoMated Trim Disk user configuration.
+			int setupResult = LaunchSetup(); // Install based on AutoMated Trim Disk user configuration.
 
 			#region Check result of install and abort if appropriate
 			// Any result other than Default ends the worker here, so the component steps below run
 			// only after the package installed. Every return path sets e.Result to an int, which
 			// the completion handler relies on.
-			if (iRet != StatusCode.Success) // Error code, possibly cancel..
+			if (setupResult != StatusCode.Success) // Error code, possibly cancel..
 			{
-				if (iRet == StatusCode.RebootRequired)
+				if (setupResult == StatusCode.RebootRequired)
 				{
 					// Success save for reboot required.
 					log.WriteLine("MSI installation requires a reboot.");
 					e.Result = StatusCode.Success;
 					data.RebootRequired = true;
 				}
-				else if (iRet == StatusCode.Canceled)
+				else if (setupResult == StatusCode.Canceled)
 				{
 					log.WriteLine("MSI installation canceled by the user.");
 					e.Result = StatusCode.Canceled;
@@ -1457,16 +1457,16 @@ namespace Obrefen.CalveLor.Installer
 										   "ObjectName", "NotFound") as string;
 				log.WriteLine("Instance Object Name {0}.", objectName);
 
-				string stringValue =
+				string imagePath =
 					utils.RegistryGetValue(InstallerUtils.HKey.LocalMachine, @"SYSTEM\CurrentControlSet\Services\MSSQL$CCMDATABASE", 
 											"ImagePath", "NotFound") as string;
-				log.WriteLine("Instance Image Path {0}.", stringValue);
+				log.WriteLine("Instance Image Path {0}.", imagePath);
 
 				// Both values must name the CCMDATABASE instance, and the match is case-sensitive.
 				// The "NotFound" default keeps Contains from running on null when a value is
 				// absent. A value that is not a string still yields null, and the catch then
 				// reports false.
-				result = objectName.Contains(@"MSSQL$CCMDATABASE") && stringValue.Contains(@"MSSQL13.CCMDATABASE");
+				result = objectName.Contains(@"MSSQL$CCMDATABASE") && imagePath.Contains(@"MSSQL13.CCMDATABASE");
 				log.WriteLine("Instance Found = {0}.", result);
 
 				#endregion

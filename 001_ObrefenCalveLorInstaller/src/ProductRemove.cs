@@ -86,13 +86,13 @@ namespace Obrefen.CalveLor.Installer
             this.log.WriteLine("Restoring Adobe registry values.");
             // An empty value name reads the key's default value. Nothing is restored when that
             // value is missing or empty.
-            String sZeroDefaultReg = (String)this.utils.RegistryGetValue(InstallerUtils.HKey.ClassesRoot, @"AcroExch.Document\shell\Print\command", String.Empty, String.Empty);
+            String acrobatPrintCommand = (String)this.utils.RegistryGetValue(InstallerUtils.HKey.ClassesRoot, @"AcroExch.Document\shell\Print\command", String.Empty, String.Empty);
 
-            if (!String.IsNullOrEmpty(sZeroDefaultReg))
+            if (!String.IsNullOrEmpty(acrobatPrintCommand))
             {
                 // AcroExch.Document.7 is always written. The Acrobat.Document keys are written
                 // only if they already exist.
-                this.utils.RegistrySetValue(InstallerUtils.HKey.ClassesRoot, @"AcroExch.Document.7\shell\Print\command", String.Empty, sZeroDefaultReg);
+                this.utils.RegistrySetValue(InstallerUtils.HKey.ClassesRoot, @"AcroExch.Document.7\shell\Print\command", String.Empty, acrobatPrintCommand);
                 // The upper bound is exclusive, so only versions 10 and 11 are checked.
                 for (Int32 i = 10; i < 12; i++)
                 {
@@ -103,7 +103,7 @@ namespace Obrefen.CalveLor.Installer
                         // The key is opened only to test that it exists, and it is closed before
                         // the value is written through utils.
                         workingKey.Close();
-                        this.utils.RegistrySetValue(InstallerUtils.HKey.ClassesRoot, sKey, String.Empty, sZeroDefaultReg);
+                        this.utils.RegistrySetValue(InstallerUtils.HKey.ClassesRoot, sKey, String.Empty, acrobatPrintCommand);
                     }
                 }
             }
@@ -585,13 +585,13 @@ namespace Obrefen.CalveLor.Installer
                 return;
             }
 
-            String GUIDAdobe = this.utils.RegistryGetValue(
+            String acrobatProductCode = this.utils.RegistryGetValue(
                 InstallerUtils.HKey.LocalMachine,
                 @"Software\Obrefen\Documents On Demand\CurrentVersion\Installation",
                 "PMAppGuidA") as String;
             // The GUID value is deleted only when removal reports success, so a failed removal can
             // be found and retried by a later run.
-            if (this.utils.RemoveMsiPackage(GUIDAdobe, "Acrobat"))
+            if (this.utils.RemoveMsiPackage(acrobatProductCode, "Acrobat"))
             {
                 this.utils.RegistryDeleteValue(
                     InstallerUtils.HKey.LocalMachine,
@@ -1131,18 +1131,18 @@ namespace Obrefen.CalveLor.Installer
                 "Uninstall",
                 string.Empty) as string);
             string temp = value.ToString();
-            string[] s = temp.Split(',');
-            foreach (string semicolon in s)
+            string[] productCodes = temp.Split(',');
+            foreach (string productCode in productCodes)
             {
                 // This one product code is never removed. The log names it FireStar.
-                if (semicolon.Equals("{F3C7A358-38A8-11D5-A8C1-00C0F04CC523}"))
+                if (productCode.Equals("{F3C7A358-38A8-11D5-A8C1-00C0F04CC523}"))
                 {
-                    this.log.WriteLine("Skipping FireStar removal. GUID = {0}", semicolon);
+                    this.log.WriteLine("Skipping FireStar removal. GUID = {0}", productCode);
                     continue;
                 }
 
-                this.ShowStatusDetail(Resources.IDS_REMOVE_MSI + "  " + semicolon);
-                this.utils.RemoveMsiPackage(semicolon, semicolon);
+                this.ShowStatusDetail(Resources.IDS_REMOVE_MSI + "  " + productCode);
+                this.utils.RemoveMsiPackage(productCode, productCode);
             }
 
             // The list is deleted after every entry has been tried, whatever each removal
@@ -1439,9 +1439,9 @@ namespace Obrefen.CalveLor.Installer
             this.ShowStatus(Resources.IDS_STATUS_REMOVESCHEMAS);
             try
             {
-                string tmpStr = Path.Combine(this.data.InstallDirectory, "CalveLorPropSchema.exe");
+                string propSchemaExe = Path.Combine(this.data.InstallDirectory, "CalveLorPropSchema.exe");
 
-                if (File.Exists(tmpStr))
+                if (File.Exists(propSchemaExe))
                 {
                     StringBuilder schemaArgs = new StringBuilder("-unregister  ");
                     // The descriptor sits on the install drive's root. For example,
@@ -1449,7 +1449,7 @@ namespace Obrefen.CalveLor.Installer
                     // D:\XDLCabinets\FFExport_Output\ObrefenCalveLor.propdesc. A null root becomes
                     // empty, leaving a relative path.
                     schemaArgs.Append(Path.Combine(Path.GetPathRoot(this.data.InstallDirectory) ?? string.Empty, @"XDLCabinets\FFExport_Output\ObrefenCalveLor.propdesc"));
-                    this.utils.RunCommand(tmpStr, schemaArgs.ToString());
+                    this.utils.RunCommand(propSchemaExe, schemaArgs.ToString());
                 }
             }
             catch (Exception ex)

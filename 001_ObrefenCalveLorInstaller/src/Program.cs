@@ -205,17 +205,17 @@ namespace Obrefen.CalveLor.Installer
                 MessageBox.Show("\n" + Resources.IDS_INIT_ADMINISTRATOR_FAIL + "\n\n", Resources.IDS_INSTALLER_NAME, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return 1620;
             }
-            catch (Exception se)
+            catch (Exception ex)
             {
                 // report the error message
-                MessageBox.Show(Resources.IDS_FATAL_ERROR + "\n" + se.Message, Resources.IDS_INSTALLER_NAME, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(Resources.IDS_FATAL_ERROR + "\n" + ex.Message, Resources.IDS_INSTALLER_NAME, MessageBoxButtons.OK, MessageBoxIcon.Hand);
 
                 // ApplicationLog may still be null here, for the same reason.
                 if (ApplicationLog != null)
                 {
                     ApplicationLog.WriteLine("Error during startup.");
-                    ApplicationLog.WriteLine(se.Message);
-                    ApplicationLog.WriteLine(se.ToString());
+                    ApplicationLog.WriteLine(ex.Message);
+                    ApplicationLog.WriteLine(ex.ToString());
                 }
 
                 return 1620;

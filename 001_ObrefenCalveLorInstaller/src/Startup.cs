@@ -371,13 +371,13 @@ namespace Obrefen.CalveLor.Installer
             // *******************
             // Is the current user an administrator?
             // *******************
-            WindowsIdentity windowIdentity = WindowsIdentity.GetCurrent();
+            WindowsIdentity identity = WindowsIdentity.GetCurrent();
             // If no identity is returned, the administrator check is skipped and startup
             // continues.
-            if (windowIdentity != null)
+            if (identity != null)
             {
-                WindowsPrincipal windowPrincipal = new WindowsPrincipal(windowIdentity);
-                if (!windowPrincipal.IsInRole(WindowsBuiltInRole.Administrator))
+                WindowsPrincipal principal = new WindowsPrincipal(identity);
+                if (!principal.IsInRole(WindowsBuiltInRole.Administrator))
                 {
                     var msg1 = Properties.Resources.IDS_INT_NOT_ADMINISTRATOR;
                     ShowMessageBox(msg1, Properties.Resources.IDS_INSTALLER_NAME,

@@ -44,19 +44,19 @@ namespace Obrefen.CalveLor.Installer
         #region Private Methods
 
         /// <summary>
-        /// Fills up to three slots with records indx, indx+1 and indx+2. Slots 1 and 2 are hidden
+        /// Fills up to three slots with records firstIndex, firstIndex+1 and firstIndex+2. Slots 1 and 2 are hidden
         /// past the end of the list, but slot 0 is never hidden. Example: with 5 records, the first
         /// screen shows 0–2 (lastRecordShown 2). The next shows 3–4 with slot 2 hidden
         /// (lastRecordShown 4).
         /// </summary>
-        private void ShowInitializationMessages(int indx)
+        private void ShowInitializationMessages(int firstIndex)
         {
             log.TraceEnter(MethodBase.GetCurrentMethod());
             Bitmap bitmap;
-            if (StatusCode.Instance.StatusRecords.Count > indx)
+            if (StatusCode.Instance.StatusRecords.Count > firstIndex)
             {
                 // If the image is not a Bitmap, the slot keeps its previous picture.
-                bitmap = StatusCode.Instance.ImageList32.Images[(int)StatusCode.Instance.StatusRecords[indx].IconId] as Bitmap;
+                bitmap = StatusCode.Instance.ImageList32.Images[(int)StatusCode.Instance.StatusRecords[firstIndex].IconId] as Bitmap;
 
                 if (bitmap != null)
                 {
@@ -65,28 +65,28 @@ namespace Obrefen.CalveLor.Installer
                     pictureBox0.Image = bitmap;
                 }
 
-                message0.Text = StatusCode.Instance.StatusRecords[indx].Message;
+                message0.Text = StatusCode.Instance.StatusRecords[firstIndex].Message;
                 action0.Text = Properties.Resources.IDS_INIT_ACTION;
-                actionMessage0.Text = StatusCode.Instance.StatusRecords[indx].ActionMessage;
+                actionMessage0.Text = StatusCode.Instance.StatusRecords[firstIndex].ActionMessage;
                 {
-                    StatusCode.StatusRecord record = StatusCode.Instance.StatusRecords[indx];
+                    StatusCode.StatusRecord record = StatusCode.Instance.StatusRecords[firstIndex];
                     // Only ever sets the flag, so a fatal record seen on an earlier screen keeps
                     // it true.
                     if (record.ExitOnError)
                     {
                         unrecoverableErrorOccured = true;
                     }
-                    lastRecordShown = indx;
+                    lastRecordShown = firstIndex;
                 }
 
-                log.WriteLine(StatusCode.Instance.StatusRecords[indx].Message);
+                log.WriteLine(StatusCode.Instance.StatusRecords[firstIndex].Message);
             }
 
-            if (StatusCode.Instance.StatusRecords.Count > indx + 1)
+            if (StatusCode.Instance.StatusRecords.Count > firstIndex + 1)
             {
                 panel1.Visible = true;
 
-                bitmap = StatusCode.Instance.ImageList32.Images[(int)StatusCode.Instance.StatusRecords[indx + 1].IconId] as Bitmap;
+                bitmap = StatusCode.Instance.ImageList32.Images[(int)StatusCode.Instance.StatusRecords[firstIndex + 1].IconId] as Bitmap;
 
                 if (bitmap != null)
                 {
@@ -94,30 +94,30 @@ namespace Obrefen.CalveLor.Installer
                     pictureBox1.Image = bitmap;
                 }
 
-                message1.Text = StatusCode.Instance.StatusRecords[indx + 1].Message;
+                message1.Text = StatusCode.Instance.StatusRecords[firstIndex + 1].Message;
                 action1.Text = Properties.Resources.IDS_INIT_ACTION;
-                actionMessage1.Text = StatusCode.Instance.StatusRecords[indx + 1].ActionMessage;
+                actionMessage1.Text = StatusCode.Instance.StatusRecords[firstIndex + 1].ActionMessage;
                 {
-                    StatusCode.StatusRecord record = StatusCode.Instance.StatusRecords[indx + 1];
+                    StatusCode.StatusRecord record = StatusCode.Instance.StatusRecords[firstIndex + 1];
                     if (record.ExitOnError)
                     {
                         unrecoverableErrorOccured = true;
                     }
-                    lastRecordShown = indx + 1;
+                    lastRecordShown = firstIndex + 1;
                 }
 
-                log.WriteLine(StatusCode.Instance.StatusRecords[indx + 1].Message);
+                log.WriteLine(StatusCode.Instance.StatusRecords[firstIndex + 1].Message);
             }
             else
             {
                 panel1.Visible = false;
             }
 
-            if (StatusCode.Instance.StatusRecords.Count > indx + 2)
+            if (StatusCode.Instance.StatusRecords.Count > firstIndex + 2)
             {
                 panel2.Visible = true;
 
-                bitmap = StatusCode.Instance.ImageList32.Images[(int)StatusCode.Instance.StatusRecords[indx + 2].IconId] as Bitmap;
+                bitmap = StatusCode.Instance.ImageList32.Images[(int)StatusCode.Instance.StatusRecords[firstIndex + 2].IconId] as Bitmap;
 
                 if (bitmap != null)
                 {
@@ -125,19 +125,19 @@ namespace Obrefen.CalveLor.Installer
                     pictureBox2.Image = bitmap;
                 }
 
-                message2.Text = StatusCode.Instance.StatusRecords[indx + 2].Message;
+                message2.Text = StatusCode.Instance.StatusRecords[firstIndex + 2].Message;
                 action2.Text = Properties.Resources.IDS_INIT_ACTION;
-                actionMessage2.Text = StatusCode.Instance.StatusRecords[indx + 2].ActionMessage;
+                actionMessage2.Text = StatusCode.Instance.StatusRecords[firstIndex + 2].ActionMessage;
                 {
-                    StatusCode.StatusRecord record = StatusCode.Instance.StatusRecords[indx + 2];
+                    StatusCode.StatusRecord record = StatusCode.Instance.StatusRecords[firstIndex + 2];
                     if (record.ExitOnError)
                     {
                         unrecoverableErrorOccured = true;
                     }
-                    lastRecordShown = indx + 2;
+                    lastRecordShown = firstIndex + 2;
                 }
 
-                log.WriteLine(StatusCode.Instance.StatusRecords[indx + 2].Message);
+                log.WriteLine(StatusCode.Instance.StatusRecords[firstIndex + 2].Message);
             }
             else
             {
