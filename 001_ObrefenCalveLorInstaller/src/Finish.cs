@@ -114,7 +114,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 // A cancelled removal leaves the product installed, so the installation key must
                 // stay.
-                if (StatusCode.Instance.Code != (uint)StatusCode.Canceled)
+                if (StatusCode.Instance.Code != StatusCode.Canceled)
                 {
                     // This handler also runs on QueryCancel, so this point is reached when the
                     // user cancels as well as when the wizard finishes. The whole subtree under
@@ -128,7 +128,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 // Vista and Windows7 specific message for admin reboot
                 if (Environment.OSVersion.Version.Major == 6 &&
-                        ((int)Obrefen.CalveLor.Installer.Support.GlobalData.Instance.ControllerMode != (int)GlobalData.ControlMode.Normal) &&
+                        (Obrefen.CalveLor.Installer.Support.GlobalData.Instance.ControllerMode != GlobalData.ControlMode.Normal) &&
                         !data.UnattendedMode)
                 {
                     // The prompt appears only for OS major version 6. It is skipped for
@@ -223,7 +223,7 @@ namespace Obrefen.CalveLor.Installer
                 //// Save our information, before the reboot.
                 //// Record system information prior to reboot;
                 //// especially the Enviroment variables.
-                if ((int)this.data.InstallationMode != (int)GlobalData.InstallMode.Remove && StatusCode.Instance.Code != (uint)StatusCode.Canceled)
+                if (this.data.InstallationMode != GlobalData.InstallMode.Remove && StatusCode.Instance.Code != StatusCode.Canceled)
                 {
                     //// Save Global Data information to the registry.
                     this.data.SaveToXml(this.log, this.utils);
@@ -231,7 +231,7 @@ namespace Obrefen.CalveLor.Installer
 
                 // On a cancel the diagnostics are skipped as well as the saved state. Only plain
                 // Remove skips the state save above; ForceRemove still saves.
-                if (StatusCode.Instance.Code != (uint)StatusCode.Canceled)
+                if (StatusCode.Instance.Code != StatusCode.Canceled)
                 {
                     this.log.RecordDriveInfo();
                     this.log.RecordEnvironmentVariables();
@@ -262,7 +262,7 @@ namespace Obrefen.CalveLor.Installer
                         // Magenta pixels become transparent, so the icon blends with the window
                         // background.
                         infoBitmap.MakeTransparent(System.Drawing.Color.Magenta);
-                        this.pictureBox1.Image = (Image)infoBitmap;
+                        this.pictureBox1.Image = infoBitmap;
                     }
                     else
                     {
@@ -277,13 +277,13 @@ namespace Obrefen.CalveLor.Installer
                             this.label1.Refresh();
                             Bitmap warningBitmap = Resources.warning_32;
                             warningBitmap.MakeTransparent(System.Drawing.Color.Magenta);
-                            this.pictureBox1.Image = (Image)warningBitmap;
+                            this.pictureBox1.Image = warningBitmap;
                         }
                     }
 
                     this.richTextBox1.Refresh();
                 }
-                else if (StatusCode.Instance.Code == (uint)StatusCode.Canceled)
+                else if (StatusCode.Instance.Code == StatusCode.Canceled)
                 {
                     this.log.WriteLine("****************************************");
                     this.log.WriteLine("***   Installation Canceled by user");
@@ -291,7 +291,7 @@ namespace Obrefen.CalveLor.Installer
 
                     Bitmap infoBitmap = Resources.info_32;
                     infoBitmap.MakeTransparent(System.Drawing.Color.Magenta);
-                    this.pictureBox1.Image = (Image)infoBitmap;
+                    this.pictureBox1.Image = infoBitmap;
 
                     if (this.data.InstallationMode == GlobalData.InstallMode.Remove)
                     {
@@ -319,7 +319,7 @@ namespace Obrefen.CalveLor.Installer
 
                     Bitmap errorBitmap = Resources.error_32;
                     errorBitmap.MakeTransparent(System.Drawing.Color.Magenta);
-                    this.pictureBox1.Image = (Image)errorBitmap;
+                    this.pictureBox1.Image = errorBitmap;
                     this.label1.ForeColor = Color.Red;
                     this.label1.Text = Resources.IDS_FINISH_FAILURE;
                     this.label1.Refresh();

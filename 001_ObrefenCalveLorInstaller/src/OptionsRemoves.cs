@@ -37,7 +37,7 @@ namespace Obrefen.CalveLor.Installer
             Bitmap bm = Resources.warning_24;
             bm.MakeTransparent(Color.Magenta);
 
-            this.pictureBox1.Image = (Image)bm;
+            this.pictureBox1.Image = bm;
 
             
         }

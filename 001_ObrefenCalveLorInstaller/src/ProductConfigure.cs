@@ -674,13 +674,13 @@ namespace Obrefen.CalveLor.Installer
                     InstallerUtils.HKey.LocalMachine,
                     @"SYSTEM\CurrentControlSet\Services\Eventlog\" + serviceName, 
                     "MaxSize", 
-                    (int)0x200000);
+                    0x200000);
 
                 this.utils.RegistrySetValue(
                     InstallerUtils.HKey.LocalMachine,
                     @"SYSTEM\CurrentControlSet\Services\Eventlog\" + serviceName,
                     "Retention", 
-                    (int)0x00);
+                    0x00);
             }
 
             this.log.TraceExit(MethodBase.GetCurrentMethod());
@@ -930,7 +930,7 @@ namespace Obrefen.CalveLor.Installer
                     int authFlags = (int)webDir.Properties["AuthFlags"].Value;
                     
                     // Add the IIS 1471 authentication setup request
-                    authFlags = authFlags | (int)(MdAuthAnonymous | MdAuthNt);
+                    authFlags = authFlags | (MdAuthAnonymous | MdAuthNt);
                     // The stored flags keep every bit IIS already held for the root and add
                     // anonymous (1) and NT (4). An existing value of 2 (Basic) ends as 2 | 1 | 4 =
                     // 7, so Basic is never removed here.
@@ -1763,16 +1763,16 @@ namespace Obrefen.CalveLor.Installer
                 // NT plus anonymous (4 | 1 = 5).
                 if (virDirName.Equals("CmsSearch", StringComparison.OrdinalIgnoreCase))
                 {
-                    entry.Properties["AuthFlags"].Value = (int)MdAuthBasic;
+                    entry.Properties["AuthFlags"].Value = MdAuthBasic;
                 }
                 else if (virDirName.Equals("Cms", StringComparison.OrdinalIgnoreCase))
                 {
-                    entry.Properties["AuthFlags"].Value = (int)MdAuthNt;
+                    entry.Properties["AuthFlags"].Value = MdAuthNt;
                 }
                 else
                 {
                     // Remove the Basic Password clear text authentication
-                    entry.Properties["AuthFlags"].Value = (int)(MdAuthNt | MdAuthAnonymous); // at least some form of authentication
+                    entry.Properties["AuthFlags"].Value = (MdAuthNt | MdAuthAnonymous); // at least some form of authentication
                 }
 
                 // AppCreate runs after the properties are set but before the commit in the finally

@@ -356,7 +356,7 @@ namespace Obrefen.CalveLor.Installer
       {
 			Banner.Title    = Resources.IDS_FINAL_TITLE;
 			Banner.Subtitle = Resources.IDS_FINAL_SUBTITLE;
-         LoadAnimation((Image)Resources.animation_finalizeInstall);
+         LoadAnimation(Resources.animation_finalizeInstall);
 		}
 
       private void ProductFinalizeQueryCancel(object sender, CancelEventArgs e)
