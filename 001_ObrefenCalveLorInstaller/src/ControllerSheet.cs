@@ -155,17 +155,15 @@ namespace Obrefen.CalveLor.Installer {
         protected override void OnQueryCancel(CancelEventArgs e) {
             // The active page decides first. Even when it allows cancelling, closing is refused
             // and the user is moved to the last page.
-            var pages = Pages;
-            var activePage = ActivePage;
 
             // Send an OnQueryCancel event to the active wizard page
-            activePage.OnQueryCancel(e);
+            ActivePage.OnQueryCancel(e);
             if (!e.Cancel) {
                 // Do not allow the wizard to close until the ending page.
                 e.Cancel = true;
 
                 // Put the user on the end page.
-                SetActivePage(pages.Count - 1);
+                SetActivePage(Pages.Count - 1);
             }
         }
 

@@ -379,8 +379,7 @@ namespace Obrefen.CalveLor.Installer
                 WindowsPrincipal principal = new WindowsPrincipal(identity);
                 if (!principal.IsInRole(WindowsBuiltInRole.Administrator))
                 {
-                    var msg1 = Properties.Resources.IDS_INT_NOT_ADMINISTRATOR;
-                    ShowMessageBox(msg1, Properties.Resources.IDS_INSTALLER_NAME,
+                    ShowMessageBox(Properties.Resources.IDS_INT_NOT_ADMINISTRATOR, Properties.Resources.IDS_INSTALLER_NAME,
                                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                     log.WriteLine("----- Current User Is Not Administrator -----");
