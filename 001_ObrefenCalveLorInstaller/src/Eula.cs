@@ -101,7 +101,7 @@ namespace Obrefen.CalveLor.Installer
                 log.WriteLine(ex.ToString());
 
                 log.AddWarning(Resources.IDS_EULA_FILEERROR);
-                StatusCode.Instance.Code = 1620;
+                StatusCode.Instance.Code = StatusCode.Failed;
                 // Buttons and cursor are restored before the jump so the Finish page is usable.
                 EnableAllWizardButtons(true);
                 Cursor = Cursors.Default;

@@ -246,7 +246,7 @@ namespace Obrefen.CalveLor.Installer
 
                 //// Load success_32.ico icon. Should be 32x32 and 16bit color.
                 //// Can't use alpha channel (32 bit) as it then displays background grey.
-                if (StatusCode.Instance.Code == 0)
+                if (StatusCode.Instance.Code == StatusCode.Success)
                 {
                     this.log.WriteLine("****************************************");
                     this.log.WriteLine("***   Installation successful.");
@@ -356,7 +356,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 // Only a zero status finishes unattended. On failure the page stays open, and the
                 // reboot flag is cleared so that finishing later does not restart the machine.
-                if (Obrefen.CalveLor.Installer.Support.StatusCode.Instance.Code == 0)
+                if (Obrefen.CalveLor.Installer.Support.StatusCode.Instance.Code == StatusCode.Success)
                 {
                     // Pressing Finish runs FinishFinish, which reboots if RebootRequired is still
                     // set.

@@ -542,7 +542,7 @@ namespace Obrefen.CalveLor.Installer
                         true));
 
                 this.log.TraceExit(MethodInfo.GetCurrentMethod(), "Exiting early, Home Edition Found");
-                return 1620;
+                return StatusCode.Failed;
             }
 
             // Only the log output of this call is used; its return value is discarded.
@@ -603,8 +603,8 @@ namespace Obrefen.CalveLor.Installer
             // Records from the administrator and other-installer checks also make this 1640. The
             // caller reacts only to 1620, so 1640 does not stop the checks that follow.
             return supportedPlatform && (StatusCode.Instance.StatusRecords.Count == 0)
-                       ? 0
-                       : 1640;
+                       ? StatusCode.Success
+                       : StatusCode.PrerequisitesMissing;
         }
 
         private void CheckOtherInstallersRunning()
@@ -632,7 +632,7 @@ namespace Obrefen.CalveLor.Installer
             this.log.TraceEnter(MethodInfo.GetCurrentMethod());
 
             // Check for approriate Windows support so we do not enable files incorrectly
-            if (this.CheckShortFileName() != 0)
+            if (this.CheckShortFileName() != StatusCode.Success)
             {
                 // CheckShortFileName has already cleared the status list, so the short-name record
                 // is the only one shown, and no other check runs.
@@ -663,7 +663,7 @@ namespace Obrefen.CalveLor.Installer
 
             // Only 1620 (Home/Starter) stops here. After 1640 the IIS, Acrobat and SharePoint
             // checks still run and add their own records.
-            if (CheckOperatingSystem() == 1620)
+            if (CheckOperatingSystem() == StatusCode.Failed)
             {
                 this.log.TraceExit(MethodInfo.GetCurrentMethod(), "CheckOperatingSystem() == StatusCode.Failed");
                 return;
@@ -707,7 +707,7 @@ namespace Obrefen.CalveLor.Installer
         {
             this.log.TraceEnter(MethodInfo.GetCurrentMethod());
 
-            int result = 0;
+            int result = StatusCode.Success;
             // The unboxing cast needs a boxed int. The -1 default fulfils this when the value is
             // absent.
             switch ((int)this.utils.RegistryGetValue(InstallerUtils.HKey.LocalMachine, @"SYSTEM\CurrentControlSet\Control\FileSystem", @"NtfsDisable8dot3NameCreation", -1))
@@ -722,7 +722,7 @@ namespace Obrefen.CalveLor.Installer
                     StatusCode.Instance.StatusRecords.Clear();
                     StatusCode.Instance.StatusRecords.Insert(0, new StatusCode.StatusRecord(StatusCode.Icon.Error, Resources.IDS_INIT_8DOT3, Resources.IDS_INIT_8DOT3_ACTION, true));
                     this.data.RebootRequired = true;
-                    result = 1640;
+                    result = StatusCode.PrerequisitesMissing;
                     break;
             }
 
@@ -766,16 +766,16 @@ namespace Obrefen.CalveLor.Installer
             // 1640 from the early upgrade exit, stores 0.
             switch (result)
             {
-                case 1610:
-                    StatusCode.Instance.Code = 1610;
+                case StatusCode.Canceled:
+                    StatusCode.Instance.Code = StatusCode.Canceled;
                     this.SetActivePage("Finish");
                     break;
-                case 1620:
-                    StatusCode.Instance.Code = 1620;
+                case StatusCode.Failed:
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     this.SetActivePage("Finish");
                     break;
                 default:
-                    StatusCode.Instance.Code = 0;
+                    StatusCode.Instance.Code = StatusCode.Success;
                     break;
             }
 
@@ -917,7 +917,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 // busy doing something...
                 this.log.WriteLine(ioe.ToString());
-                StatusCode.Instance.Code = 1620;
+                StatusCode.Instance.Code = StatusCode.Failed;
                 this.SetActivePage("Finish");
             }
 
@@ -974,7 +974,7 @@ namespace Obrefen.CalveLor.Installer
 
             this.utils.SetResourceCulture();
 
-            eventArgs.Result = 0;
+            eventArgs.Result = StatusCode.Success;
 
             this.log.TraceExit(MethodInfo.GetCurrentMethod());
         }
@@ -988,12 +988,12 @@ namespace Obrefen.CalveLor.Installer
             // exception.
             if (e.Cancelled)
             {
-                result = 1610;
+                result = StatusCode.Canceled;
                 this.log.WriteLine("RunWorkerCompleted: Canceled");
             }
             else if (e.Error != null)
             {
-                result = 1620;
+                result = StatusCode.Failed;
                 this.log.WriteLine("RunWorkerCompleted: Error: " + e.Error.Message);
                 this.log.WriteLine("RunWorkerCompleted: Error: " + e.Error);
             }

@@ -1892,7 +1892,7 @@ namespace Obrefen.CalveLor.Installer
             catch (InvalidOperationException ex)
             {
                 this.log.WriteLine(ex.ToString());
-                StatusCode.Instance.Code = 1620;
+                StatusCode.Instance.Code = StatusCode.Failed;
                 this.data.InstallationMode = GlobalData.InstallMode.Remove;
                 this.SetActivePage("ProductRemove");
             }
@@ -1930,7 +1930,7 @@ namespace Obrefen.CalveLor.Installer
             this.log.TraceEnter(MethodBase.GetCurrentMethod());
 
             // This stays 0 unless the configuration mode is not recognised.
-            int returnValue = 0;
+            int returnValue = StatusCode.Success;
             string rmsName = Properties.Resources.IDS_RMS_SITE_NAME;
             string rmsPath = this.data.InstallDirectory + @"\rms";
 

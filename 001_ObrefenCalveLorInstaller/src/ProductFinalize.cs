@@ -263,7 +263,7 @@ namespace Obrefen.CalveLor.Installer
       {
          switch (result)
          {
-            case 0: // no errors
+            case StatusCode.Success: // no errors
                StatusCode.Instance.Code = StatusCode.Success;
                EnableAllWizardButtons(true);
 					if (data.InstallationMode == GlobalData.InstallMode.Remove)
@@ -275,13 +275,13 @@ namespace Obrefen.CalveLor.Installer
 						PressButton(WizardButtons.Next);
 					break; 				
 
-				case 1610: // cancelled
+				case StatusCode.Canceled: // cancelled
 					StatusCode.Instance.Code = StatusCode.Canceled;
 					EnableAllWizardButtons(true);
 					SetActivePage("Finish");
                break; 
 
-				case 1620: // failure
+				case StatusCode.Failed: // failure
 					StatusCode.Instance.Code = StatusCode.Failed;
 					SetActivePage("Finish");
                break; 
@@ -464,7 +464,7 @@ namespace Obrefen.CalveLor.Installer
 
 			log.TraceExit(MethodInfo.GetCurrentMethod());
 
-         e.Result = 0;
+         e.Result = StatusCode.Success;
       }
 
       private void ProductFinalizeWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -473,12 +473,12 @@ namespace Obrefen.CalveLor.Installer
 
          if (e.Cancelled)
          {
-            result = 1610; // user canceled
+            result = StatusCode.Canceled; // user canceled
             log.WriteLine("RunWorkerCompleted: Cancelled");
          }
 			else if (e.Error != null)
 			{
-				result = 1620; // failure error
+				result = StatusCode.Failed; // failure error
 				log.WriteLine("RunWorkerCompleted: Error: " + e.Error.Message);
 				log.WriteLine("RunWorkerCompleted: Error: " + e.Error);
          }

@@ -478,7 +478,7 @@ namespace Obrefen.CalveLor.Installer
 					// 0 and 3010 both count as success. 3010 is the Windows Installer code for
 					// success with a restart needed. Any other exit code is returned unchanged and
 					// makes the method report false.
-					result = (rc == 0 || rc == 3010) ? 0 : rc; // Success
+					result = (rc == StatusCode.Success || rc == StatusCode.RebootRequired) ? StatusCode.Success : rc; // Success
 
 					log.WriteLine("Result = {0}", result);
 				}
@@ -513,7 +513,7 @@ namespace Obrefen.CalveLor.Installer
 			log.TraceExit(MethodBase.GetCurrentMethod());
 			#endregion // Debug Code
 
-			return result == 0;
+			return result == StatusCode.Success;
 		}
 
 		// pr 11015

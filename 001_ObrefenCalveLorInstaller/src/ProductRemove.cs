@@ -229,16 +229,16 @@ namespace Obrefen.CalveLor.Installer
         {
             switch (result)
             {
-                case 0:
+                case StatusCode.Success:
                     // No Errors
-                    StatusCode.Instance.Code = 0;
+                    StatusCode.Instance.Code = StatusCode.Success;
                     this.data.RebootRequired = true;
                     this.EnableAllWizardButtons(true);
                     // A successful upgrade still stores 1620 and jumps straight to Finish instead
                     // of pressing Next.
                     if (this.data.InstallationMode == GlobalData.InstallMode.Upgrade)
                     {
-                        StatusCode.Instance.Code = 1620;
+                        StatusCode.Instance.Code = StatusCode.Failed;
                         this.SetActivePage("Finish");
                     }
                     else
@@ -247,20 +247,20 @@ namespace Obrefen.CalveLor.Installer
                     }
 
                     break;
-                case 1610:
+                case StatusCode.Canceled:
                     // User Canceled
-                    StatusCode.Instance.Code = 1610;
+                    StatusCode.Instance.Code = StatusCode.Canceled;
                     this.EnableAllWizardButtons(true);
                     this.SetActivePage("Finish");
                     break;
-                case 1620:
+                case StatusCode.Failed:
                     // ERROR
-                    StatusCode.Instance.Code = 1620;
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     this.data.RebootRequired = true;
                     this.SetActivePage("Finish");
                     break;
                 default:
-                    StatusCode.Instance.Code = 1620;
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     StatusCode.Instance.Message = "Invalid Return Code, Send Log To Development For Analysis.";
                     this.log.WriteLine(StatusCode.Instance.Message);
                     this.data.RebootRequired = true;
@@ -376,7 +376,7 @@ namespace Obrefen.CalveLor.Installer
                         this.log.WriteLine("User selected NO to remove product.");
                         // Declining skips the worker entirely. Finish is reached with 1610 and
                         // nothing has been changed.
-                        StatusCode.Instance.Code = 1610;
+                        StatusCode.Instance.Code = StatusCode.Canceled;
                         // skip all remove steps
                         this.SetActivePage("Finish");
                         this.log.WriteLine("Early Exit #1");
@@ -406,7 +406,7 @@ namespace Obrefen.CalveLor.Installer
                     this.log.WriteLine(ex.ToString());
 
                     // If this happens, indicate error and display final page
-                    StatusCode.Instance.Code = 1620;
+                    StatusCode.Instance.Code = StatusCode.Failed;
                     // On this path the mode is switched to Upgrade before showing Finish with
                     // 1620.
                     this.data.InstallationMode = GlobalData.InstallMode.Upgrade;
@@ -439,7 +439,7 @@ namespace Obrefen.CalveLor.Installer
         private void ProductRemoveWorkerDoWork(object sender, DoWorkEventArgs e)
         {
             this.log.TraceEnter(MethodInfo.GetCurrentMethod());
-            Int32 result = 0;
+            Int32 result = StatusCode.Success;
 
             this.log.WriteLine("Removing from Installation Directory: " + this.data.InstallDirectory);
 
@@ -535,12 +535,12 @@ namespace Obrefen.CalveLor.Installer
             Int32 result;
             if (e.Cancelled)
             {
-                result = 1610;
+                result = StatusCode.Canceled;
                 this.log.WriteLine("RunWorkerCompleted: Canceled");
             }
             else if (e.Error != null)
             {
-                result = 1620;
+                result = StatusCode.Failed;
                 this.log.WriteLine("RunWorkerCompleted: Error: " + e.Error.Message);
                 this.log.WriteLine("RunWorkerCompleted: Error: " + e.Error);
             }

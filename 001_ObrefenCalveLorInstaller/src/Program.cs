@@ -127,7 +127,7 @@ namespace Obrefen.CalveLor.Installer
                 // failure code 1620.
                 MessageBox.Show(Resources.IDS_ALREADYRUNNING, Resources.IDS_INSTALLER_NAME, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 SingleInstance.ShowFirstInstance();
-                return 1620;
+                return StatusCode.Failed;
             }
 
             try
@@ -203,7 +203,7 @@ namespace Obrefen.CalveLor.Installer
             {
                 // inform user that they could running without Administrator privledges
                 MessageBox.Show("\n" + Resources.IDS_INIT_ADMINISTRATOR_FAIL + "\n\n", Resources.IDS_INSTALLER_NAME, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                return 1620;
+                return StatusCode.Failed;
             }
             catch (Exception ex)
             {
@@ -218,7 +218,7 @@ namespace Obrefen.CalveLor.Installer
                     ApplicationLog.WriteLine(ex.ToString());
                 }
 
-                return 1620;
+                return StatusCode.Failed;
             }
             finally
             {
@@ -256,7 +256,7 @@ namespace Obrefen.CalveLor.Installer
             // Only reached after a SecurityException, because every other path returns from inside
             // try or catch.
             SingleInstance.Stop();
-            return 1620;
+            return StatusCode.Failed;
         }
        
         /// <summary>

@@ -78,7 +78,7 @@ namespace Obrefen.CalveLor.Installer
             // because SetActivePage looks the page up by name.
             if (!e.Cancel)
             {
-                StatusCode.Instance.Code = 1610;
+                StatusCode.Instance.Code = StatusCode.Canceled;
                 AddSingleWizardPage(new Finish());
                 SetActivePage("Finish");
             }
