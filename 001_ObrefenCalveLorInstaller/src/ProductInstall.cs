@@ -878,7 +878,7 @@ namespace Obrefen.CalveLor.Installer
 				// 5 is the only state accepted as installed. On any other state the method returns
 				// AbnormalEnd before anything is registered. The worker then switches to remove
 				// mode.
-				if (productState != 5) // INSTALLSTATE_DEFAULT
+				if (productState != Constants.InstallStateDefault) // INSTALLSTATE_DEFAULT
 				{
 					log.WriteLine("Product not installed.  Installed State returning: {0}.",
 					              productState.ToString(CultureInfo.InvariantCulture));
@@ -1410,7 +1410,7 @@ namespace Obrefen.CalveLor.Installer
 			try
 			{
 				result = NativeMethods.MsiQueryProductState("{B0F9497C-52B4-4686-8E73-74D866BBDF59}");
-				string displayText = result == 5 // INSTALLSTATE_DEFAULT
+				string displayText = result == Constants.InstallStateDefault // INSTALLSTATE_DEFAULT
 				                     	? "Default - Installed for the current user."
 				                     	: "Not installed or error";
 				log.WriteLine("Install state {0} {1}.", result, displayText);
@@ -1430,7 +1430,7 @@ namespace Obrefen.CalveLor.Installer
 
 			// Only state 5 counts as installed. Any exception reports false, so SQL Express 2016
 			// is then considered for install.
-			return result == 5;
+			return result == Constants.InstallStateDefault;
 		} // SqlExpress2005IsInstalled
 
 		private bool SqlExpress2016IsInstalled()
