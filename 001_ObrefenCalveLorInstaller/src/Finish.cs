@@ -109,7 +109,6 @@ namespace Obrefen.CalveLor.Installer
             //// the registry that we are no longer installed.
             //// We do this because the uninstall program is not
             //// deleted and can be executed by the user.
-            //// SR 1097516.
             if (this.data.InstallationMode == GlobalData.InstallMode.Remove || this.data.InstallationMode == GlobalData.InstallMode.Abort)
             {
                 // A cancelled removal leaves the product installed, so the installation key must
@@ -123,7 +122,7 @@ namespace Obrefen.CalveLor.Installer
                 }
             }
 
-            // checked for deferred reboot situation: V1.8.7 Fix software reboot
+            // checked for deferred reboot situation: software reboot
             if (this.data.RebootRequired)
             {
                 // Vista and Windows7 specific message for admin reboot
@@ -178,7 +177,7 @@ namespace Obrefen.CalveLor.Installer
                         // Start throws.
                         this.log.WriteLine("Shutdown command: {0} {1}", rebootProcess.StartInfo.FileName, rebootProcess.StartInfo.Arguments);
 
-                        //// V1.8.7 Force a reboot. Fix for Windows Embedded Standard, SendTo requires one. SR FF-300
+                        //// Force a reboot. Fix for Windows Embedded Standard, SendTo requires one.
                         rebootProcess.Start();
                     }
                 }    // try shutdown
@@ -364,7 +363,7 @@ namespace Obrefen.CalveLor.Installer
                 }
                 else
                 {
-                    // V1.9.8 Fix for reboot on error : Command line with /r not constructed correctly
+                    // Fix for reboot on error : Command line with /r not constructed correctly
                     // Disable reboot on error.
                     this.data.RebootRequired = false;
                 }

@@ -97,7 +97,7 @@ namespace Obrefen.CalveLor.Installer
                 this.log.MergeFile("ComRegPC1", comRegLog.LogFileShortPath, true);
             }
 
-            // clean up any existing services and 1471 machine keys
+            // clean up any existing services and machine keys
             try
             {
                 // Auth.exe is optional. When it is absent, this step and the matching -install
@@ -929,7 +929,7 @@ namespace Obrefen.CalveLor.Installer
                     // Set default to anonymous
                     int authFlags = (int)webDir.Properties["AuthFlags"].Value;
                     
-                    // Add the IIS 1471 authentication setup request
+                    // Add the IIS authentication setup request
                     authFlags = authFlags | (MdAuthAnonymous | MdAuthNt);
                     // The stored flags keep every bit IIS already held for the root and add
                     // anonymous (1) and NT (4). An existing value of 2 (Basic) ends as 2 | 1 | 4 =

@@ -46,7 +46,6 @@ namespace Obrefen.CalveLor.Installer
 		{
 			try
 			{
-				// Bug 76526
 				// Deleting the redist files on all volumes will ensure that all the
 				// leftover files the installer may have left in %temp% are cleaned up.
 				DriveInfo[] myDrives = DriveInfo.GetDrives();
@@ -516,7 +515,6 @@ namespace Obrefen.CalveLor.Installer
 			return result == StatusCode.Success;
 		}
 
-		// pr 11015
 		private void InstallVisualStudioRedistributables()
 		{
 			#region Debug Code
@@ -815,7 +813,7 @@ namespace Obrefen.CalveLor.Installer
 					0);
 			}
 
-			// 2442801 has SharePoint corruption when icm VBS scripts rely on WScript.Arguments(index)
+			// There is SharePoint corruption when icm VBS scripts rely on WScript.Arguments(index)
 			//CCM/JobMask will depend on this.
 			setupProcess.StartInfo.Arguments +=
 				" SHAREPOINT=" + data.SharePointFound.ToString(CultureInfo.InvariantCulture);
