@@ -264,8 +264,7 @@ namespace Obrefen.CalveLor.Installer
             const string QuickPrintProductUpgradeCode = "{9B586C0E-5F6E-4C95-A16C-31B83FE6D9F5}";
             // Only state 5 counts as installed. Every other return value passes this check.
             int state = NativeMethods.MsiQueryProductState(QuickPrintProductUpgradeCode);
-            const int INSTALLSTATE_DEFAULT = 5;
-            if ((INSTALLSTATE_DEFAULT == state))
+            if (state == Constants.InstallStateDefault)
             {
                 this.log.WriteLine("QuickPrint Installed: Can not upgrade Quick print.");
                 cannotUpgrade = true;

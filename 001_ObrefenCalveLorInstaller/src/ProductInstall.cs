@@ -876,7 +876,7 @@ namespace Obrefen.CalveLor.Installer
 				// 5 is the only state accepted as installed. On any other state the method returns
 				// AbnormalEnd before anything is registered. The worker then switches to remove
 				// mode.
-				if (productState != Constants.InstallStateDefault) // INSTALLSTATE_DEFAULT
+				if (productState != Constants.InstallStateDefault)
 				{
 					log.WriteLine("Product not installed.  Installed State returning: {0}.",
 					              productState.ToString(CultureInfo.InvariantCulture));
@@ -1408,7 +1408,7 @@ namespace Obrefen.CalveLor.Installer
 			try
 			{
 				result = NativeMethods.MsiQueryProductState("{B0F9497C-52B4-4686-8E73-74D866BBDF59}");
-				string displayText = result == Constants.InstallStateDefault // INSTALLSTATE_DEFAULT
+				string displayText = result == Constants.InstallStateDefault
 				                     	? "Default - Installed for the current user."
 				                     	: "Not installed or error";
 				log.WriteLine("Install state {0} {1}.", result, displayText);
