@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -58,15 +59,25 @@ namespace Obrefen.CalveLor.Tests
 
         /// <summary>
         /// Lets the wizard run while the page named <paramref name="from"/> is active, for 60
-        /// seconds at most.
+        /// seconds at most, each message box it shows answered OK (as with no IIS on a machine
+        /// that an earlier test gave short file names).
         /// </summary>
         private static void RunWhile(ControllerSheet sheet, string from)
         {
-            DateTime end = DateTime.Now.AddSeconds(60);
-            while ((sheet.ActivePage == null || sheet.ActivePage.Name == from) && DateTime.Now < end)
+            using (var answerer = new System.Windows.Forms.Timer { Interval = 200 })
             {
-                Application.DoEvents();
-                Thread.Sleep(20);
+                answerer.Tick += delegate
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f != sheet).ToArray())
+                        box.DialogResult = DialogResult.OK;
+                };
+                answerer.Start();
+                DateTime end = DateTime.Now.AddSeconds(60);
+                while ((sheet.ActivePage == null || sheet.ActivePage.Name == from) && DateTime.Now < end)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
             }
         }
 
