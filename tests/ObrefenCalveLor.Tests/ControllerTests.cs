@@ -39,12 +39,8 @@ namespace Obrefen.CalveLor.Tests
             mono_runtime_set_main_args(args.Length, args);
             try
             {
-                var log = new InstallerLog("Install");
-                var utils = new InstallerUtils(log);
-                typeof(Program).GetProperty("ApplicationLog").SetValue(null, log);
-                typeof(Program).GetProperty("ApplicationUtilities").SetValue(null, utils);
-                typeof(Program).GetProperty("UserGroupSupport").SetValue(null, new UserGroup(log, utils));
-                GlobalData.Instance.InstallationMode = GlobalData.InstallMode.Install;
+                // Whichever tests ran before, it starts as a new controller.exe process does.
+                RemoveFlowTests.Reset(GlobalData.InstallMode.Install);
 
                 var sheet = new ControllerSheet();
                 sheet.Show();
@@ -59,8 +55,7 @@ namespace Obrefen.CalveLor.Tests
 
         /// <summary>
         /// Lets the wizard run while the page named <paramref name="from"/> is active, for 60
-        /// seconds at most, each message box it shows answered OK (as with no IIS on a machine
-        /// that an earlier test gave short file names).
+        /// seconds at most, each message box it shows answered OK (such as the one for no IIS).
         /// </summary>
         private static void RunWhile(ControllerSheet sheet, string from)
         {

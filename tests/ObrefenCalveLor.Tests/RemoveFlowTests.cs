@@ -29,7 +29,7 @@ namespace Obrefen.CalveLor.Tests
         /// Fresh singletons and program objects, as a new controller.exe process has them, with
         /// short file names on so Initialization lets the wizard on.
         /// </summary>
-        private static InstallerLog Reset(GlobalData.InstallMode mode)
+        internal static InstallerLog Reset(GlobalData.InstallMode mode)
         {
             typeof(GlobalData).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(StatusCode).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
