@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -55,18 +54,12 @@ namespace Obrefen.CalveLor.Tests
 
         /// <summary>
         /// Lets the wizard run while the page named <paramref name="from"/> is active, for 60
-        /// seconds at most, each message box it shows answered OK (such as the one for no IIS).
+        /// seconds at most, the message box it may show (the one for no IIS) answered OK.
         /// </summary>
         private static void RunWhile(ControllerSheet sheet, string from)
         {
-            using (var answerer = new System.Windows.Forms.Timer { Interval = 200 })
+            using (RemoveFlowTests.Answer(DialogResult.OK))
             {
-                answerer.Tick += delegate
-                {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f != sheet).ToArray())
-                        box.DialogResult = DialogResult.OK;
-                };
-                answerer.Start();
                 DateTime end = DateTime.Now.AddSeconds(60);
                 while ((sheet.ActivePage == null || sheet.ActivePage.Name == from) && DateTime.Now < end)
                 {

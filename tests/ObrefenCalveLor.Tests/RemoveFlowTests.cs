@@ -67,7 +67,7 @@ namespace Obrefen.CalveLor.Tests
         /// Answers the message boxes that come up, one answer each, in turn: a message box is a
         /// modal form of its own, and setting its result closes it.
         /// </summary>
-        private static IDisposable Answer(params DialogResult[] answers)
+        internal static IDisposable Answer(params DialogResult[] answers)
         {
             var queue = new Queue<DialogResult>(answers);
             var answered = new HashSet<Form>();
