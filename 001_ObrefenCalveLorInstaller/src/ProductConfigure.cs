@@ -770,11 +770,12 @@ namespace Obrefen.CalveLor.Installer
 
                     process.Start();
 
-                    // Both redirected streams are read to the end before waiting for the process
-                    // to exit. The finally block logs whatever text was captured, even when an
-                    // exception occurred.
+                    // Both redirected streams are read to the end, standard error alongside
+                    // standard output, before waiting for the process to exit. The finally block
+                    // logs whatever text was captured, even when an exception occurred.
+                    var standardErrorReader = process.StandardError.ReadToEndAsync();
                     standardOutput = process.StandardOutput.ReadToEnd();
-                    standardErrorOutput = process.StandardError.ReadToEnd();
+                    standardErrorOutput = standardErrorReader.Result;
                     process.WaitForExit();
                     process.Close();
                 }

@@ -866,10 +866,11 @@ namespace Obrefen.CalveLor.Installer.Support
           process.StartInfo.RedirectStandardOutput = true;
           process.StartInfo.RedirectStandardError = true;
           process.Start();
-          // Both redirected streams are read to the end before WaitForExit, so the wait does not
-          // start while output is still pending in the pipe.
+          // Both redirected streams are read to the end before WaitForExit, standard error
+          // alongside standard output, so neither pipe fills while the other is read.
+          var standardErrorReader = process.StandardError.ReadToEndAsync();
           systemInformation = process.StandardOutput.ReadToEnd();
-          standardError = process.StandardError.ReadToEnd();
+          standardError = standardErrorReader.Result;
           process.WaitForExit();
         }
         catch (Exception ex)

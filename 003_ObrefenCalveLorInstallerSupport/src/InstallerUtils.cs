@@ -2906,8 +2906,9 @@ namespace Obrefen.CalveLor.Installer.Support
                 process.StartInfo.RedirectStandardOutput = true;
                 process.StartInfo.RedirectStandardError = true;
                 process.Start();
+                var standardErrorReader = process.StandardError.ReadToEndAsync();
                 standardOutput = process.StandardOutput.ReadToEnd();
-                standardError = process.StandardError.ReadToEnd();
+                standardError = standardErrorReader.Result;
                 process.WaitForExit();
                 statusToReturn = process.ExitCode;
                 process.Close();

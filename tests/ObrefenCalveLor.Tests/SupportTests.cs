@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Obrefen.CalveLor.Installer.Support;
 using Xunit;
 
@@ -51,6 +52,19 @@ namespace Obrefen.CalveLor.Tests
             File.Delete(log.LogFilePath);
             File.Delete(again.LogFilePath);
             File.Delete(third.LogFilePath);
+        }
+
+        [Fact]
+        public void RunCommandReadsBothStreamsToTheEndAndReturnsTheExitCode()
+        {
+            var log = new InstallerLog("SupportTest");
+            // More standard error than a pipe holds, while standard output is still open.
+            var run = Task.Run(() => new InstallerUtils(log).RunCommand("sh", "-c \"yes e | head -c 200000 >&2; echo done; exit 3\""));
+
+            Assert.True(run.Wait(60000), "RunCommand did not return");
+            Assert.Equal(3, run.Result);
+            Assert.Contains("done", File.ReadAllText(log.LogFilePath));
+            File.Delete(log.LogFilePath);
         }
 
         [Fact]
