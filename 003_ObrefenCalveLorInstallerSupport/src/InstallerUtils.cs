@@ -3286,7 +3286,7 @@ namespace Obrefen.CalveLor.Installer.Support
             foreach (var t in infoDirs)
             {
                 var localDestPath = Path.Combine(destination.FullName, t.Name);
-                result = this.CopyTree(t, new DirectoryInfo(localDestPath), searchPattern);
+                result &= this.CopyTree(t, new DirectoryInfo(localDestPath), searchPattern);
             }
 
             return result;

@@ -68,6 +68,23 @@ namespace Obrefen.CalveLor.Tests
         }
 
         [Fact]
+        public void CopyDirectoryTreeReportsAFailedFileThatASubfolderFollows()
+        {
+            var log = new InstallerLog("SupportTest");
+            string source = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), destination = source + ".copy";
+            Directory.CreateDirectory(Path.Combine(source, "sub"));
+            File.WriteAllText(Path.Combine(source, "a.txt"), "a");
+            File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "b");
+            Directory.CreateDirectory(destination);
+
+            // a.txt in use where it goes stops that file's copy.
+            using (new FileStream(Path.Combine(destination, "a.txt"), FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+                Assert.False(new InstallerUtils(log).CopyDirectoryTree(source, destination));
+            Assert.True(File.Exists(Path.Combine(destination, "sub", "b.txt")));
+            File.Delete(log.LogFilePath);
+        }
+
+        [Fact]
         public void GlobalDataRoundTripsThroughControllerXml()
         {
             var data = GlobalData.Instance;
