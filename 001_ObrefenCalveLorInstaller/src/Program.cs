@@ -231,8 +231,8 @@ namespace Obrefen.CalveLor.Installer
                 
                 // Runs from finally so the temporary folders are still scheduled for deletion when
                 // setup fails. It is skipped in CTRL_RESUME mode, because a resume after reboot
-                // still needs those folders.
-                if (GlobalData.Instance.ControllerMode != GlobalData.ControlMode.Rebooting)
+                // still needs those folders, and when setup failed before its utilities were made.
+                if (ApplicationUtilities != null && GlobalData.Instance.ControllerMode != GlobalData.ControlMode.Rebooting)
                 {
                     // Create RunOnce entry in registry Machine Hive 
                     StringBuilder sb_FileDelCommand = new StringBuilder(Environment.GetEnvironmentVariable("ComSpec"));

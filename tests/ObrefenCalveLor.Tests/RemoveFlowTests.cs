@@ -175,16 +175,30 @@ namespace Obrefen.CalveLor.Tests
         public void AMissingControllerIniEndsWithTheFatalInitMessageAnd1620()
         {
             string dir = TempDir();
-            using (Process p = StartCopy(dir, "/UNINSTALL", "controller.ini"))
+            Assert.Equal(1620 & 0xFF, ExitCodeAfterTheFatalMessage(StartCopy(dir, "/UNINSTALL", "controller.ini")));
+            string log = Directory.GetFiles(Path.Combine(dir, "Obrefen", "CalveLor", "Logs"), "*.Remove.log").Single();
+            Assert.Contains("Error during startup." + Environment.NewLine + "Setup could not start. Its configuration is missing or not valid.", File.ReadAllText(log));
+        }
+
+        [Fact]
+        public void AFailureBeforeTheFirstLogShowsTheFatalErrorAndEndsWith1620()
+        {
+            string dir = TempDir();
+            // A file where the logs folder goes stops the first log from being made.
+            File.WriteAllText(Path.Combine(dir, "Obrefen"), string.Empty);
+            Assert.Equal(1620 & 0xFF, ExitCodeAfterTheFatalMessage(StartCopy(dir, "/UNINSTALL")));
+        }
+
+        /// <summary>Answers the fatal message box, a message box, with Return and waits for the exit.</summary>
+        private static int ExitCodeAfterTheFatalMessage(Process p)
+        {
+            using (p)
             {
-                // The fatal message is a message box; Return answers it.
                 Process.Start("sh", "-c \"xdotool search --sync --onlyvisible --name '^CalveLor Setup$' sleep 2 key --window %@ Return\"").WaitForExit(30000);
                 if (!p.WaitForExit(30000))
                     p.Kill();
-                Assert.Equal(1620 & 0xFF, p.ExitCode);
+                return p.ExitCode;
             }
-            string log = Directory.GetFiles(Path.Combine(dir, "Obrefen", "CalveLor", "Logs"), "*.Remove.log").Single();
-            Assert.Contains("Error during startup." + Environment.NewLine + "Setup could not start. Its configuration is missing or not valid.", File.ReadAllText(log));
         }
     }
 }
