@@ -101,7 +101,8 @@ namespace Obrefen.CalveLor.Installer
             }
             else
             { 
-                // With the box unchecked, CmsRemoveDatabase keeps whatever value it already had.
+                // The database is removed only when the box is checked and the removal confirmed.
+                data.CmsRemoveDatabase = false;
                 if (data.CmsConfiguration == GlobalData.CmsConfig.Server && checkBoxRemoveDatabase.Checked)
                 {
                     // No is the default button, so pressing Enter keeps the database. Declining
