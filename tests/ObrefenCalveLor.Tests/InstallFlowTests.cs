@@ -205,6 +205,9 @@ namespace Obrefen.CalveLor.Tests
             Assert.Equal(1620, StatusCode.Instance.Code);
             Assert.Contains(ProductCode(package), File.ReadAllText(Path.Combine(work, "msi-products")));
             string log = File.ReadAllText(Program.ApplicationLog.LogFilePath);
+            // A log of the same name that an earlier test began in the same minute is added to;
+            // this run's part starts at its own header.
+            log = log.Substring(log.LastIndexOf("Begin log: " + Path.GetFileName(Program.ApplicationLog.LogFilePath) + Environment.NewLine));
             int error = log.IndexOf("RunWorkerCompleted: Error: ");
             Assert.InRange(log.IndexOf("Enter: ProductConfigure.ProductConfigureSetActive()"), 0, error);
             Assert.InRange(log.IndexOf("Enter: ProductFinalize.ProductFinalizeSetActive()"), 0, error);
