@@ -189,7 +189,7 @@ namespace Obrefen.CalveLor.Tests
             Assert.Equal(1620 & 0xFF, ExitCodeAfterTheFatalMessage(StartCopy(dir, "/UNINSTALL")));
         }
 
-        /// <summary>Answers the fatal message box, a message box, with Return and waits for the exit.</summary>
+        /// <summary>Answers the fatal message box with Return and returns the program's exit code.</summary>
         private static int ExitCodeAfterTheFatalMessage(Process p)
         {
             using (p)
